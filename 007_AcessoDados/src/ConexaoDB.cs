@@ -376,12 +376,10 @@ namespace AcessoDados
         }
 
         /// <summary>
-        /// Gives 0 when there is no value or the conversion fails. The SQL is already adapted by
-        /// this method when BaseDados is 2, and Exec_MAX adapts it a second time.
+        /// Gives 0 when there is no value or the conversion fails.
         /// </summary>
         public Int64 Exec_MAX_Int(string strSelecao)
         {
-            if (BaseDados == 2) strSelecao = Renomeia(strSelecao);                             
 
             Int64 Ret = 0;
             try
@@ -408,7 +406,6 @@ namespace AcessoDados
         /// </summary>
         public String Exec_MAX_String(string strSelecao)
         {
-            if (BaseDados == 2) strSelecao = Renomeia(strSelecao);                             
 
             String Ret = null; ;
             
@@ -433,7 +430,6 @@ namespace AcessoDados
         /// </summary>
         public double Exec_MAX_Double(string strSelecao)
         {
-            if (BaseDados == 2) strSelecao = Renomeia(strSelecao);
              double Ret = 0;
             
             try
@@ -456,7 +452,6 @@ namespace AcessoDados
         /// </summary>
         public float Exec_MAX_Float(string strSelecao)
         {
-            if (BaseDados == 2) strSelecao = Renomeia(strSelecao);             
 
             float Ret = 0;
             
