@@ -50,9 +50,9 @@ namespace TEF_Melreto
                 // Any leftover request or reply from an earlier call is removed first. Otherwise a
                 // stale reply could be read as the answer to this request. File names are built
                 // from Loja + Caixa, so each till uses its own files.
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");                                                  // exclui arquivo temporario		
-                Mata_Arquivo(@"c:\winguest\PED\" + Loja + Caixa + ".STS");                                              // exclui arquivo de solicitação
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".STS");                                              // exclui arquivo de resposta
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");                                                  // exclui arquivo temporario		
+                Mata_Arquivo(@"\winguest\PED\" + Loja + Caixa + ".STS");                                              // exclui arquivo de solicitação
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".STS");                                              // exclui arquivo de resposta
 
                 String pedido = "0000000001";
                 pedido = DateTime.Today.Day.ToString() + DateTime.Today.Month.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
@@ -61,19 +61,19 @@ namespace TEF_Melreto
 
                 // The request is written and closed under a temporary name, then copied into PED.
                 // This way the service only finds it in PED after it has been fully written.
-                FileStream fsSend = new FileStream(@"c:\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
+                FileStream fsSend = new FileStream(@"\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
                 StreamWriter swSend = new StreamWriter(fsSend);
                 swSend.Write(StrSend);
                 swSend.Close();
-                System.IO.File.Copy(@"c:\winguest\" + Loja + Caixa + ".TMP", @"c:\winguest\PED\" + Loja + Caixa + ".STS", true);	// renomeiar o arquivo do pedido
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");
+                System.IO.File.Copy(@"\winguest\" + Loja + Caixa + ".TMP", @"\winguest\PED\" + Loja + Caixa + ".STS", true);	// renomeiar o arquivo do pedido
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");
 
                 // The group check uses .STS files and waits only 10 seconds. The other requests
                 // use .PED/.RET and wait 30 seconds.
-                retorno = Aguarda_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".STS", 10);                              // aguarda resposta da Ampla Card
+                retorno = Aguarda_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".STS", 10);                              // aguarda resposta da Ampla Card
                 if (retorno == 1)
                 {
-                    StreamReader Response = new StreamReader(@"c:\winguest\RET\" + Loja + Caixa + ".STS");             // le o arquivo resposta
+                    StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".STS");             // le o arquivo resposta
                     String strResponse = "";
                     strResponse = Response.ReadLine();
                     Response.Close();
@@ -98,7 +98,7 @@ namespace TEF_Melreto
                 }
 
                 // The reply is deleted after reading, so the next call waits for a fresh one.
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".STS");
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".STS");
 
             }
             catch
@@ -112,26 +112,26 @@ namespace TEF_Melreto
             int retorno = 0;
             try
             {
-                Mata_Arquivo(@"c:\winguest\"+ Loja + Caixa + ".TMP");                                                   // exclui arquivo temporario		
-                Mata_Arquivo(@"c:\winguest\PED\" + Loja + Caixa + ".PED");                                              // exclui arquivo de solicitação
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");                                              // exclui arquivo de resposta
+                Mata_Arquivo(@"\winguest\"+ Loja + Caixa + ".TMP");                                                   // exclui arquivo temporario		
+                Mata_Arquivo(@"\winguest\PED\" + Loja + Caixa + ".PED");                                              // exclui arquivo de solicitação
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");                                              // exclui arquivo de resposta
 
                 String pedido = "0000000001";
                 pedido = DateTime.Today.Day.ToString() + DateTime.Today.Month.ToString() + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
                 String StrSend = "";
                 StrSend = "0105" + CartaoN.PadLeft(16, '0');                                                                     //  monta a string do pedido
 
-                FileStream fsSend = new FileStream(@"c:\winguest\"+ Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
+                FileStream fsSend = new FileStream(@"\winguest\"+ Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
                 StreamWriter swSend = new StreamWriter(fsSend);
                 swSend.Write(StrSend);
                 swSend.Close();
-                System.IO.File.Copy(@"c:\winguest\" + Loja + Caixa + ".TMP", @"c:\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");
+                System.IO.File.Copy(@"\winguest\" + Loja + Caixa + ".TMP", @"\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");
 
-                retorno = Aguarda_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET", 30);                              // aguarda resposta da Ampla Card
+                retorno = Aguarda_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET", 30);                              // aguarda resposta da Ampla Card
                 if (retorno == 1)
                 {
-                    StreamReader Response = new StreamReader(@"c:\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
+                    StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
                     String strResponse = "";
                     strResponse = Response.ReadLine();
                     Response.Close();
@@ -243,7 +243,7 @@ namespace TEF_Melreto
                     retorno = 0;
                 }
 
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");
 
             }
             catch
@@ -261,9 +261,9 @@ namespace TEF_Melreto
             int retorno=0;
             try 
             {
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
-                Mata_Arquivo(@"c:\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
+                Mata_Arquivo(@"\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
                 // The receipt is rebuilt from scratch for each sale.
                 Cupom = "";
 
@@ -353,17 +353,17 @@ namespace TEF_Melreto
                     }
                 }
 
-                FileStream fsSend = new FileStream(@"c:\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
+                FileStream fsSend = new FileStream(@"\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
                 StreamWriter swSend = new StreamWriter(fsSend);
                 swSend.Write(pedido);
                 swSend.Close();
-                System.IO.File.Copy(@"c:\winguest\" + Loja + Caixa + ".TMP", @"c:\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");
+                System.IO.File.Copy(@"\winguest\" + Loja + Caixa + ".TMP", @"\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");
 
-                retorno = Aguarda_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET", 30);                             // aguarda resposta da Ampla Card
+                retorno = Aguarda_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET", 30);                             // aguarda resposta da Ampla Card
                 if (retorno == 1)
                 {
-                    StreamReader Response = new StreamReader(@"c:\winguest\RET\" + Loja + Caixa + ".RET");              // le o arquivo resposta
+                    StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");              // le o arquivo resposta
                     String strResponse = "";
                     strResponse = Response.ReadLine();                                                                  // le o 01 linha do cupom
 
@@ -408,7 +408,7 @@ namespace TEF_Melreto
                     retorno = 0;
                 }
                 
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");
 
             }
             catch
@@ -426,9 +426,9 @@ namespace TEF_Melreto
             int retorno = 0;
             try
             {
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
-                Mata_Arquivo(@"c:\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
+                Mata_Arquivo(@"\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
                 
                 String autorizacao = "";
                 float vlVenda = 0;
@@ -447,17 +447,17 @@ namespace TEF_Melreto
                 // as "000000001250".
                 StrSend = "0602" + Loja + Caixa.Substring(1,2) + CartaoN.PadLeft(16,'0') + autorizacao.PadLeft(10,'0') + Convert.ToString(Math.Round(vlVenda * 100, 0)).PadLeft(12, '0');
 
-                FileStream fsSend = new FileStream(@"c:\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
+                FileStream fsSend = new FileStream(@"\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
                 StreamWriter swSend = new StreamWriter(fsSend);
                 swSend.Write(StrSend);
                 swSend.Close();
-                System.IO.File.Copy(@"c:\winguest\" + Loja + Caixa + ".TMP", @"c:\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");
+                System.IO.File.Copy(@"\winguest\" + Loja + Caixa + ".TMP", @"\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");
 
-                retorno = Aguarda_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET", 30);
+                retorno = Aguarda_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET", 30);
                 if (retorno == 1)
                 {
-                    StreamReader Response = new StreamReader(@"c:\winguest\RET\" + Loja + Caixa + ".RET");
+                    StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");
                     String strResponse = "";
                     strResponse = Response.ReadLine();
                     if (strResponse.Length > 20)
@@ -495,7 +495,7 @@ namespace TEF_Melreto
                 {
                     retorno = 0;
                 }
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");
 
             }
             catch
@@ -512,9 +512,9 @@ namespace TEF_Melreto
             int retorno = 0;
             try
             {
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
-                Mata_Arquivo(@"c:\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
+                Mata_Arquivo(@"\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
 
                 vlSaldo = 0;
 
@@ -523,17 +523,17 @@ namespace TEF_Melreto
                 String StrSend = "";
                 StrSend = "0903" + Loja + CartaoN.PadLeft(16,'0');                                                              //  monta a string do pedido
 
-                FileStream fsSend = new FileStream(@"c:\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
+                FileStream fsSend = new FileStream(@"\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
                 StreamWriter swSend = new StreamWriter(fsSend);
                 swSend.Write(StrSend);
                 swSend.Close();
-                System.IO.File.Copy(@"c:\winguest\" + Loja + Caixa + ".TMP", @"c:\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");
+                System.IO.File.Copy(@"\winguest\" + Loja + Caixa + ".TMP", @"\winguest\PED\" + Loja + Caixa + ".PED", true);	// renomeiar o arquivo do pedido
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");
 
-                retorno = Aguarda_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET", 30);                              // aguarda resposta da Ampla Card
+                retorno = Aguarda_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET", 30);                              // aguarda resposta da Ampla Card
                 if (retorno == 1)
                 {
-                    StreamReader Response = new StreamReader(@"c:\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
+                    StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
                     String strResponse = "";
                     strResponse = Response.ReadLine();
                     if (strResponse.Length > 20)
@@ -554,7 +554,7 @@ namespace TEF_Melreto
                     Response.Close();
                 }
                 else {retorno = 0;}
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");
 
             }
             catch
@@ -571,9 +571,9 @@ namespace TEF_Melreto
             int retorno = 0;
             try
             {
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
-                Mata_Arquivo(@"c:\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");                                                 // exclui arquivo temporario		
+                Mata_Arquivo(@"\winguest\PED\" + Loja + Caixa + ".PED");                                             // exclui arquivo de solicitação
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");                                             // exclui arquivo de resposta
 
                 String aCodBarra = "";
                 aCodBarra = CartaoN;
@@ -585,17 +585,17 @@ namespace TEF_Melreto
                 // a 40-character field padded with spaces on the right.
                 StrSend = "5301" + Operadora.PadLeft(3,'0')  + Loja + Caixa.Substring(1,2) + aCodBarra.PadRight(40, ' ');                                                      //  monta a string do pedido
 
-                FileStream fsSend = new FileStream(@"c:\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
+                FileStream fsSend = new FileStream(@"\winguest\" + Loja + Caixa + ".TMP", FileMode.Create);			// cria arquivo TMP do pedido
                 StreamWriter swSend = new StreamWriter(fsSend);
                 swSend.Write(StrSend);
                 swSend.Close();
-                System.IO.File.Copy(@"c:\winguest\" + Loja + Caixa + ".TMP", @"c:\winguest\PED\"+Loja+Caixa+".PED", true);	// renomeiar o arquivo do pedido
-                Mata_Arquivo(@"c:\winguest\" + Loja + Caixa + ".TMP");
+                System.IO.File.Copy(@"\winguest\" + Loja + Caixa + ".TMP", @"\winguest\PED\"+Loja+Caixa+".PED", true);	// renomeiar o arquivo do pedido
+                Mata_Arquivo(@"\winguest\" + Loja + Caixa + ".TMP");
 
-                retorno = Aguarda_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET", 30);                              // aguarda resposta da Ampla Card
+                retorno = Aguarda_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET", 30);                              // aguarda resposta da Ampla Card
                 if (retorno == 1)
                 {
-                    StreamReader Response = new StreamReader(@"c:\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
+                    StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
                     String strResponse = "";
                     strResponse = Response.ReadLine();
                     if (strResponse.Length > 10)
@@ -641,7 +641,7 @@ namespace TEF_Melreto
                     retorno = 0;
                 }
 
-                Mata_Arquivo(@"c:\winguest\RET\" + Loja + Caixa + ".RET");
+                Mata_Arquivo(@"\winguest\RET\" + Loja + Caixa + ".RET");
 
             }
             catch
