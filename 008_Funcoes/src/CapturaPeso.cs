@@ -31,14 +31,14 @@ namespace Funcoes
             int Const_Loop = 0;
             if (this.Porta == 0)
             { return 0; }
-            Funcoes.Mensagem TelaMsg = new Funcoes.Mensagem("Aguardando pesagem do produto na balança!", 0, "");
+            Mensagem TelaMsg = new Mensagem("Aguardando pesagem do produto na balança!", 0, "");
             try
             {
                 TelaMsg.Show();
             }
             catch
             { }
-            try { AbrePorta = Funcoes.CapturaPeso.AbrePorta(this.Porta, this.Baude, this.DataBit, this.Paridad); }
+            try { AbrePorta = CapturaPeso.AbrePorta(this.Porta, this.Baude, this.DataBit, this.Paridad); }
             catch { }
             if (AbrePorta == 1)
             {
@@ -46,7 +46,7 @@ namespace Funcoes
                 while (Peso_Lido.ToString().Substring(0, 4) == "0000")
                 {
                     Const_Loop++;
-                    try { Funcoes.CapturaPeso.PegaPeso(1, Peso_Lido, ""); }
+                    try { CapturaPeso.PegaPeso(1, Peso_Lido, ""); }
                     catch { }
                     if (Const_Loop > 2) System.Threading.Thread.Sleep((1) * 1000);
                     if (Const_Loop > 10)
@@ -54,7 +54,7 @@ namespace Funcoes
                         break;
                     }
                 }
-                try { Funcoes.CapturaPeso.FechaPorta(); }
+                try { CapturaPeso.FechaPorta(); }
                 catch { }
                 if (Peso_Lido.Length > 0) { Single.TryParse(Peso_Lido.ToString(), out Peso); }
                 if (Peso > 0) { Peso = Peso / 1000; }
@@ -76,7 +76,7 @@ namespace Funcoes
             int Const_Loop = 1000;
             if (conferencia) Const_Loop = 100;
 
-            Funcoes.Mensagem TelaMsg = new Funcoes.Mensagem(MSG, tempo, "");
+            Mensagem TelaMsg = new Mensagem(MSG, tempo, "");
             try
             {
                 TelaMsg.Show();
