@@ -2505,7 +2505,7 @@ namespace ECF_Padrao
                             Retorno = ECF_Elgin.Funcoes.Soften_FechaGerencial();
                             break;
                         case modeloECF.Epson:
-                            Retorno = ECF_Elgin.Funcoes.Soften_FechaGerencial();
+                            Retorno = ECF_Epson.Funcoes.Soften_FechaGerencial();
                             break;
                         case modeloECF.Sweda:
                             Retorno = ECF_Sweda.Funcoes.Soften_FechaGerencial();
@@ -2562,12 +2562,12 @@ namespace ECF_Padrao
                 int retorno = 0;
                 int tentativa = 0;
                 bool imprimir = false;
-                if (File.Exists(@"C:\TEF_DIAL\RESP\INTPOS.001"))
+                if (File.Exists(@"\TEF_DIAL\RESP\INTPOS.001"))
                 {
                     FileStream fs2;
                     StreamReader ss2;
                     string linha2;
-                    fs2 = new FileStream(@"C:\TEF_DIAL\RESP\INTPOS.001", FileMode.Open);
+                    fs2 = new FileStream(@"\TEF_DIAL\RESP\INTPOS.001", FileMode.Open);
                     ss2 = new StreamReader(fs2);
                     linha2 = ss2.ReadLine();
                     while (linha2 != null)
@@ -2795,12 +2795,12 @@ namespace ECF_Padrao
                 int retorno = 0;
                 int tentativa = 0;
                 bool imprimir = false;
-                if (File.Exists(@"C:\TEF_DISC\RESP\INTPOS.001"))
+                if (File.Exists(@"\TEF_DISC\RESP\INTPOS.001"))
                 {
                     FileStream fs2;
                     StreamReader ss2;
                     string linha2;
-                    fs2 = new FileStream(@"C:\TEF_DISC\RESP\INTPOS.001", FileMode.Open);
+                    fs2 = new FileStream(@"\TEF_DISC\RESP\INTPOS.001", FileMode.Open);
                     ss2 = new StreamReader(fs2);
                     linha2 = ss2.ReadLine();
                     while (linha2 != null)
