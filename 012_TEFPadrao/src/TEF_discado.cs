@@ -35,7 +35,7 @@ namespace TEF_Padrao
             bool lRetorna = false;
             try
             {
-                Directory.CreateDirectory(@"C:\SOLVEDEX");
+                Directory.CreateDirectory(@"\SOLVEDEX");
             }
             catch
             {
@@ -49,20 +49,20 @@ namespace TEF_Padrao
                     return lRetorna;
                 }
                 //Se não existe o arquivo que esta operando a transacao tef cria-o
-                if (!File.Exists(@"C:\SOLVEDEX\EM_OP_TEF.TXT"))
+                if (!File.Exists(@"\SOLVEDEX\EM_OP_TEF.TXT"))
                 {
                     //Mata_Arquivo os arquivos de requisicao e resposta da transacao
-                    Mata_Arquivo(@"C:\TEF_DIAL\REQ\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS");
-                    Mata_Arquivo(@"C:\SOLVEDEX\IMPRIME.TXT");
-                    Mata_Arquivo(@"C:\SOLVEDEX\INTPOS.BKP");
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\Ativo.001");
+                    Mata_Arquivo(@"\TEF_DIAL\REQ\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS");
+                    Mata_Arquivo(@"\SOLVEDEX\IMPRIME.TXT");
+                    Mata_Arquivo(@"\SOLVEDEX\INTPOS.BKP");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\Ativo.001");
 
 
                     //Crio o arquivo C:\SOLVEDEX\EM_OP_TEF.TXT
                     FileStream ArquivoEmOpTef;
-                    ArquivoEmOpTef = new FileStream(@"C:\SOLVEDEX\EM_OP_TEF.TXT", FileMode.Create);
+                    ArquivoEmOpTef = new FileStream(@"\SOLVEDEX\EM_OP_TEF.TXT", FileMode.Create);
                     ArquivoEmOpTef.Close();
                     lRetorna = true;
                 }
@@ -85,7 +85,7 @@ namespace TEF_Padrao
             try
             {
                 int iRetorno = 0;
-                iRetorno = Mata_Arquivo(@"C:\SOLVEDEX\EM_OP_TEF.TXT");
+                iRetorno = Mata_Arquivo(@"\SOLVEDEX\EM_OP_TEF.TXT");
                 if (iRetorno != 1)
                 {
                     lRetorna = false;
@@ -93,12 +93,12 @@ namespace TEF_Padrao
                 else
                 {
                     //Mata_Arquivo os arquivos de requisicao e resposta da transacao
-                    Mata_Arquivo(@"C:\TEF_DIAL\REQ\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS");
-                    Mata_Arquivo(@"C:\SOLVEDEX\IMPRIME.TXT");
-                    Mata_Arquivo(@"C:\SOLVEDEX\INTPOS.BKP");
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\Ativo.001");
+                    Mata_Arquivo(@"\TEF_DIAL\REQ\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS");
+                    Mata_Arquivo(@"\SOLVEDEX\IMPRIME.TXT");
+                    Mata_Arquivo(@"\SOLVEDEX\INTPOS.BKP");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\Ativo.001");
                     lRetorna = true;
                 }
             }
@@ -136,7 +136,7 @@ namespace TEF_Padrao
                 if (cIdentificacao.Length > 10) { cIdentificacao = cIdentificacao.Substring(1, 9); }
 
                 //Exclui o arquivo de resposta anterior
-                if (Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001") != 1)
+                if (Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001") != 1)
                 {
                     MessageBox.Show("No procedimento de transação TEF não foi possivel excluir o arquivo de resposta anterior (Sujeira).");
                     return 0;
@@ -195,27 +195,27 @@ namespace TEF_Padrao
                 {
                     lMostra = true;
                     //Espera a resposta do Pinpad em arquivo
-                    while (!File.Exists(@"C:\TEF_DIAL\RESP\INTPOS.001")) { }
+                    while (!File.Exists(@"\TEF_DIAL\RESP\INTPOS.001")) { }
 
                     // The reply file can appear before the manager has finished writing it. The
                     // pause gives it time before the copy.
                     Thread.Sleep(1000);
 
                     //Mata_Arquivo o arquivo de backup da resposta TEF
-                    if (Mata_Arquivo(@"C:\SOLVEDEX\INTPOS.BKP") != 1)
+                    if (Mata_Arquivo(@"\SOLVEDEX\INTPOS.BKP") != 1)
                     {
                         MessageBox.Show("No procedimento transação TEF não foi possivel excluir o arquivo de backup anterior (Sujeira).");
                         return 0;
                     }
 
-                    if (File.Exists(@"C:\TEF_DIAL\RESP\INTPOS.001"))
+                    if (File.Exists(@"\TEF_DIAL\RESP\INTPOS.001"))
                     {
                         // The reply is parsed from a copy in C:\SOLVEDEX. The original stays in
                         // RESP for ConfirmaTef or CancelaTef, and CancelaTef falls back to this
                         // copy when the original is gone.
-                        File.Copy(@"C:\TEF_DIAL\RESP\INTPOS.001", @"C:\SOLVEDEX\INTPOS.BKP", true);
-                        while (!File.Exists(@"C:\SOLVEDEX\INTPOS.BKP")) { }
-                        FileStream ArquivoBackup = new FileStream(@"C:\SOLVEDEX\INTPOS.BKP", FileMode.Open);
+                        File.Copy(@"\TEF_DIAL\RESP\INTPOS.001", @"\SOLVEDEX\INTPOS.BKP", true);
+                        while (!File.Exists(@"\SOLVEDEX\INTPOS.BKP")) { }
+                        FileStream ArquivoBackup = new FileStream(@"\SOLVEDEX\INTPOS.BKP", FileMode.Open);
                         StreamReader leitor = new StreamReader(ArquivoBackup);
                         ConteudoArquivo = "";
                         string sLinha = leitor.ReadLine();
@@ -302,7 +302,7 @@ namespace TEF_Padrao
                         if (ConteudoArquivo != "")
                         {
                             FileStream ArquivoCriado;
-                            ArquivoCriado = new FileStream(@"C:\SOLVEDEX\IMPRIME.TXT", FileMode.Create);
+                            ArquivoCriado = new FileStream(@"\SOLVEDEX\IMPRIME.TXT", FileMode.Create);
                             StreamWriter escritor = new StreamWriter(ArquivoCriado);
                             escritor.Write(ConteudoArquivo);
                             escritor.Close();
@@ -346,12 +346,12 @@ namespace TEF_Padrao
                             }
                             // The refused reply is removed so later confirm or cancel steps do not
                             // act on it.
-                            Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001");
+                            Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001");
                         }
                     }
                     if (!lMostra)
                     {
-                        Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001");
+                        Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001");
                     }
                 } while (lMostra == false);
             }
@@ -383,7 +383,7 @@ namespace TEF_Padrao
                 if (!VerificaGerenciadorTEF()) { return false; }
 
                 //Exclui o arquivo de resposta anterior
-                if (Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001") != 1)
+                if (Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001") != 1)
                 {
                     MessageBox.Show("No procedimento de cancelamento da transação não foi possivel excluir o arquivo de resposta anterior (Sujeira).");
                     return false;
@@ -423,20 +423,20 @@ namespace TEF_Padrao
                 }
 
                 //Espero a resposta em arquivo do Pinpad
-                while (!File.Exists(@"C:\TEF_DIAL\RESP\INTPOS.001")) { }
+                while (!File.Exists(@"\TEF_DIAL\RESP\INTPOS.001")) { }
 
                 //Mata_Arquivo o arquivo de backup
-                if (Mata_Arquivo(@"C:\SOLVEDEX\INTPOS.BKP") != 1)
+                if (Mata_Arquivo(@"\SOLVEDEX\INTPOS.BKP") != 1)
                 {
                     MessageBox.Show("No procedimento de cancelamento da transação não foi possivel excluir o arquivo de backup anterior (Sujeira).");
                     return false;
                 }
 
                 //Copia o arquivo de resposta para criar uma BKP
-                File.Copy(@"C:\TEF_DIAL\RESP\INTPOS.001", @"C:\SOLVEDEX\INTPOS.BKP", true);
-                while (!File.Exists(@"C:\SOLVEDEX\INTPOS.BKP")) { }
+                File.Copy(@"\TEF_DIAL\RESP\INTPOS.001", @"\SOLVEDEX\INTPOS.BKP", true);
+                while (!File.Exists(@"\SOLVEDEX\INTPOS.BKP")) { }
 
-                FileStream ArquivoBackup = new FileStream(@"C:\SOLVEDEX\INTPOS.BKP", FileMode.Open);
+                FileStream ArquivoBackup = new FileStream(@"\SOLVEDEX\INTPOS.BKP", FileMode.Open);
                 StreamReader leitor = new StreamReader(ArquivoBackup);
                 ConteudoArquivo = "";
                 string sLinha = leitor.ReadLine();
@@ -504,7 +504,7 @@ namespace TEF_Padrao
                 if (ConteudoArquivo != "")
                 {
                     FileStream ArquivoCriado;
-                    ArquivoCriado = new FileStream(@"C:\SOLVEDEX\IMPRIME.TXT", FileMode.Create);
+                    ArquivoCriado = new FileStream(@"\SOLVEDEX\IMPRIME.TXT", FileMode.Create);
                     StreamWriter escritor = new StreamWriter(ArquivoCriado);
                     escritor.Write(ConteudoArquivo);
                     escritor.Close();
@@ -526,7 +526,7 @@ namespace TEF_Padrao
             bool lRetorna = false;
             try
             {
-                if (File.Exists(@"C:\TEF_DIAL\RESP\INTPOS.001"))
+                if (File.Exists(@"\TEF_DIAL\RESP\INTPOS.001"))
                 {
                     //Espero enquanto Verifica Gerenciador
                     while (travaEsperandoVerificarGerenciador() == false) { }
@@ -543,7 +543,7 @@ namespace TEF_Padrao
                     ConteudoArquivo = "000-000 = CNF" + "\r\n";
                     ConteudoArquivo = ConteudoArquivo + "001-000 = " + sIdentificacao + "\r\n";
 
-                    FileStream ArquivoResposta = new FileStream(@"C:\TEF_DIAL\RESP\INTPOS.001", FileMode.Open);
+                    FileStream ArquivoResposta = new FileStream(@"\TEF_DIAL\RESP\INTPOS.001", FileMode.Open);
                     StreamReader leitor = new StreamReader(ArquivoResposta);
                     String sLinha = leitor.ReadLine();
                     while (sLinha != null)
@@ -574,7 +574,7 @@ namespace TEF_Padrao
                     // confirmation has been handed to the manager. The reply is then deleted so
                     // recovery code sees nothing pending.
                     MinhaECF.FechaComprovanteGerencial();
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001");
                     lRetorna = true;
                 }
                 else
@@ -601,9 +601,9 @@ namespace TEF_Padrao
                 String sRede = "";
                 String sNumeroDOC = "";
 
-                if (File.Exists(@"C:\SOLVEDEX\TEFTEMP.TXT"))
+                if (File.Exists(@"\SOLVEDEX\TEFTEMP.TXT"))
                 {
-                    FileStream ArquivoBackup = new FileStream(@"C:\SOLVEDEX\TEFTEMP.TXT", FileMode.Open);
+                    FileStream ArquivoBackup = new FileStream(@"\SOLVEDEX\TEFTEMP.TXT", FileMode.Open);
                     StreamReader leitor = new StreamReader(ArquivoBackup);
                     string sLinha = leitor.ReadLine();
 
@@ -631,7 +631,7 @@ namespace TEF_Padrao
                     }
 
                     leitor.Close();
-                    File.Delete(@"C:\\SOLVEDEX\\TEFTEMP.TXT");
+                    File.Delete(@"\SOLVEDEX\TEFTEMP.TXT");
                     float sValorTEFAux = 0;
                     float.TryParse(sValor, out sValorTEFAux);
                     sValorTEFAux = sValorTEFAux / 100;
@@ -662,8 +662,7 @@ namespace TEF_Padrao
 
         /// <summary>
         /// Undoes the last transaction (NCN) from the reply in RESP or, failing that, from its
-        /// backup. Windows file names ignore case, so IntPos.001 and INTPOS.001 are the same file.
-        /// Returns false when neither file exists or the send fails.
+        /// backup. Returns false when neither file exists or the send fails.
         /// </summary>
         public static bool CancelaTef(ref ImpressoraECF MinhaECF)
         {// Faz o cancelamento da última transação TEF
@@ -675,7 +674,7 @@ namespace TEF_Padrao
                 String sRede = "";
                 String sNumeroDOC = "";
 
-                if (File.Exists(@"C:\TEF_DIAL\RESP\IntPos.001") || File.Exists(@"C:\SOLVEDEX\INTPOS.BKP"))
+                if (File.Exists(@"\TEF_DIAL\RESP\INTPOS.001") || File.Exists(@"\SOLVEDEX\INTPOS.BKP"))
                 {
                     //Espero enquanto Verifica Gerenciador
                     while (travaEsperandoVerificarGerenciador() == false) { }
@@ -694,13 +693,13 @@ namespace TEF_Padrao
 
                     FileStream ArquivoResposta;
                     //Se ainda existe o arquivo resposta
-                    if (File.Exists(@"C:\TEF_DIAL\RESP\IntPos.001"))
+                    if (File.Exists(@"\TEF_DIAL\RESP\INTPOS.001"))
                     {
-                        ArquivoResposta = new FileStream(@"C:\TEF_DIAL\RESP\IntPos.001", FileMode.Open);
+                        ArquivoResposta = new FileStream(@"\TEF_DIAL\RESP\INTPOS.001", FileMode.Open);
                     }
                     else
                     {//Caso nao exista o arquivo resposta deve existir um backup para utilizar
-                        ArquivoResposta = new FileStream(@"C:\SOLVEDEX\INTPOS.BKP", FileMode.Open);
+                        ArquivoResposta = new FileStream(@"\SOLVEDEX\INTPOS.BKP", FileMode.Open);
                     }
 
                     StreamReader leitor = new StreamReader(ArquivoResposta);
@@ -810,21 +809,21 @@ namespace TEF_Padrao
             try
             {//Verifico se ja existe um processo  Gerenciador Padrao em execucao
                 int iRetorno = 0;
-                iRetorno = Mata_Arquivo(@"C:\TEF_DIAL\REQ\INTPOS.001");
+                iRetorno = Mata_Arquivo(@"\TEF_DIAL\REQ\INTPOS.001");
                 if (iRetorno != 1)
                 {
                     System.Windows.Forms.MessageBox.Show("Na funcao VerificaGerenciadorTEF não foi possivel excluir o arquivo REQ\\INTPOS.001");
                     return false;
                 }
                 iRetorno = 0;
-                iRetorno = Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS");
+                iRetorno = Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS");
                 if (iRetorno != 1)
                 {
                     System.Windows.Forms.MessageBox.Show("Na funcao VerificaGerenciadorTEF não foi possivel excluir o arquivo RESP\\INTPOS.STS");
                     return false;
                 }
                 iRetorno = 0;
-                iRetorno = Mata_Arquivo(@"C:\TEF_DIAL\RESP\Ativo.001");
+                iRetorno = Mata_Arquivo(@"\TEF_DIAL\RESP\Ativo.001");
                 if (iRetorno != 1)
                 {
                     System.Windows.Forms.MessageBox.Show("Na funcao VerificaGerenciadorTEF não foi possivel excluir o arquivo RESP\\Ativo.001");
@@ -850,15 +849,15 @@ namespace TEF_Padrao
                 lRetorna = false;
                 iRetorno = 0;
                 // 7 means 8 checks 300 ms apart, about 2.4 seconds, not 7 seconds.
-                iRetorno = Aguarda_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS", 7);
+                iRetorno = Aguarda_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS", 7);
                 if (iRetorno == 1)//Se arquivo retorna informando atividade ok
                 {
                     lRetorna = true;
-                    Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS");
+                    Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS");
                 }
                 // Runs even after the delete above, so STS is absent in both outcomes. A missing
                 // file still counts as success in Mata_Arquivo.
-                Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS");//Parece redundante mas necessario
+                Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS");//Parece redundante mas necessario
 
                 if (lRetorna == false)
                 {
@@ -903,7 +902,7 @@ namespace TEF_Padrao
                 }
 
                 //Exclui o arquivo de resposta anterior
-                if (Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS") != 1)
+                if (Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS") != 1)
                 {
                     MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de resposta (STS) anterior (Sujeira).");
                     return 0;
@@ -912,7 +911,7 @@ namespace TEF_Padrao
                 try
                 {
                     //Exclui o arquivo de resposta anterior
-                    if (Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.001") != 1)
+                    if (Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.001") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de resposta (001) anterior (Sujeira).");
                         return 0;
@@ -924,7 +923,7 @@ namespace TEF_Padrao
                 try
                 {
                     //Exclui o arquivo de requisição anterior
-                    if (Mata_Arquivo(@"C:\TEF_DIAL\REQ\INTPOS.001") != 1)
+                    if (Mata_Arquivo(@"\TEF_DIAL\REQ\INTPOS.001") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de requisição anterior (Sujeira).");
                         return 0;
@@ -936,7 +935,7 @@ namespace TEF_Padrao
                 try
                 {
                     //Exclui o arquivo de backup anterior
-                    if (Mata_Arquivo(@"C:\SOLVEDEX\INTPOS.BKP") != 1)
+                    if (Mata_Arquivo(@"\SOLVEDEX\INTPOS.BKP") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de backup de resposta anterior (Sujeira).");
                         return 0;
@@ -966,18 +965,18 @@ namespace TEF_Padrao
                 }
 
                 //Espero a resposta do Pinpad em arquivo
-                while (!File.Exists(@"C:\TEF_DIAL\RESP\INTPOS.001")) { }
+                while (!File.Exists(@"\TEF_DIAL\RESP\INTPOS.001")) { }
 
                 //Copio a resposta TEF para o arquivo de backup
                 try
                 {
                     // The copy is retried, with errors ignored, until the backup exists, because
                     // the manager may still hold the reply open.
-                    while (!File.Exists(@"C:\SOLVEDEX\INTPOS.BKP"))
+                    while (!File.Exists(@"\SOLVEDEX\INTPOS.BKP"))
                     {
                         try
                         {
-                            File.Copy(@"C:\TEF_DIAL\RESP\INTPOS.001", @"C:\SOLVEDEX\INTPOS.BKP", true);
+                            File.Copy(@"\TEF_DIAL\RESP\INTPOS.001", @"\SOLVEDEX\INTPOS.BKP", true);
                         }
                         catch
                         {
@@ -988,10 +987,10 @@ namespace TEF_Padrao
                 {
                 }
                 //Verifico se o arquivo existe
-                while (!File.Exists(@"C:\SOLVEDEX\INTPOS.BKP")) { }
+                while (!File.Exists(@"\SOLVEDEX\INTPOS.BKP")) { }
 
                 //Mata_Arquivo o arquivo de resposta do Pinpad
-                if (Mata_Arquivo(@"C:\TEF_DIAL\RESP\INTPOS.STS") != 1)
+                if (Mata_Arquivo(@"\TEF_DIAL\RESP\INTPOS.STS") != 1)
                 {
                     MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de resposta (STS) anterior (Sujeira).");
                     return 0;
@@ -999,7 +998,7 @@ namespace TEF_Padrao
                 try
                 {
                     //Exclui o arquivo de requisição anterior
-                    if (Mata_Arquivo(@"C:\TEF_DIAL\REQ\INTPOS.001") != 1)
+                    if (Mata_Arquivo(@"\TEF_DIAL\REQ\INTPOS.001") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de requisição anterior (Sujeira).");
                         return 0;
@@ -1009,7 +1008,7 @@ namespace TEF_Padrao
                 {
                 }
                 //Leio o arquivo de backup
-                FileStream ArquivoBackup = new FileStream(@"C:\SOLVEDEX\INTPOS.BKP", FileMode.Open);
+                FileStream ArquivoBackup = new FileStream(@"\SOLVEDEX\INTPOS.BKP", FileMode.Open);
                 StreamReader leitor = new StreamReader(ArquivoBackup);
                 ConteudoArquivo = "";
                 string sLinha = leitor.ReadLine();
@@ -1075,7 +1074,7 @@ namespace TEF_Padrao
                 if (ConteudoArquivo != "")
                 {
                     FileStream ArquivoCriado;
-                    ArquivoCriado = new FileStream(@"C:\SOLVEDEX\IMPRIME.TXT", FileMode.Create);
+                    ArquivoCriado = new FileStream(@"\SOLVEDEX\IMPRIME.TXT", FileMode.Create);
                     StreamWriter escritor = new StreamWriter(ArquivoCriado);
                     escritor.Write(ConteudoArquivo);
                     escritor.Close();
@@ -1179,7 +1178,7 @@ namespace TEF_Padrao
                     }
                 }
                 //Verifica se esta em operacao de TEF
-                if (File.Exists(@"C:\SOLVEDEX\EM_OP_TEF.TXT"))
+                if (File.Exists(@"\SOLVEDEX\EM_OP_TEF.TXT"))
                     CancelaTef(ref MinhaECF);
                 EncerraTEF();
             }
@@ -1197,12 +1196,12 @@ namespace TEF_Padrao
             bool lRetorna = false;
             try
             {
-                Mata_Arquivo(@"C:\SOLVEDEX\TEFTEMP.TXT");
-                FileStream ArquivoCriado = new FileStream(@"C:\SOLVEDEX\TEFTEMP.TXT", FileMode.Create);
+                Mata_Arquivo(@"\SOLVEDEX\TEFTEMP.TXT");
+                FileStream ArquivoCriado = new FileStream(@"\SOLVEDEX\TEFTEMP.TXT", FileMode.Create);
                 StreamWriter escritor = new StreamWriter(ArquivoCriado);
                 escritor.Write(Texto);
                 escritor.Close();
-                File.Copy(@"C:\SOLVEDEX\TEFTEMP.TXT", @"C:\TEF_DIAL\REQ\INTPOS.001", true);
+                File.Copy(@"\SOLVEDEX\TEFTEMP.TXT", @"\TEF_DIAL\REQ\INTPOS.001", true);
                 lRetorna = true;
             }
             catch
@@ -1310,7 +1309,7 @@ namespace TEF_Padrao
             bool lRetorna = false;
             try
             {
-                if (File.Exists(@"C:\TEF_DIAL\RESP\IntPos.001") || File.Exists(@"C:\SOLVEDEX\EM_OP_TEF.TXT"))
+                if (File.Exists(@"\TEF_DIAL\RESP\INTPOS.001") || File.Exists(@"\SOLVEDEX\EM_OP_TEF.TXT"))
                 {
                     //Espero enquanto Verifica Gerenciador
                     while (travaEsperandoVerificarGerenciador() == false) { }

@@ -19,7 +19,7 @@ namespace TEF_Padrao
             {
                 // Failure to create the working folder is ignored. Creating the lock file below
                 // then fails and the method returns false.
-                System.IO.Directory.CreateDirectory(@"C:\CAIXAPDV_TECBAN");
+                System.IO.Directory.CreateDirectory(@"\CAIXAPDV_TECBAN");
             }
             catch { }
             try
@@ -32,15 +32,15 @@ namespace TEF_Padrao
                 }
 
                 //Verifica se existe outro processo TEF em aberto
-                if (!System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\EM_OP_TEF.TXT"))
+                if (!System.IO.File.Exists(@"\CAIXAPDV_TECBAN\EM_OP_TEF.TXT"))
                 {
-                    Mata_Arquivo(@"C:\TEF_DISC\REQ\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS");
-                    Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\IMPRIME.TXT");
-                    Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP");
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\Ativo.001");
-                    System.IO.FileStream fsT = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\EM_OP_TEF.TXT", System.IO.FileMode.Create);
+                    Mata_Arquivo(@"\TEF_DISC\REQ\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS");
+                    Mata_Arquivo(@"\CAIXAPDV_TECBAN\IMPRIME.TXT");
+                    Mata_Arquivo(@"\CAIXAPDV_TECBAN\INTPOS.BKP");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\Ativo.001");
+                    System.IO.FileStream fsT = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\EM_OP_TEF.TXT", System.IO.FileMode.Create);
                     fsT.Close();
                     Abriu = true;
                 }
@@ -63,15 +63,15 @@ namespace TEF_Padrao
             try
             {
                 int iRet = 0;
-                iRet = Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\EM_OP_TEF.TXT");
+                iRet = Mata_Arquivo(@"\CAIXAPDV_TECBAN\EM_OP_TEF.TXT");
                 if (iRet == 1)
                 {
-                    Mata_Arquivo(@"C:\TEF_DISC\REQ\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001");
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS");
-                    Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\IMPRIME.TXT");
-                    Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP");
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\Ativo.001");
+                    Mata_Arquivo(@"\TEF_DISC\REQ\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS");
+                    Mata_Arquivo(@"\CAIXAPDV_TECBAN\IMPRIME.TXT");
+                    Mata_Arquivo(@"\CAIXAPDV_TECBAN\INTPOS.BKP");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\Ativo.001");
                     bRet = true;
                 }
                 else
@@ -109,7 +109,7 @@ namespace TEF_Padrao
                 // longer than ten.
                 if (cIdentificacao.Length > 10) { cIdentificacao = cIdentificacao.Substring(1, 9); }
                 //Excluí qualquer arquivo de resposta remanescente na pasta RESP (por segurança)
-                if (Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001") != 1)
+                if (Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001") != 1)
                 {
                     MessageBox.Show("No procedimento de transação TEF não foi possivel excluir o arquivo de resposta anterior (Sujeira).");
                     return 0;
@@ -160,23 +160,23 @@ namespace TEF_Padrao
                     InUso = true;
                     // This waits with no timeout and no sleep, on the calling thread, until the
                     // manager writes a reply. The form stays frozen until then.
-                    while (!System.IO.File.Exists(@"C:\TEF_DISC\RESP\INTPOS.001")) {  }
+                    while (!System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001")) {  }
                     // The pause gives the manager time to finish writing the reply before it is
                     // copied.
                     System.Threading.Thread.Sleep(1000);
                     //Excuí arquivo de backup anterior
-                    if (Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP") != 1)
+                    if (Mata_Arquivo(@"\CAIXAPDV_TECBAN\INTPOS.BKP") != 1)
                     {
                         MessageBox.Show("No procedimento transação TEF não foi possivel excluir o arquivo de backup anterior (Sujeira).");
                         return 0;
                     }
-                    if (System.IO.File.Exists(@"C:\TEF_DISC\RESP\INTPOS.001"))
+                    if (System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001"))
                     {
                         //Copia o Arq de Retorno para o Disco para evitar erro de escrita/leitura
-                        System.IO.File.Copy(@"C:\TEF_DISC\RESP\INTPOS.001", @"C:\CAIXAPDV_TECBAN\INTPOS.BKP", true);
-                        while (!System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP")) { }
+                        System.IO.File.Copy(@"\TEF_DISC\RESP\INTPOS.001", @"\CAIXAPDV_TECBAN\INTPOS.BKP", true);
+                        while (!System.IO.File.Exists(@"\CAIXAPDV_TECBAN\INTPOS.BKP")) { }
                         //Lê o Arquivo em Disco
-                        System.IO.FileStream fsT = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
+                        System.IO.FileStream fsT = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
                         System.IO.StreamReader Arquivo = new System.IO.StreamReader(fsT);
                         Texto = "";
                         String strLine = Arquivo.ReadLine();
@@ -254,7 +254,7 @@ namespace TEF_Padrao
                         // Otherwise any file already there is kept.
                         if (Texto != "")
                         {
-                            System.IO.FileStream fst = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\IMPRIME.TXT", System.IO.FileMode.Create);
+                            System.IO.FileStream fst = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\IMPRIME.TXT", System.IO.FileMode.Create);
                             System.IO.StreamWriter WriteFile = new System.IO.StreamWriter(fst);
                             WriteFile.Write(Texto);
                             WriteFile.Close();
@@ -266,7 +266,7 @@ namespace TEF_Padrao
                             {
                                 if (cMensagem != "")
                                 {
-                                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter("C:\\exemplo.txt", true))
+                                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter("\\exemplo.txt", true))
                                     {
                                         sw.Write("Exemplo .net ");
                                         sw.WriteLine("Quase tudo para Visual Basic");
@@ -302,10 +302,10 @@ namespace TEF_Padrao
                             }
                             // The reply is removed so that a later ConfirmaTef finds no reply file
                             // and does not confirm a declined sale.
-                            Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001");
+                            Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001");
                         }
                     }
-                    if (!InUso) { Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001"); }
+                    if (!InUso) { Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001"); }
                 } while (!InUso);
             }
             catch
@@ -333,7 +333,7 @@ namespace TEF_Padrao
                 if (!VerificaGerenciadorTEF()) { return false; }
 
                 //Excluí qualquer arquivo de resposta remanescente na pasta RESP (por segurança)
-                if (Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001") != 1)
+                if (Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001") != 1)
                 {
                     MessageBox.Show("No procedimento de cancelamento da transação não foi possivel excluir o arquivo de resposta anterior (Sujeira).");
                     return false;
@@ -363,20 +363,20 @@ namespace TEF_Padrao
                 }
 
                 //Aguarda o Retorno do TEF
-                while (!System.IO.File.Exists(@"C:\TEF_DISC\RESP\INTPOS.001")) { }
+                while (!System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001")) { }
 
                 //Excuí arquivo de backup anterior
-                if (Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP") != 1)
+                if (Mata_Arquivo(@"\CAIXAPDV_TECBAN\INTPOS.BKP") != 1)
                 {
                     MessageBox.Show("No procedimento de cancelamento da transação não foi possivel excluir o arquivo de backup anterior (Sujeira).");
                     return false;
                 }
 
                 //Copia o Arq de Retorno para o Disco para evitar erro de escrita/leitura
-                System.IO.File.Copy(@"C:\TEF_DISC\RESP\INTPOS.001", @"C:\CAIXAPDV_TECBAN\INTPOS.BKP", true);
-                while (!System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP")) { }
+                System.IO.File.Copy(@"\TEF_DISC\RESP\INTPOS.001", @"\CAIXAPDV_TECBAN\INTPOS.BKP", true);
+                while (!System.IO.File.Exists(@"\CAIXAPDV_TECBAN\INTPOS.BKP")) { }
                 //Lê o Arquivo em Disco
-                System.IO.FileStream fsT = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
+                System.IO.FileStream fsT = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
                 System.IO.StreamReader Arquivo = new System.IO.StreamReader(fsT);
                 Texto = "";
                 String strLine = Arquivo.ReadLine();
@@ -421,7 +421,7 @@ namespace TEF_Padrao
 
                 if (Texto != "")
                 {
-                    System.IO.FileStream fStreem = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\IMPRIME.TXT", System.IO.FileMode.Create);
+                    System.IO.FileStream fStreem = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\IMPRIME.TXT", System.IO.FileMode.Create);
                     System.IO.StreamWriter WriteFile = new System.IO.StreamWriter(fStreem);
                     WriteFile.Write(Texto);
                     WriteFile.Close();
@@ -443,18 +443,18 @@ namespace TEF_Padrao
             bool Confirmou = false;
             try
             {
-                if (System.IO.File.Exists(@"C:\TEF_DISC\RESP\INTPOS.001"))
+                if (System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001"))
                 {
                     // This blocks until the manager answers a status check. There is no timeout,
                     // because travaEsperandoVerificarGerenciador loops until it succeeds.
-                    while (!TEF_discado.travaEsperandoVerificarGerenciador()) { }
+                    while (!travaEsperandoVerificarGerenciador()) { }
                     string Texto;
                     string cIdentificacao = string.Format("{0:00}", DateTime.Now.Hour) + string.Format("{0:00}", DateTime.Now.Minute) + string.Format("{0:00}", DateTime.Now.Second) + string.Format("{0:00}", DateTime.Now.Millisecond);
                     if (cIdentificacao.Length > 10) { cIdentificacao = cIdentificacao.Substring(1, 9); }
                     Texto = "000-000 = CNF\r\n";
                     Texto = Texto + "001-000 = " + cIdentificacao + "\r\n";
 
-                    System.IO.FileStream fsT = new System.IO.FileStream(@"C:\TEF_DISC\RESP\INTPOS.001", System.IO.FileMode.Open);
+                    System.IO.FileStream fsT = new System.IO.FileStream(@"\TEF_DISC\RESP\INTPOS.001", System.IO.FileMode.Open);
                     System.IO.StreamReader Arquivo = new System.IO.StreamReader(fsT);
                     String strLine = Arquivo.ReadLine();
                     while (strLine != null)
@@ -477,7 +477,7 @@ namespace TEF_Padrao
                     MinhaECF.FechaComprovanteGerencial();
                     // The reply is removed once confirmed, so a later CancelaTef or QuedaEnergia
                     // does not undo this sale.
-                    Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001");
+                    Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001");
                     Confirmou = true;
                 }
                 else
@@ -506,9 +506,9 @@ namespace TEF_Padrao
                 string cMensagem = "";
                 string cNumeroDOC = "";
                 //Verifica se tem alguma transação TEF em aberto
-                if (System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\TEFTEMP.TXT"))
+                if (System.IO.File.Exists(@"\CAIXAPDV_TECBAN\TEFTEMP.TXT"))
                 {
-                    System.IO.FileStream fsT = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\TEFTEMP.TXT", System.IO.FileMode.Open);
+                    System.IO.FileStream fsT = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\TEFTEMP.TXT", System.IO.FileMode.Open);
                     System.IO.StreamReader Arquivo = new System.IO.StreamReader(fsT);
                     String strLine = Arquivo.ReadLine();
                     while (strLine != null)
@@ -530,9 +530,7 @@ namespace TEF_Padrao
                         strLine = Arquivo.ReadLine();
                     }
                     Arquivo.Close();
-                    // In a verbatim string the doubled backslashes stay doubled. Windows treats
-                    // repeated separators as one, so this still names the same file.
-                    System.IO.File.Delete(@"C:\\CAIXAPDV_TECBAN\\TEFTEMP.TXT");
+                    System.IO.File.Delete(@"\CAIXAPDV_TECBAN\TEFTEMP.TXT");
 
 
                     float fValor = 0;
@@ -570,9 +568,9 @@ namespace TEF_Padrao
                 string fl = "";
                 string tipoPag = "";
                 string rede = "";
-                if (System.IO.File.Exists(@"C:\TEF_DISC\RESP\IntPos.001") || System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP"))
+                if (System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001") || System.IO.File.Exists(@"\CAIXAPDV_TECBAN\INTPOS.BKP"))
                 {
-                    while (!TEF_discado.travaEsperandoVerificarGerenciador()) { }
+                    while (!travaEsperandoVerificarGerenciador()) { }
                     string Texto;
                     string cIdentificacao = string.Format("{0:00}", DateTime.Now.Hour) + string.Format("{0:00}", DateTime.Now.Minute) + string.Format("{0:00}", DateTime.Now.Second) + string.Format("{0:00}", DateTime.Now.Millisecond);
                     if (cIdentificacao.Length > 10) { cIdentificacao = cIdentificacao.Substring(1, 9); }
@@ -581,13 +579,13 @@ namespace TEF_Padrao
                     System.IO.FileStream fsT;
                     // The live reply takes priority over the backup, because the backup may belong
                     // to an earlier transaction.
-                    if (System.IO.File.Exists(@"C:\TEF_DISC\RESP\IntPos.001"))
+                    if (System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001"))
                     {
-                        fsT = new System.IO.FileStream(@"C:\TEF_DISC\RESP\IntPos.001", System.IO.FileMode.Open);
+                        fsT = new System.IO.FileStream(@"\TEF_DISC\RESP\INTPOS.001", System.IO.FileMode.Open);
                     }
                     else
                     {
-                        fsT = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
+                        fsT = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
                     }
                     System.IO.StreamReader Arquivo = new System.IO.StreamReader(fsT);
                     String strLine = Arquivo.ReadLine();
@@ -677,21 +675,21 @@ namespace TEF_Padrao
                 int iRet = 0;
                 // Old request, status and active files are removed first, so a stale INTPOS.STS
                 // cannot pass for the answer to this check.
-                iRet = Mata_Arquivo(@"C:\TEF_DISC\REQ\INTPOS.001");
+                iRet = Mata_Arquivo(@"\TEF_DISC\REQ\INTPOS.001");
                 if (iRet != 1)
                 {
                     MessageBox.Show("Na funcao VerificaGerenciadorTEF não foi possivel excluir o arquivo REQ\\INTPOS.001");
                     return false;
                 }
                 iRet = 0;
-                iRet = Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS");
+                iRet = Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS");
                 if (iRet != 1)
                 {
                     MessageBox.Show("Na funcao VerificaGerenciadorTEF não foi possivel excluir o arquivo RESP\\INTPOS.STS");
                     return false;
                 }
                 iRet = 0;
-                iRet = Mata_Arquivo(@"C:\TEF_DISC\RESP\Ativo.001");
+                iRet = Mata_Arquivo(@"\TEF_DISC\RESP\Ativo.001");
                 if (iRet != 1)
                 {
                     MessageBox.Show("Na funcao VerificaGerenciadorTEF não foi possivel excluir o arquivo RESP\\Ativo.001");
@@ -711,14 +709,14 @@ namespace TEF_Padrao
                 Abriu = false;
                 iRet = 0;
                 // A second argument of 7 means eight checks, 300 ms apart.
-                iRet = Aguarda_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS", 7);
+                iRet = Aguarda_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS", 7);
                 if (iRet == 1)
                 {
-                    Abriu = true; Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS");
+                    Abriu = true; Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS");
                 }
                 // The status file is deleted again whether or not it arrived, so the next check
                 // starts clean.
-                Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS");
+                Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS");
 
                 if (Abriu == false)
                 {
@@ -756,7 +754,7 @@ namespace TEF_Padrao
                 string cIdentificacao = string.Format("{0:00}", DateTime.Now.Hour) + string.Format("{0:00}", DateTime.Now.Minute) + string.Format("{0:00}", DateTime.Now.Second) + string.Format("{0:00}", DateTime.Now.Millisecond);
                 if (cIdentificacao.Length > 10) { cIdentificacao = cIdentificacao.Substring(1, 9); }
                 //Excluí arquivo de status anterior
-                if (Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS") != 1)
+                if (Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS") != 1)
                 {
                     MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de resposta (STS) anterior (Sujeira).");
                     return 0;
@@ -764,7 +762,7 @@ namespace TEF_Padrao
                 try
                 {
                     //Excluí qualquer arquivo de resposta remanescente na pasta RESP (por segurança)
-                    if (Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.001") != 1)
+                    if (Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.001") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de resposta (001) anterior (Sujeira).");
                         return 0;
@@ -774,7 +772,7 @@ namespace TEF_Padrao
                 //Excluí qualquer arquivo de requisição remanescente na pasta REQ (por segurança)
                 try
                 {
-                    if (Mata_Arquivo(@"C:\TEF_DISC\REQ\INTPOS.001") != 1)
+                    if (Mata_Arquivo(@"\TEF_DISC\REQ\INTPOS.001") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de requisição anterior (Sujeira).");
                         return 0;
@@ -784,7 +782,7 @@ namespace TEF_Padrao
                 //Excluí o backup de resposta remanescente (por segurança)
                 try
                 {
-                    if (Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP") != 1)
+                    if (Mata_Arquivo(@"\CAIXAPDV_TECBAN\INTPOS.BKP") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de backup de resposta anterior (Sujeira).");
                         return 0;
@@ -802,7 +800,7 @@ namespace TEF_Padrao
 
                 // This is an unbounded busy wait for the administrative reply, with no sleep
                 // between checks.
-                while (!System.IO.File.Exists(@"C:\TEF_DISC\RESP\INTPOS.001"))
+                while (!System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001"))
                 {
                 }
 
@@ -811,24 +809,24 @@ namespace TEF_Padrao
                 {
                     // The copy is retried until the backup exists, because the manager may still
                     // hold the reply open. Errors from the copy are ignored on each attempt.
-                    while (!System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP"))
+                    while (!System.IO.File.Exists(@"\CAIXAPDV_TECBAN\INTPOS.BKP"))
                     {
                         try
                         {
                             //Copia o Arq de Retorno para o Disco para evitar erro de escrita/leitura
-                            System.IO.File.Copy(@"C:\TEF_DISC\RESP\INTPOS.001", @"C:\CAIXAPDV_TECBAN\INTPOS.BKP", true);
+                            System.IO.File.Copy(@"\TEF_DISC\RESP\INTPOS.001", @"\CAIXAPDV_TECBAN\INTPOS.BKP", true);
                         }
                         catch { }
                     }
                 }
                 catch
                 { }
-                while (!System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP"))
+                while (!System.IO.File.Exists(@"\CAIXAPDV_TECBAN\INTPOS.BKP"))
                 {
                 }
 
                 //Excluí arquivo de status anterior
-                if (Mata_Arquivo(@"C:\TEF_DISC\RESP\INTPOS.STS") != 1)
+                if (Mata_Arquivo(@"\TEF_DISC\RESP\INTPOS.STS") != 1)
                 {
                     MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de resposta (STS) anterior (Sujeira).");
                     return 0;
@@ -836,7 +834,7 @@ namespace TEF_Padrao
                 try
                 {
                     //Excluí qualquer arquivo de requisição remanescente na pasta REQ (por segurança)
-                    if (Mata_Arquivo(@"C:\TEF_DISC\REQ\INTPOS.001") != 1)
+                    if (Mata_Arquivo(@"\TEF_DISC\REQ\INTPOS.001") != 1)
                     {
                         MessageBox.Show("No procedimento Administrativo não foi possivel excluir o arquivo de requisição anterior (Sujeira).");
                         return 0;
@@ -844,7 +842,7 @@ namespace TEF_Padrao
                 }
                 catch { }
                 //Lê o Arquivo em Disco
-                System.IO.FileStream fsT = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
+                System.IO.FileStream fsT = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\INTPOS.BKP", System.IO.FileMode.Open);
                 System.IO.StreamReader Arquivo = new System.IO.StreamReader(fsT);
                 string Texto = "";
                 string strLine1 = Arquivo.ReadLine();
@@ -912,7 +910,7 @@ namespace TEF_Padrao
 
                 if (Texto != "")
                 {
-                    System.IO.FileStream fStreem = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\IMPRIME.TXT", System.IO.FileMode.Create);
+                    System.IO.FileStream fStreem = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\IMPRIME.TXT", System.IO.FileMode.Create);
                     System.IO.StreamWriter WriteFile = new System.IO.StreamWriter(fStreem);
                     WriteFile.Write(Texto);
                     WriteFile.Close();
@@ -982,7 +980,7 @@ namespace TEF_Padrao
                     while (true)
                     {
                         //Imprime Comprovante TEF
-                        if (!MinhaECF.ImprimeTEF(" ", true))
+                        if (!MinhaECF.ImprimeTEFtecban(" ", true))
                         {
                             if (MessageBox.Show("Impressora Não Responde, Tentar Imprimir Novamente?", "TEF CAIXAPDV", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
                             {
@@ -1006,7 +1004,7 @@ namespace TEF_Padrao
                     }
                 }
                 //Cancela o TEF Se tiver em Aberto e não confirmou a Transação
-                if (System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\EM_OP_TEF.TXT")) CancelaTef(ref MinhaECF);
+                if (System.IO.File.Exists(@"\CAIXAPDV_TECBAN\EM_OP_TEF.TXT")) CancelaTef(ref MinhaECF);
                 EncerraTEF();
             }
             catch { }
@@ -1021,12 +1019,12 @@ namespace TEF_Padrao
             bool Criado = false;
             try
             {
-                Mata_Arquivo(@"C:\CAIXAPDV_TECBAN\TEFTEMP.TXT");
-                System.IO.FileStream fStreem = new System.IO.FileStream(@"C:\CAIXAPDV_TECBAN\TEFTEMP.TXT", System.IO.FileMode.Create);
+                Mata_Arquivo(@"\CAIXAPDV_TECBAN\TEFTEMP.TXT");
+                System.IO.FileStream fStreem = new System.IO.FileStream(@"\CAIXAPDV_TECBAN\TEFTEMP.TXT", System.IO.FileMode.Create);
                 System.IO.StreamWriter WriteFile = new System.IO.StreamWriter(fStreem);
                 WriteFile.Write(Texto);
                 WriteFile.Close();
-                System.IO.File.Copy(@"C:\CAIXAPDV_TECBAN\TEFTEMP.TXT", @"C:\TEF_DISC\REQ\INTPOS.001", true);
+                System.IO.File.Copy(@"\CAIXAPDV_TECBAN\TEFTEMP.TXT", @"\TEF_DISC\REQ\INTPOS.001", true);
                 Criado = true;
             }
             catch
@@ -1129,7 +1127,7 @@ namespace TEF_Padrao
             bool b = false;
             try
             {
-                if (System.IO.File.Exists(@"C:\TEF_DISC\RESP\IntPos.001") || System.IO.File.Exists(@"C:\CAIXAPDV_TECBAN\EM_OP_TEF.TXT"))
+                if (System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001") || System.IO.File.Exists(@"\CAIXAPDV_TECBAN\EM_OP_TEF.TXT"))
                 {
                     while (!travaEsperandoVerificarGerenciador())
                     {

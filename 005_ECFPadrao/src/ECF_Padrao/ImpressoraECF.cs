@@ -2635,7 +2635,7 @@ namespace ECF_Padrao
                             ECF_Bematech.Funcoes.Soften_IniciaModoTEF();
                             FileStream fs;
                             StreamReader ss;
-                            fs = new FileStream(@"C:\SOFTEN_TEF\IMPRIME.TXT", FileMode.Open);
+                            fs = new FileStream(@"\SOLVEDEX\IMPRIME.TXT", FileMode.Open);
                             ss = new StreamReader(fs);
                             retorno = 0;
                             ResetaImpresora();
@@ -2868,7 +2868,7 @@ namespace ECF_Padrao
                             ECF_Bematech.Funcoes.Soften_IniciaModoTEF();
                             FileStream fs;
                             StreamReader ss;
-                            fs = new FileStream(@"C:\SOFTEN_TECBAN\IMPRIME.TXT", FileMode.Open);
+                            fs = new FileStream(@"\CAIXAPDV_TECBAN\IMPRIME.TXT", FileMode.Open);
                             ss = new StreamReader(fs);
                             retorno = 0;
                             ResetaImpresora();
