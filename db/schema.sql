@@ -661,7 +661,7 @@ CREATE TABLE `SCANNTECH_PROMOCOES` (
   `QuantidadeBeneficio` INT,
   `QuantidadeCondicao` INT,
   `QuantidadeProdutoPago` INT,
-  `TipoProm` INT,
+  `TipoProm` VARCHAR(60),
   `ValorDescontoPromocao` DECIMAL(15,4),
   `ID` INT AUTO_INCREMENT PRIMARY KEY
 );

@@ -22,6 +22,7 @@ for db in pdv1 pdv2 siem rede; do
   mariadb --socket="$SOCK" -uroot -e "DROP DATABASE IF EXISTS $db; CREATE DATABASE $db"
   mariadb --socket="$SOCK" -uroot $db < "$ROOT/db/schema.sql"
 done
+mariadb --socket="$SOCK" -uroot pdv1 < "$ROOT/db/seed.sql"
 ini() { echo "Server=127.0.0.1;Port=$PORT;Database=$2;Uid=root;Pwd=;SslMode=None;CharSet=utf8mb4" > "$ROOT/bin/$1"; }
 ini 'DBLocal.ini' pdv1; ini 'DBPdv1.ini' pdv1; ini 'DBPdv2.ini' pdv2; ini 'DBSiem.ini' siem; ini 'DBRede.ini' rede
 echo "MariaDB on 127.0.0.1:$PORT ($DIR)"

@@ -148,7 +148,7 @@ namespace PAF_ECF.Scanntech
                         try
                         {
                             produtosPromocao.Add(new ProdutoPromocao(promocao[0].ToString(), itemPromo[0].ToString(), tipo,
-                                int.Parse(itemPromo[1].ToString()), double.Parse(itemPromo[2].ToString()), int.Parse(itemPromo[3].ToString())));
+                                (int)decimal.Parse(itemPromo[1].ToString()), double.Parse(itemPromo[2].ToString()), int.Parse(itemPromo[3].ToString())));
                             qnt += double.Parse(itemPromo[1].ToString());
                         }
                         catch { }
@@ -161,8 +161,8 @@ namespace PAF_ECF.Scanntech
         private void DataGridView_CellDoubleClick(object sender, DataGridViewCellEventArgs e)
         {
             // The checkbox column's TrueValue and FalseValue are the strings "true" and "false",
-            // not booleans.
-            if (dataGridView.Rows[e.RowIndex].Cells[0].Value.Equals("true"))
+            // but rows added ticked and Mono's clicks hold bool, so the tick is read as a bool.
+            if (Convert.ToBoolean(dataGridView.Rows[e.RowIndex].Cells[0].Value))
             {
                 dataGridView.Rows[e.RowIndex].Cells[0].Value = "false";
             }
@@ -197,7 +197,7 @@ namespace PAF_ECF.Scanntech
                     foreach(string pagamento in listaPagamentos)
                     {
                         if ((row.Cells[4].Value.ToString().Contains(pagamento.Trim()) || string.IsNullOrEmpty(row.Cells[4].Value.ToString())) 
-                            || row.Cells[0].Value.Equals("true")) //Se ela já tiver sido marcada, deve ficar visivel tbm
+                            || Convert.ToBoolean(row.Cells[0].Value)) //Se ela já tiver sido marcada, deve ficar visivel tbm
                         {
                             temPagamento = true;
                             break;
@@ -212,9 +212,9 @@ namespace PAF_ECF.Scanntech
 
         private void DataGridView_OnCellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 0) //A coluna do CheckBox (índice 0) foi alterada?
+            if (e.ColumnIndex == 0 && dataGridView.Rows[e.RowIndex].Cells[4].Value != null) //A coluna do CheckBox (índice 0) foi alterada?
             {
-                if (dataGridView.Rows[e.RowIndex].Cells[0].Value.Equals("true")) //Essa linha foi marcada para ser selecionada?
+                if (Convert.ToBoolean(dataGridView.Rows[e.RowIndex].Cells[0].Value)) //Essa linha foi marcada para ser selecionada?
                 {
                     promoSelecionadas.Add(dataGridView.Rows[e.RowIndex]);
                     HideRows(dataGridView.Rows[e.RowIndex].Cells[4].Value.ToString());
