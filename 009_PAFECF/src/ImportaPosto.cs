@@ -149,6 +149,7 @@ namespace PAF_ECF
 							// Setting CUPOMFISCAL keeps the row out of the listing, which shows
 							// only rows where it is null.
 							db.Exec_SQL("UPDATE POSTO_COMPANYTEC SET POSTO_COMPANYTEC.SERIE = 'CANCELADO USUARIO', POSTO_COMPANYTEC.TURNO = " + lngTurno + ", POSTO_COMPANYTEC.USUARIO = 9, POSTO_COMPANYTEC.CUPOMFISCAL = '999999' WHERE (((POSTO_COMPANYTEC.CODIGO)=" + num + "))");
+							listar();
 						}
 						gerenteLibera.Dispose();
 					}

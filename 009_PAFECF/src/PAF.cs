@@ -16,11 +16,11 @@ namespace PAF_ECF
     /// <summary>
     /// Tela principal do caixa: o cupom na tela, as formas de pagamento, as caixas de digitação e um
     /// item de menu por tarefa. Cria a ImpressoraECF do modelo em Configuracoes.config_1 e, quando
-    /// CONFIG_DADOS 107 dá a porta do concentrador, deixa o Companytec lendo em segundo plano.
+    /// CONFIG_DADOS 108 dá a porta do concentrador, deixa o Companytec lendo em segundo plano.
     /// </summary>
     public class PAF : Form
     {
-        public const int ConfigPortaConcentrador = 107;
+        public const int ConfigPortaConcentrador = 108;
 
         private Configuracoes configDefine;
         private ImpressoraECF MinhaECF;
@@ -279,7 +279,7 @@ namespace PAF_ECF
             {
                 float total = (float)Math.Round(quantidade * preco, 2);
                 itensCupom.Add(new EspelhoItens(codigo, (int)Math.Ceiling(quantidade), total - desconto, total, descricao));
-                Escreve(MinhaECF.nrItem.ToString("000") + " " + codigo + " " + descricao + " " + quantidade.ToString("0.###") + " " + unidade + " x " + preco.ToString("0.00") + " = " + (total - desconto).ToString("0.00"));
+                Escreve(MinhaECF.nrItem.ToString("000") + " " + codigo + " " + descricao + " " + quantidade.ToString("0.###") + " " + unidade + " x " + preco.ToString("0.00#") + " = " + (total - desconto).ToString("0.00"));
             }
             return resultado;
         }
