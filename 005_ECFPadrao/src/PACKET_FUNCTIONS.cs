@@ -3,6 +3,20 @@ using System.Runtime.InteropServices;
 
 public static class PACKET_FUNCTIONS
 {
+    public enum PACKET_TYPE : ushort
+    {
+        PING_PONG = 1
+    }
+
+    /// <summary>
+    /// Data_Type of a PING_PONG packet: the server's ping, and the client's answer.
+    /// </summary>
+    public enum PING_TYPE : ushort
+    {
+        PingToClient = 1,
+        PingResponse = 2
+    }
+
     /// <summary>
     /// Copies a layout-class instance into a new array of Marshal.SizeOf bytes, in the machine's
     /// byte order; each of the packet types above gives 1024 bytes.

@@ -18,8 +18,8 @@ namespace sat_ecf
         /// </summary>
         private void Lista(long PDV)
         {
-            // Runs before the range check and the queries, which read dtInicial, dtFinal and the
-            // day, month and year fields used in the SQL.
+            // Runs before the range check and the queries, which read the two dates and the day,
+            // month and year fields used in the SQL.
             RecuperaDataSelecionada();
 
             // Creating the DataSet here means ds is never null when it reaches the binding, even
@@ -28,7 +28,7 @@ namespace sat_ecf
 
             int AutSAT, CanSAT;
 
-            if (dtInicial > dtFinal)
+            if (datainicialMontada > datafinalMontada)
             {
                 MessageBox.Show("Periodo incorreto", "ERRO", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Returning here leaves the grid and both counter labels showing the previous

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
-using Library;
 using System.Diagnostics;
 using AcessoDados;
 using System.Collections;
@@ -14,11 +13,9 @@ using System.Net.Security;
 using System.Security.Cryptography;
 using System.Windows.Forms.VisualStyles;
 using System.Data.SqlClient;
-using sat_ecf.Persistence;
 using System.Security.Policy;
 using System.Net.NetworkInformation;
 using Newtonsoft.Json;
-using ExceptionLogger;
 
 namespace sat_ecf
 {
@@ -55,7 +52,7 @@ namespace sat_ecf
                 // one: Cancelado beats Autorizado, which beats Erro. A row whose text says both
                 // emitted and cancelled is reported as Cancelado.
                 if (necessario.Contains("Emitido com sucesso") ||
-                    demaisRecursos.Contains("EMITIDO COM SUCESSO"))
+                    necessario.Contains("EMITIDO COM SUCESSO"))
                 {
                     statusSAT = SatatusSAT.Autorizado;
                 }
@@ -203,7 +200,7 @@ namespace sat_ecf
             // The CFE folder must exist; GetFiles throws outside any try if it does not. It only
             // decides whether the export runs at all. The source paths come from grid columns 6
             // and 7.
-            FileInfo[] Arquivos = dirInfo.GetFiles("*.xml");
+            FileInfo[] Arquivos = dirInfo.GetFiles("*.XML");
 
 
 
@@ -724,11 +721,11 @@ namespace sat_ecf
                         textBox2.Font = new Font("Microsoft Sans Serif", 8, FontStyle.Regular);
                         textBox2.ForeColor = Color.Black;
 
-                        textBox2.AppendText("PDV 1: Criar XML da venda " + nota + Environment.NewLine);
+                        textBox2.AppendText("PDV " + vlRBPDV + ": Criar XML da venda " + nota + Environment.NewLine);
 
-                        string xCFe = CriarXML(nota, "1");
-                        textBox2.AppendText("PDV 1: Enviando venda " + nota + Environment.NewLine);
-                        string ret = EnviaVenda(xCFe, nota, "1");
+                        string xCFe = CriarXML(nota, vlRBPDV.ToString());
+                        textBox2.AppendText("PDV " + vlRBPDV + ": Enviando venda " + nota + Environment.NewLine);
+                        string ret = EnviaVenda(xCFe, nota, vlRBPDV.ToString());
                     }
                     catch { }
 
@@ -757,9 +754,9 @@ namespace sat_ecf
             bool result = false;
 
 
-            Funcoes funcoes = new Funcoes();
+            Funcoes.Funcoes funcoes = new Funcoes.Funcoes();
 
-            result = funcoes.Consultar(CNPJEmpresa, TipoProduto2, TipoProduto);
+            result = funcoes.Consultar(CNPJEmpresa, TipoProduto2, TipoProduto, "", Data);
 
             if (result == true)
             {
@@ -976,8 +973,8 @@ namespace sat_ecf
                 // Create the Queue-processing threads
                 autoEvent = new AutoResetEvent(false);
                 autoEvent2 = new AutoResetEvent(false);
-                DataProcessThread = new Thread(NormalizeThePackets);
-                FullPacketDataProcessThread = new Thread(ProcessReceivedData);
+                DataProcessThread = new Thread(NormalizeThePackets) { IsBackground = true };
+                FullPacketDataProcessThread = new Thread(ProcessReceivedData) { IsBackground = true };
                 
                 // The client packet dictionary and the full-packet queue are created before the
                 // server starts listening.
