@@ -656,7 +656,7 @@ namespace ECF_Daruma
             int rt = 0;
             // This is the fallback only if StartupPath throws. Normally files go to the
             // "nAssinado" folder under the application folder, which AssinarArquivos later scans.
-            string Retorno = @"C:\PAF-ECF\";
+            string Retorno = @"\PAF-ECF\";
             try
             {
                 Retorno = System.Windows.Forms.Application.StartupPath.ToString() + @"\nAssinado\";

@@ -449,9 +449,9 @@ namespace ECF_Epson
                         msg = Epson.Analisa_RetornoImpressora(erro);
                     }
                 }
-                // The report is closed here only when the last printed line returned 1. Otherwise
-                // it stays open for the caller. An empty Texto prints no line, so erro stays 0.
-                if (erro == 1)
+                // The report is closed here only when the last printed line returned 0 (OK).
+                // Otherwise it stays open for the caller.
+                if (erro == 0)
                 {
                     erro2 = 0;
                     erro2 = Epson.EPSON_NaoFiscal_Fechar_Relatorio_Gerencial(true);
