@@ -15,6 +15,8 @@ namespace Tests
     {
         static readonly string Hoje = DateTime.Today.ToString("ddMMyy");
 
+        public static object[][] Marcas = { new[] { "Bematech" }, new[] { "Daruma" }, new[] { "Elgin" }, new[] { "Epson" }, new[] { "Sweda" } };
+
         static Type Nova(string marca)
         {
             foreach (string f in Directory.GetFiles(Banco.Pasta, "ecf-" + marca.ToLower() + "-*")) File.Delete(f);
@@ -39,11 +41,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Bematech")]
-        [InlineData("Daruma")]
-        [InlineData("Elgin")]
-        [InlineData("Epson")]
-        [InlineData("Sweda")]
+        [MemberData(nameof(Marcas))]
         public void CupomLeituraXReducaoZ(string marca)
         {
             Type t = Nova(marca);
@@ -84,11 +82,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Bematech")]
-        [InlineData("Daruma")]
-        [InlineData("Elgin")]
-        [InlineData("Epson")]
-        [InlineData("Sweda")]
+        [MemberData(nameof(Marcas))]
         public void ComunicacaoStatusSerieNumeroCupom(string marca)
         {
             Type t = Nova(marca);
@@ -127,11 +121,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Bematech")]
-        [InlineData("Daruma")]
-        [InlineData("Elgin")]
-        [InlineData("Epson")]
-        [InlineData("Sweda")]
+        [MemberData(nameof(Marcas))]
         public void VinculadoEGerencial(string marca)
         {
             Type t = Nova(marca);
@@ -175,11 +165,7 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Bematech")]
-        [InlineData("Daruma")]
-        [InlineData("Elgin")]
-        [InlineData("Epson")]
-        [InlineData("Sweda")]
+        [MemberData(nameof(Marcas))]
         public void CancelaCupomAbertoEUltimo(string marca)
         {
             Type t = Nova(marca);
