@@ -19,9 +19,10 @@ namespace sat_ecf
         {
         }
 
-        // Closing the window stops the TCP server and its packet threads.
+        // Closing the window stops its timer, the TCP server and the packet threads.
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
+            Tempo.Enabled = false;
             ServerIsExiting = true;
             KillTheServer();
             base.OnFormClosed(e);
