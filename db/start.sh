@@ -14,9 +14,10 @@ if ! mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1; then
   mariadb-install-db --no-defaults --user=root --datadir="$DIR/data" --auth-root-authentication-method=normal >"$DIR/install.log" 2>&1
   mariadbd --no-defaults --user=root --datadir="$DIR/data" --socket="$SOCK" --pid-file="$DIR/mysqld.pid" \
     --port="$PORT" --bind-address=127.0.0.1 --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
-    --sql-mode=NO_BACKSLASH_ESCAPES --log-error="$DIR/error.log" >"$DIR/mysqld.out" 2>&1 &
+    --log-error="$DIR/error.log" >"$DIR/mysqld.out" 2>&1 &
   for i in $(seq 60); do mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1 && break; sleep 0.5; done
 fi
+mariadb --socket="$SOCK" -uroot -e "SET GLOBAL sql_mode = 'NO_ENGINE_SUBSTITUTION'"
 mkdir -p "$ROOT/bin"
 for db in pdv1 pdv2 siem rede; do
   mariadb --socket="$SOCK" -uroot -e "DROP DATABASE IF EXISTS $db; CREATE DATABASE $db"

@@ -28,14 +28,16 @@ namespace Tests
             DataTable tab = db.Get_DS("SELECT * FROM CLIENTE WHERE CODIGO = 0;").Tables[0];
             DataRow dr = tab.NewRow();
             dr["CODIGO"] = 7;
-            dr["NOME"] = "Maria";
+            dr["NOME"] = @"Maria\Souza";
             dr["CPF"] = "52998224725";
             tab.Rows.Add(dr);
             Assert.Equal("Salvo com sucesso", db.Set_DS(tab));
 
-            Assert.Equal("Maria", new ConexaoDB(TipoDB.Local).Exec_MAX_String("SELECT NOME FROM CLIENTE WHERE (((CLIENTE.CODIGO)=7));"));
+            Assert.Equal(@"Maria\Souza", new ConexaoDB(TipoDB.Local).Exec_MAX_String("SELECT NOME FROM CLIENTE WHERE (((CLIENTE.CODIGO)=7));"));
+            db.Exec_SQL(@"UPDATE CLIENTE SET CPF = 'C:\CFE\1.xml' WHERE CODIGO = 7");
+            Assert.Equal(@"C:\CFE\1.xml", db.Exec_MAX_String("SELECT CPF FROM CLIENTE WHERE CODIGO = 7"));
             Assert.Equal(7, db.Exec_MAX_Int("SELECT Max(CLIENTE.CODIGO) AS MaxDeCODIGO FROM CLIENTE;"));
-            Assert.Equal(1, db.Get_DV("SELECT * FROM CLIENTE", "NOME = 'Maria'", "CODIGO").Count);
+            Assert.Equal(1, db.Get_DV("SELECT * FROM CLIENTE", "CODIGO = 7", "CODIGO").Count);
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 // Stand-in for System.Data.OleDb, which Mono does not implement. Only the members ConexaoDB uses,
 // compiled into AcessoDados so they take the place of System.Data's types, and handing every call
 // on to MySql.Data: the .ini holds a MySQL connection string. Like the Jet and SQL Server
-// providers it replaces, it accepts "SELECT TOP n" and unpadded #m/d/yyyy# date literals.
+// providers it replaces, it accepts "SELECT TOP n" and unpadded #m/d/yyyy# date literals, and a
+// backslash in the SQL text is an ordinary character (MySql.Data escapes those of the parameters).
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using MySql.Data.MySqlClient;
@@ -57,11 +58,12 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// "SELECT TOP n ..." becomes "SELECT ... LIMIT n", and #m/d/yyyy# or #m/d/yyyy h:mm:ss#
-        /// becomes 'yyyy-mm-dd' or 'yyyy-mm-dd h:mm:ss'.
+        /// becomes 'yyyy-mm-dd' or 'yyyy-mm-dd h:mm:ss'; a backslash stays a backslash.
         /// </summary>
         internal static string Adapta(string sql)
         {
             if (sql == null) return null;
+            sql = sql.Replace("\\", "\\\\");
             Match top = Regex.Match(sql, @"^\s*SELECT\s+TOP\s+(\d+)\s+", RegexOptions.IgnoreCase);
             if (top.Success)
                 sql = "SELECT " + sql.Substring(top.Length).TrimEnd().TrimEnd(';') + " LIMIT " + top.Groups[1].Value;
