@@ -395,14 +395,15 @@ namespace PAF_ECF
                 formaTef = forma;
                 return;
             }
+            // Como em TestaTEFAberto: só a transação recusada (2) é desfeita.
             if (tecban)
             {
-                TEF_tecban.CancelaTef(ref MinhaECF);
+                if (transacao == 2) TEF_tecban.CancelaTef(ref MinhaECF);
                 TEF_tecban.EncerraTEF();
             }
             else
             {
-                TEF_discado.CancelaTef(ref MinhaECF);
+                if (transacao == 2) TEF_discado.CancelaTef(ref MinhaECF);
                 TEF_discado.EncerraTEF();
             }
         }
