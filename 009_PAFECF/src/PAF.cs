@@ -505,13 +505,13 @@ namespace PAF_ECF
 
         private int MostraDAV(int resultado)
         {
-            txtCupom.Text = textoDAV.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
+            txtCupom.Text = textoDAV.Replace("\r\n", "\n").Replace("\n", Environment.NewLine) + Environment.NewLine;
             return resultado;
         }
 
         private int MostraPV(int resultado)
         {
-            txtCupom.Text = textoPV.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
+            txtCupom.Text = textoPV.Replace("\r\n", "\n").Replace("\n", Environment.NewLine) + Environment.NewLine;
             return resultado;
         }
 
