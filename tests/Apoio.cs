@@ -36,8 +36,8 @@ namespace Tests
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
-                if (form == null || !form.Visible) return;
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null) return;
                 timer.Dispose();
                 resposta(form);
             };

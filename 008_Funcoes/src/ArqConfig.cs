@@ -55,7 +55,7 @@ namespace Funcoes
                                     Reg["SERIE"] = Serie;
                                 }
                             }
-                            Tabela.WriteXml(Arq_temp);
+                            Tabela.WriteXml(Arq_temp, XmlWriteMode.WriteSchema);
                             Criptografa.CriptografarArquivo(Arq_temp, Arq_config);
                             System.IO.File.Delete(Arq_temp);
                         }
@@ -89,7 +89,7 @@ namespace Funcoes
                             "DESENVOLVEDOR.SERIE, " +
             "DESENVOLVEDOR.cNacionalECF " +
                             "FROM DESENVOLVEDOR WHERE (((DESENVOLVEDOR.CODIGO)=1))").Tables[0];
-                    Tabela.WriteXml(Arq_temp);
+                    Tabela.WriteXml(Arq_temp, XmlWriteMode.WriteSchema);
                     Criptografa.CriptografarArquivo(Arq_temp, Arq_config);
                 }
             }

@@ -50,8 +50,6 @@ namespace Funcoes
             _serialPort.Open();
             _continue = true;
 
-            Console.Write("Name: ");
-            var name = Console.ReadLine();
             _serialPort.DataReceived += Balanca_Direto_DataReceived;
         }
 

@@ -86,7 +86,7 @@ namespace Funcoes
                 if (informaUsuario) ImpCupom = ImpCupom + "Usuario: " + NomeUsuario + Environment.NewLine;
                 ImpCupom = ImpCupom + " " + Environment.NewLine;
 
-                SegVia = SegVia + ImpCupom;
+                SegVia = "";
 
                 ImpCupom = ImpCupom + "ORD DESCRICAO                    QT UNIT  TOTAL" + Environment.NewLine;
                 ImpCupom = ImpCupom + "--- ---------------------------- -- ----- -----" + Environment.NewLine;

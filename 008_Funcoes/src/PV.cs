@@ -275,7 +275,7 @@ namespace Funcoes
                 }
 
                 float xcancelado = 0;
-                xcancelado = Dados.Exec_MAX_Float("SELECT PV_CANCELAITEM.VALORCANCELADO FROM PV_CANCELAITEM WHERE (((PV_CANCELAITEM.NUMEROCOO)='" + nrCupom.ToString().Replace("'", "''") + "') AND ((PV_CANCELAITEM.ITEMORDEM)=" + Item.ToString() + "))");
+                xcancelado = Dados.Exec_MAX_Float("SELECT PV_CANCELAITEM.VALORCANCELADO FROM PV_CANCELAITEM WHERE (((PV_CANCELAITEM.NUMEROPV)='" + nrPV.Replace("'", "''") + "') AND ((PV_CANCELAITEM.ITEMORDEM)=" + Item.ToString() + "))");
                 // A stored cancelled value above one cent marks the item as already cancelled.
                 // Nothing is printed and 0 is returned.
                 if (xcancelado > 0.01)
