@@ -115,6 +115,9 @@ namespace PAF_ECF
             Tarefa("Venda", "Abrir cupom", AbreCupom);
             Tarefa("Venda", "Identificar consumidor", () => MinhaECF.IdentificaConsumidor(txtCPF.Text, txtNome.Text, ""));
             Tarefa("Venda", "Vender item", () => Vende(txtCodigo.Text, txtDescricao.Text, txtAliquota.Text, "UN", Numero(txtQuantidade), Numero(txtPreco), Numero(txtDesconto)));
+            Tarefa("Venda", "Pesar (balança P05)", () => Pesa(porta => new Funcoes.CapturaPeso { Porta = porta }.Pesa()));
+            Tarefa("Venda", "Pesar (balança na porta serial)", () => Pesa(porta => new Funcoes.CapturaPeso { Porta = porta }.PesaDireto("Aguardando pesagem do produto na balança!", 0, false)));
+            Tarefa("Venda", "Pesar (balança contínua)", () => Pesa(PesaContinuo));
             Tarefa("Venda", "Cancelar item", CancelaItem);
             Tarefa("Venda", "Promoções Scanntech", Promocoes);
             Tarefa("Venda", "Total", () => { MinhaECF.totalCupom(); Escreve("TOTAL R$ " + MinhaECF.vlCupom.ToString("0.00")); });
@@ -282,6 +285,33 @@ namespace PAF_ECF
                 Escreve(MinhaECF.nrItem.ToString("000") + " " + codigo + " " + descricao + " " + quantidade.ToString("0.###") + " " + unidade + " x " + preco.ToString("0.00#") + " = " + (total - desconto).ToString("0.00"));
             }
             return resultado;
+        }
+
+        private void Pesa(Func<int, float> balanca)
+        {
+            int porta;
+            if (int.TryParse(Pergunta("Porta da balança (n de COMn):", "1"), out porta))
+            {
+                txtQuantidade.Text = balanca(porta).ToString("0.000");
+            }
+        }
+
+        private static float PesaContinuo(int porta)
+        {
+            Funcoes.BalancaContinuo balanca = new Funcoes.BalancaContinuo();
+            balanca.Pesar("COM" + porta, 2, 0, 1);
+            for (int i = 0; i < 50 && balanca.peso == ""; i++)
+            {
+                Thread.Sleep(100);
+            }
+            // O quadro repetido vem como "...<mcu>1.250kg...".
+            int inicio = balanca.peso.IndexOf("<mcu>"), fim = balanca.peso.IndexOf("kg");
+            float peso = 0;
+            if (inicio >= 0 && fim > inicio)
+            {
+                float.TryParse(balanca.peso.Substring(inicio + 5, fim - inicio - 5), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out peso);
+            }
+            return peso;
         }
 
         private void CancelaItem()
