@@ -1,7 +1,7 @@
 #!/bin/sh
 # Starts a private MariaDB (127.0.0.1:$DB_PORT, data under $DB_DIR), creates the databases pdv1, pdv2,
 # siem and rede with db/schema.sql, and writes the .ini files beside the programs (bin/):
-# DBLocal and DBPdv1 -> pdv1, DBPdv2 -> pdv2, DBSiem -> siem, DBRede -> rede.
+# DBLocal and DBPdv1 -> pdv1, DBPdv2 -> pdv2, DBSiem -> siem, DBRede -> rede; db/seed.sql goes into pdv1.
 # Stop it with: kill $(cat $DB_DIR/mysqld.pid)
 set -e
 PORT=${DB_PORT:-3307}

@@ -280,7 +280,7 @@ namespace PAF_ECF
             int resultado = MinhaECF.Venderitem(codigo, descricao, aliquota, quantidade, preco, unidade, desconto, "", 0, 0, DateTime.Today, "", "", "", "", "", "", 0, 0, 0, 0, 0, 0, "", "", 0);
             if (resultado == 1)
             {
-                float total = (float)Math.Round(quantidade * preco, 2);
+                float total = (float)Math.Round(quantidade * preco, 2, MidpointRounding.AwayFromZero);
                 itensCupom.Add(new EspelhoItens(codigo, (int)Math.Ceiling(quantidade), total - desconto, total, descricao));
                 Escreve(MinhaECF.nrItem.ToString("000") + " " + codigo + " " + descricao + " " + quantidade.ToString("0.###") + " " + unidade + " x " + preco.ToString("0.00#") + " = " + (total - desconto).ToString("0.00"));
             }

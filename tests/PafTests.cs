@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Funcoes;
+using PAF_ECF;
+using PAF_ECF.Scanntech;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The PAF window as PAF_ECF.exe opens it (model Sat, the default of config_1), driven through its
+    /// menu, with the first commit's forms answered as an operator would.
+    /// </summary>
+    public class PafTests : IDisposable
+    {
+        readonly Operador op = new Operador();
+        PAF paf;
+
+        public PafTests()
+        {
+            Banco.Sql(string.Join(";\n", new[] { "CONFIG_DADOS", "CLIENTE", "DAV_TIPO", "DAV_ABRECUPOM", "FORMAPAGAMENTO", "MERCADORIA", "SAT_NUMERACAO",
+                "ECF_ABRECUPOM", "ECF_VENDEITEM", "SCANNTECH_PROMOCOES", "SCANNTECH_PROMOCOES_ITENS", "SCANNTECH_PROMOCOES_PAGAMENTO" }.Select(t => "DELETE FROM " + t)));
+            Banco.Sql("INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (107, '4321');\nINSERT INTO DAV_TIPO (CODIGO, TIPO) VALUES (1, 'ORÇAMENTO');\n" +
+                "INSERT INTO FORMAPAGAMENTO (codPagSAT, DESCRICAO, INDICE) VALUES (1, 'Dinheiro', 1), (3, 'Cartão de Crédito', 2), (2, 'Cheque', 3)");
+            Banco.Sql("DELETE FROM POSTO_COMPANYTEC", "DBRede.ini");
+        }
+
+        public void Dispose()
+        {
+            paf?.Dispose();
+            op.Dispose();
+        }
+
+        void Abre()
+        {
+            paf = new PAF();
+            paf.Show();
+        }
+
+        void Menu(string texto) =>
+            paf.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripItem>()).First(i => i.Text == texto).PerformClick();
+
+        void Digita(params string[] caixaTexto)
+        {
+            for (int i = 0; i < caixaTexto.Length; i += 2) paf.Controls[caixaTexto[i]].Text = caixaTexto[i + 1];
+        }
+
+        void Vende(string codigo, string descricao, string quantidade, string preco)
+        {
+            Digita("txtCodigo", codigo, "txtDescricao", descricao, "txtAliquota", "1800", "txtQuantidade", quantidade, "txtPreco", preco, "txtDesconto", "");
+            Menu("Vender item");
+        }
+
+        static Button Botao(Form f, string texto) => f.Controls.OfType<Button>().First(b => b.Text == texto);
+
+        static object Um(string sql, string ini = "DBLocal.ini") => Banco.Sql(sql, ini);
+
+        [Fact]
+        public void P1_identifica_o_cliente_e_imprime_o_DAV()
+        {
+            Banco.Sql("INSERT INTO CLIENTE (CODIGO, CPF, NOME) VALUES (7, '529.982.247-25', 'MARIA PAF SILVA'), (8, '111.222.333-44', 'JOSE')");
+            Abre();
+            string aviso = null;
+            Janela.Responder<DAV_Identifica>(d =>
+            {
+                // An invalid CPF keeps the dialog open; then the customer comes from the search.
+                TextBox cpf = d.Controls.OfType<TextBox>().First(t => t.MaxLength == 14);
+                cpf.Text = "111.111.111-11";
+                Botao(d, "&Confirmar (ESC)").PerformClick();
+                aviso = d.Visible ? d.Controls.OfType<Label>().First(l => l.ForeColor == System.Drawing.Color.Red).Text : "fechou";
+                cpf.Text = "";
+                Janela.Responder<ConsultaCliente>(c =>
+                {
+                    c.Controls.OfType<TextBox>().First().Text = "MAR";
+                    Botao(c, "OK").PerformClick();
+                });
+                Botao(d, "Buscar cliente (F1)").PerformClick();
+                Botao(d, "&Confirmar (ESC)").PerformClick();
+            });
+            Menu("DAV: identificar e abrir");
+            Assert.Equal("* CPF invalido!", aviso);
+            Assert.Equal(7, Convert.ToInt32(Um("SELECT CLIENTE FROM DAV_ABRECUPOM")));
+            Assert.Equal("529.982.247-25", Um("SELECT CPFCNPJ FROM DAV_ABRECUPOM"));
+
+            Digita("txtCodigo", "789001", "txtDescricao", "BISCOITO", "txtAliquota", "1800", "txtQuantidade", "2", "txtPreco", "4,50", "txtValor", "9,00");
+            Menu("DAV: vender item");
+            Menu("DAV: pagamento");
+            string pdf = Pdf.Impresso(() => Menu("DAV: fechar e imprimir"), () => "MARIA PAF SILVA");
+            Assert.Contains("BISCOITO", pdf);
+            Assert.Contains("Cliente: MARIA PAF SILVA", pdf);
+            Assert.Equal(9m, Um("SELECT VLTOTAL FROM DAV_FECHACUPOM ORDER BY ID DESC LIMIT 1"));
+        }
+
+        [Fact]
+        public void P2_fatura_abastecimentos_no_cupom_e_o_gerente_cancela_um_com_F9()
+        {
+            Banco.Sql("INSERT INTO MERCADORIA (CODIGO, CODIGO_CBC, DESCRICAO, ESPECIAL, SITUACAOTRIBUTARIA, UNIDADE) VALUES (1001, '01', 'GASOLINA COMUM', 'P', 'F', 'L');\n" +
+                "INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (88, '1')");
+            Banco.Sql("INSERT INTO POSTO_COMPANYTEC (BICO, LITRAGEM, PRECOUNITARIO, VALORPAGAR) VALUES (1001, 10.5, 5.899, 61.94), (1002, 20, 4.599, 91.98), (1001, 10, 5.899, 58.99)", "DBRede.ini");
+            int primeiro = Convert.ToInt32(Banco.Sql("SELECT MIN(CODIGO) FROM POSTO_COMPANYTEC", "DBRede.ini"));
+            int[] codigos = { primeiro, primeiro + 1, primeiro + 2 };
+            Abre();
+            Menu("Abrir cupom");
+
+            List<string> bicos = null;
+            Janela.Responder<ImportaPostoFiltra>(f =>
+            {
+                ListBox lista = f.Controls.OfType<ListBox>().First();
+                bicos = lista.Items.Cast<string>().ToList();
+                lista.SelectedItem = "1001";
+                Botao(f, "OK").PerformClick();
+            });
+            List<int> listados = null, depois = null;
+            Janela.Responder<ImportaPosto>(ip =>
+            {
+                DataGridView grade = ip.Controls.OfType<DataGridView>().First();
+                listados = grade.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToInt32(r.Cells["CODIGO"].Value)).ToList();
+                grade.CurrentCell = grade.Rows[1].Cells[0];
+                Janela.Responder<GerenteLibera>(g => { g.txtSenha.Text = "4321"; g.btnOK.PerformClick(); });
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grade, new object[] { new KeyEventArgs(Keys.F9) });
+                depois = grade.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToInt32(r.Cells["CODIGO"].Value)).ToList();
+                Botao(ip, "Faturar").PerformClick();
+            });
+            Menu("Abastecimentos");
+
+            Assert.Equal(new[] { "1001", "1002" }, bicos);
+            Assert.Equal(new[] { codigos[2], codigos[0] }, listados);
+            Assert.Equal(new[] { codigos[2] }, depois);
+            Assert.Equal("999999", Um("SELECT CUPOMFISCAL FROM POSTO_COMPANYTEC WHERE CODIGO = " + codigos[0], "DBRede.ini"));
+            Assert.Equal("00000001", Um("SELECT CUPOMFISCAL FROM POSTO_COMPANYTEC WHERE CODIGO = " + codigos[2], "DBRede.ini"));
+            Assert.Equal(DBNull.Value, Um("SELECT CUPOMFISCAL FROM POSTO_COMPANYTEC WHERE CODIGO = " + codigos[1], "DBRede.ini"));
+            Assert.Equal("GASOLINA COMUM", Um("SELECT DESCRICAOITEM FROM ECF_VENDEITEM WHERE NUMEROCUPOM = '00000001' AND CODIGOITEM = '1001' AND QUANTIDADEITEM = 10 AND VLUNITARIOITEM = 5.899"));
+            Assert.Contains("GASOLINA COMUM 10 L x 5,899 = 58,99", paf.Controls["txtCupom"].Text);
+        }
+
+        [Fact]
+        public void P3_aplica_a_promocao_Scanntech_ao_cupom_aberto()
+        {
+            Banco.Sql("INSERT INTO SCANNTECH_PROMOCOES (Codigo, TipoProm, Descricao, QuantidadeCondicao, QuantidadeBeneficio, QuantidadeProdutoPago, LimitePorTicket) VALUES (1, 'LLEVA_PAGA', 'LEVE 3 PAGUE 2', 3, 0, 2, 0);\n" +
+                "INSERT INTO SCANNTECH_PROMOCOES_ITENS (CodigoBarras, CodigoPromocao, Tipo) VALUES ('789001', 1, 'Condicao');\n" +
+                "INSERT INTO SCANNTECH_PROMOCOES_PAGAMENTO (CodigoPromocao, CodigoTipoPagamento, DescricaoPagamento) VALUES (1, 10, 'Cartao de Credito')");
+            Abre();
+            Menu("Abrir cupom");
+            Vende("789001", "BISCOITO", "3", "4,00");
+            Vende("789002", "SUCO", "1", "10,00");
+
+            // A click on the check box (Mono commits bool true), then Confirmar.
+            int listadas = 0;
+            Janela.Responder<SelectPromocao>(s =>
+            {
+                DataGridView grade = s.Controls.OfType<DataGridView>().First();
+                listadas = grade.Rows.Count;
+                grade.Rows[0].Cells[0].Value = true;
+                Botao(s, "CONFIRMAR").PerformClick();
+            });
+            Menu("Promoções Scanntech");
+            Assert.Equal(1, listadas);
+            Assert.Equal(4m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789001'"));
+            Assert.Equal("LEVE 3 PAGUE 2", Um("SELECT PromocaoScanntech FROM ECF_VENDEITEM WHERE CODIGOITEM = '789001'"));
+            Assert.Equal(0m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789002'"));
+            Assert.Contains("NOVO TOTAL:  R$18,00", paf.Controls["txtCupom"].Text);
+            Assert.Equal(new[] { "Cartão de Crédito" }, paf.GetComboBoxPagamentos().Items.Cast<object>().Select(i => i.ToString()));
+
+            // Reopened, the promotion comes back ticked and is applied once.
+            bool marcada = false;
+            Janela.Responder<SelectPromocao>(s =>
+            {
+                marcada = Convert.ToBoolean(s.Controls.OfType<DataGridView>().First().Rows[0].Cells[0].Value);
+                Botao(s, "CONFIRMAR").PerformClick();
+            });
+            Menu("Promoções Scanntech");
+            Assert.True(marcada);
+            Assert.Equal(4m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789001'"));
+
+            // A new coupon starts with no promotion and every payment method.
+            Menu("Abrir cupom");
+            Assert.Empty(paf.GetPromoSelecionadas());
+            Assert.Equal(3, paf.GetComboBoxPagamentos().Items.Count);
+        }
+    }
+}
