@@ -5,7 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using ECF_Padrao;
+using Funcoes;
 using TEF_Melreto;
+using TEF_Padrao;
 using Xunit;
 
 namespace Tests
@@ -50,6 +53,109 @@ namespace Tests
             TextBox[] caixas = f.Controls.OfType<TextBox>().ToArray();
             for (int i = 0; i < textos.Length; i++) caixas[i].Text = textos[i];
             ((Button)f.AcceptButton).PerformClick();
+        }
+
+        /// <summary>Runs the action, closing every Mensagem it shows; returns their texts.</summary>
+        private static List<string> Mensagens(Action acao)
+        {
+            List<string> textos = new List<string>();
+            Dictionary<Form, int> vistas = new Dictionary<Form, int>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                // Closed on the second sighting, so each stays open 100 to 200 ms, as read by the operator.
+                foreach (Mensagem m in Application.OpenForms.OfType<Mensagem>().Where(f => f.Visible).ToList())
+                {
+                    vistas[m] = vistas.TryGetValue(m, out int n) ? n + 1 : 1;
+                    if (vistas[m] != 2) continue;
+                    textos.Add(m.Controls.OfType<Label>().First().Text);
+                    m.Close();
+                }
+            };
+            timer.Start();
+            try { acao(); } finally { timer.Dispose(); }
+            return textos;
+        }
+
+        /// <summary>Calls a static method of TEF_discado or TEF_tecban (same API); ref arguments come back in args.</summary>
+        private static object Tef(Type classe, string metodo, params object[] args) => classe.GetMethod(metodo).Invoke(null, args);
+
+        private static List<string[]> Diario(string raiz) => File.ReadAllLines(raiz + "/DIARIO.TXT").Select(l => l.Split(';')).ToList();
+
+        private static ImpressoraECF Impressora() => new ImpressoraECF(modeloECF.Bematech, new Configuracoes());
+
+        [Theory]
+        [InlineData(typeof(TEF_discado), "/TEF_DIAL", "/SOLVEDEX", "REDE DIAL")]
+        [InlineData(typeof(TEF_tecban), "/TEF_DISC", "/CAIXAPDV_TECBAN", "TECBAN")]
+        public void Tef_venda_com_comprovante_confirmada_cancelamento_e_administrativo(Type classe, string raiz, string trabalho, string rede)
+        {
+            ImpressoraECF ecf = Impressora();
+            Mensagens(() =>
+            {
+                Assert.True((bool)Tef(classe, "VerificaGerenciadorTEF"));
+                Tef(classe, "TestaTEFAberto", "123", "25,50", ecf, null);
+            });
+            Assert.Contains("|002-000 = 123|003-000 = 2550|", tef.Ultimo(raiz + " 000-000 = CRT"));
+            string[] venda = Diario(raiz).Last();
+            Assert.Equal(new[] { "CRT", "2550", "C" }, new[] { venda[1], venda[2], venda[6] });
+            Assert.Contains("012-000 = " + venda[0] + "|027-000 = " + venda[5] + "|", tef.Ultimo(raiz + " 000-000 = CNF"));
+            Assert.False(File.Exists(trabalho + "/EM_OP_TEF.TXT"));
+
+            // Cancellation of that sale, with the data on its voucher, then confirmed.
+            List<string> textos = Mensagens(() =>
+            {
+                Assert.True((bool)Tef(classe, "CancelaTransacao", "2550", rede, venda[0], venda[3], venda[4]));
+                Assert.True((bool)Tef(classe, "ConfirmaTef", ecf));
+            });
+            Assert.Contains("CANCELAMENTO APROVADO", textos[0]);
+            Assert.Equal("X", Diario(raiz).Single(d => d[0] == venda[0])[6]);
+
+            object[] imprime = { false };
+            Mensagens(() => Assert.Equal(1, Tef(classe, "Administrativo", imprime)));
+            Assert.True((bool)imprime[0]);
+            Assert.Contains("CANCELADAS: 1", File.ReadAllText(trabalho + "/IMPRIME.TXT"));
+            Mensagens(() => Assert.True((bool)Tef(classe, "ConfirmaTef", ecf)));
+        }
+
+        [Theory]
+        [InlineData(typeof(TEF_discado), "/TEF_DIAL", "/SOLVEDEX")]
+        [InlineData(typeof(TEF_tecban), "/TEF_DISC", "/CAIXAPDV_TECBAN")]
+        public void Tef_recusa_desfazimento_queda_de_energia_e_aviso(Type classe, string raiz, string trabalho)
+        {
+            ImpressoraECF ecf = Impressora();
+            int vendas = File.Exists(raiz + "/DIARIO.TXT") ? Diario(raiz).Count : 0;
+            List<string> textos = Mensagens(() => Tef(classe, "TestaTEFAberto", "124", "6000,00", ecf, null));
+            Assert.Contains("TRANSACAO NEGADA - VALOR ACIMA DO LIMITE", textos[0]);
+            Assert.StartsWith(raiz + " 000-000 = NCN", tef.Pedidos().Last(p => p.StartsWith(raiz)));
+            Assert.Equal(vendas, File.Exists(raiz + "/DIARIO.TXT") ? Diario(raiz).Count : 0);
+
+            // The last request was an undo: the notice shows once.
+            textos = Mensagens(() =>
+            {
+                Assert.True((bool)Tef(classe, "VerificaUltimaTransacao"));
+                Assert.False((bool)Tef(classe, "VerificaUltimaTransacao"));
+            });
+            Assert.StartsWith("Última Transação TEF foi Cancelada", textos.Single());
+
+            // Undo of an unconfirmed cheque sale.
+            Mensagens(() =>
+            {
+                Assert.True((bool)Tef(classe, "IniciaTEF"));
+                Assert.Equal(1, Tef(classe, "TransacaoTEF", "", "125", "1000", true, null));
+                Assert.True((bool)Tef(classe, "CancelaTef", ecf));
+                Assert.True((bool)Tef(classe, "EncerraTEF"));
+            });
+            Assert.Equal(new[] { "CHQ", "D" }, new[] { Diario(raiz).Last()[1], Diario(raiz).Last()[6] });
+
+            // Power loss in the middle of a sale: the recovery undoes it.
+            Mensagens(() =>
+            {
+                Assert.True((bool)Tef(classe, "IniciaTEF"));
+                Assert.Equal(1, Tef(classe, "TransacaoTEF", "", "126", "1100", false, null));
+            });
+            Mensagens(() => Assert.True((bool)Tef(classe, "QuedaEnergia", ecf)));
+            Assert.Equal(new[] { "1100", "D" }, new[] { Diario(raiz).Last()[2], Diario(raiz).Last()[6] });
+            Assert.False(File.Exists(trabalho + "/EM_OP_TEF.TXT"));
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace GerenciadorTEF
             {
                 foreach (Gerenciador g in gerenciadores) g.Atende();
                 winGuest.Atende();
-                Thread.Sleep(50);
+                Thread.Sleep(10);  // the POS deletes a CNF or NCN request soon after writing it
             }
         }
 
