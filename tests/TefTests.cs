@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Runs the TEF stand-in (bin/GerenciadorTEF.exe) with empty journals while the TEF tests run.</summary>
+    /// <summary>Runs the TEF stand-in (bin/GerenciadorTEF.exe), on fresh folders, while the TEF tests run.</summary>
     public class ProgramaTef : IDisposable
     {
         private readonly Process processo;
@@ -21,7 +21,8 @@ namespace Tests
 
         public ProgramaTef()
         {
-            foreach (string d in new[] { "/TEF_DIAL/DIARIO.TXT", "/TEF_DISC/DIARIO.TXT", "/winguest/DIARIO.TXT" }) File.Delete(d);
+            foreach (string d in new[] { "/TEF_DIAL", "/TEF_DISC", "/winguest", "/SOLVEDEX", "/CAIXAPDV_TECBAN" })
+                if (Directory.Exists(d)) Directory.Delete(d, true);
             processo = Process.Start(new ProcessStartInfo("mono", Path.Combine(Banco.Pasta, "GerenciadorTEF.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
             processo.OutputDataReceived += (s, e) => { lock (pedidos) if (e.Data != null) pedidos.Add(e.Data); };
             processo.BeginOutputReadLine();
@@ -212,6 +213,31 @@ namespace Tests
             Janela.Responder<Conferencia>(c => { itens = c.Texto; Ok(c); });
             Assert.Equal(1, amplacard.ConsultaConveniado());
             Assert.Contains("ANALGESICO 500MG 20 COMPRIMIDOS", itens);
+        }
+
+        [Fact]
+        public void Amplacard_recusas()
+        {
+            Janela.Responder<EntraCartao>(f => Ok(f, "999"));
+            Assert.Equal(0, new TEF_Amplacard().VerificaCartao());
+
+            // A card with no password: the sale above its balance is refused with the reason.
+            Janela.Responder<EntraCartao>(f => Ok(f, "5678"));
+            TEF_Amplacard amplacard = new TEF_Amplacard();
+            Janela.Responder<Selecao>(s => { Janela.Responder<Conferencia>(c => Ok(c)); Ok(s); });
+            Janela.Responder<Conferencia>(c => Ok(c));
+            Assert.Equal(1, amplacard.VerificaCartao());
+            amplacard.ValorVenda = 150;
+            amplacard.Itens.Add(new EspelhoItens("7890000000028", 1, 150, 150, "PERFUME"));
+            Janela.Responder<Receita>(f => Ok(f));
+            bool recusada = false;
+            Janela.Responder<Parcela>(f => { Janela.Responder<Form>(m => { recusada = true; m.Close(); }); Ok(f); });
+            string cupom = "";
+            Assert.Equal(0, amplacard.Vender(ref cupom));
+            Assert.True(recusada);
+            string pedido = tef.Ultimo("/winguest 0305");
+            Assert.Equal("002", pedido.Substring(23, 3));
+            Assert.Equal("000000", pedido.Substring(61, 6));
         }
     }
 }
