@@ -83,7 +83,12 @@ namespace Tests
 
         private static List<string[]> Diario(string raiz) => File.ReadAllLines(raiz + "/DIARIO.TXT").Select(l => l.Split(';')).ToList();
 
-        private static ImpressoraECF Impressora() => new ImpressoraECF(modeloECF.Bematech, new Configuracoes());
+        /// <summary>A new Bematech printer (stubs/ecf); its tape is bin/ecf-bematech-bobina.txt.</summary>
+        private static ImpressoraECF Impressora()
+        {
+            foreach (string f in Directory.GetFiles(Banco.Pasta, "ecf-bematech-*")) File.Delete(f);
+            return new ImpressoraECF(modeloECF.Bematech, new Configuracoes());
+        }
 
         [Theory]
         [InlineData(typeof(TEF_discado), "/TEF_DIAL", "/SOLVEDEX", "REDE DIAL")]
@@ -101,6 +106,9 @@ namespace Tests
             Assert.Equal(new[] { "CRT", "2550", "C" }, new[] { venda[1], venda[2], venda[6] });
             Assert.Contains("012-000 = " + venda[0] + "|027-000 = " + venda[5] + "|", tef.Ultimo(raiz + " 000-000 = CNF"));
             Assert.False(File.Exists(trabalho + "/EM_OP_TEF.TXT"));
+            string bobina = File.ReadAllText(Path.Combine(Banco.Pasta, "ecf-bematech-bobina.txt"));
+            Assert.Contains("RELATORIO GERENCIAL", bobina);
+            Assert.Equal(2, bobina.Split('\n').Count(l => l.Contains("NSU: " + venda[0])));
 
             // Cancellation of that sale, with the data on its voucher, then confirmed.
             List<string> textos = Mensagens(() =>
