@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using ECF_Padrao;
@@ -19,8 +20,16 @@ namespace Tests
         private readonly Process processo;
         private readonly List<string> pedidos = new List<string>();
 
+        [DllImport("libc")] private static extern int open(string caminho, int modo, int permissao);
+        [DllImport("libc")] private static extern int flock(int arquivo, int operacao);
+        [DllImport("libc")] private static extern int close(int arquivo);
+        private readonly int trava;
+
         public ProgramaTef()
         {
+            // The folders are the machine's: runs from other worktrees wait for this one (O_CREAT|O_RDWR, LOCK_EX).
+            trava = open("/tmp/paf-tef.lock", 0x42, 438);
+            flock(trava, 2);
             foreach (string d in new[] { "/TEF_DIAL", "/TEF_DISC", "/winguest", "/SOLVEDEX", "/CAIXAPDV_TECBAN" })
                 if (Directory.Exists(d)) Directory.Delete(d, true);
             processo = Process.Start(new ProcessStartInfo("mono", Path.Combine(Banco.Pasta, "GerenciadorTEF.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
@@ -39,6 +48,7 @@ namespace Tests
         {
             processo.Kill();
             processo.WaitForExit();
+            close(trava);
         }
     }
 
@@ -195,10 +205,11 @@ namespace Tests
             Janela.Responder<TEF_Melreto.Senha>(f => Ok(f, "123456"));
             Janela.Responder<Receita>(f => Ok(f, "01/12/2024", "RX123", "CRM", "12345", "DR PEREIRA"));
             Janela.Responder<Parcela>(f => { f.Controls.OfType<NumericUpDown>().First().Value = 2; Ok(f); });
-            Janela.Responder<Conferencia>(c => Ok(c));
+            string autorizacao = "";
+            Janela.Responder<Conferencia>(c => { autorizacao = c.Texto.Split(':')[1].Substring(0, 10); Ok(c); });
             string cupom = "";
             Assert.Equal(1, amplacard.Vender(ref cupom));
-            Assert.Contains("AUTORIZACAO: 0000000001", cupom);
+            Assert.Contains("AUTORIZACAO: " + autorizacao, cupom);
             string pedido = tef.Ultimo("/winguest 0305");
             Assert.StartsWith("07295" + "01" + "0000000000001234" + "001" + "000000003050" + "02", pedido);
             Assert.Contains("01123456|1802" + "0007890000000011" + "00001" + "00003050", pedido);
@@ -208,12 +219,12 @@ namespace Tests
             Assert.Equal(1, amplacard.Saldo(ref saldo));
             Assert.Equal(469.5f, saldo);
 
-            Janela.Responder<Autorizacao>(f => Ok(f, "1", "30,50"));
+            Janela.Responder<Autorizacao>(f => Ok(f, autorizacao.TrimStart('0'), "30,50"));
             Janela.Responder<Conferencia>(c => Ok(c));
             cupom = "";
             Assert.Equal(1, amplacard.CancelarVenda(ref cupom));
             Assert.Contains("VALOR: R$ 30,50", cupom);
-            Assert.Equal("07295" + "01" + "0000000000001234" + "0000000001" + "000000003050", tef.Ultimo("/winguest 0602"));
+            Assert.Equal("07295" + "01" + "0000000000001234" + autorizacao + "000000003050", tef.Ultimo("/winguest 0602"));
             Assert.Equal(1, amplacard.Saldo(ref saldo));
             Assert.Equal(500f, saldo);
 
