@@ -401,7 +401,7 @@ CREATE TABLE `ECF_VENDEITEM` (
   `VLACRESCIMO` DECIMAL(15,4),
   `vlAproxImpostos` DECIMAL(15,4),
   `vlAproxImpostosEstado` DECIMAL(15,4),
-  `vlAproxImpostosFonte` DECIMAL(15,4),
+  `vlAproxImpostosFonte` VARCHAR(60),
   `vlAproxImpostosMunicipio` DECIMAL(15,4),
   `VLDESCONTO` DECIMAL(15,4),
   `VLTOTALITEM` DECIMAL(15,4),

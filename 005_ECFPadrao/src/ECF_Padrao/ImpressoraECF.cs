@@ -256,11 +256,11 @@ namespace ECF_Padrao
                             }
                             if(c == 0)
                             {
+                                Retorno = "Não executado";
                                 if (MessageBox.Show("Deseja CONTINUAR com a emissão da REDUZÃO Z?", "Emitir REDUÇÃO Z?", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                                 {
                                     if (MessageBox.Show("Deseja CANCELAR a emissão da REDUÇÃO Z?", "Cancelar?", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1) == DialogResult.No)
                                     {
-                                        Retorno = "Não executado";
                                         switch (TipoECF)
                                         {
                                             case modeloECF.Bematech:

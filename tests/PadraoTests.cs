@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ECF_Padrao;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>ImpressoraECF driven as the PAF window drives it, per printer brand and for Sat.</summary>
+    public class PadraoTests : IDisposable
+    {
+        readonly Operador op = new Operador();
+        ImpressoraECF ecf;
+
+        public PadraoTests()
+        {
+            Banco.Sql(string.Join(";\n", new[] { "CONFIG_DADOS", "EMPRESA", "CAIXA", "TURNO", "CLIENTE", "CLIENTE_CREDITO", "ECF_ABERTURADIA", "ECF_FECHADIA",
+                "ECF_SUPRIMENTO", "ECF_SANGRIA", "ECF_ABRECUPOM", "ECF_VENDEITEM", "ECF_CANCELAITEM", "ECF_INICIAFECHAMENTO", "ECF_PAGAMENTO", "ECF_FECHACUPOM",
+                "ECF_CANCELACUPOM", "ECF_REDUCAO", "SAT_NUMERACAO", "SAT_CUPOMAUTORIZADO", "SAT_CUPOMCANCELADO", "SAT_SHIPAY_QRCODE", "LOG" }.Select(t => "DELETE FROM " + t)));
+            Banco.Sql("INSERT INTO EMPRESA (CODIGO, FANTASIA, CNPJ, IE, IM, RAZAOSOCIAL) VALUES (1, 'POSTO MODELO', '11.222.333/0001-81', '111.222.333.444', '123', 'POSTO MODELO LTDA');\n" +
+                "INSERT INTO CAIXA (CODIGO, EMPRESA) VALUES (1, 1);\nINSERT INTO TURNO (CODIGO, CAIXA) VALUES (1, 1);\n" +
+                "INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (107, '4321')");
+            File.Delete(Path.Combine(Banco.Pasta, "CUPOM.TXT"));
+        }
+
+        public void Dispose() => op.Dispose();
+
+        void Abre(modeloECF modelo, params string[] configs)
+        {
+            for (int i = 0; i < configs.Length; i += 2)
+                Banco.Sql("INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (" + configs[i] + ", '" + configs[i + 1] + "')");
+            ecf = new ImpressoraECF(modelo, new Configuracoes()) { Turno = 1, Usuario = 1, nCaixa = 1, nomeCaixa = "CAIXA 1", nomeTurno = "TURNO 1" };
+        }
+
+        int Vende(string codigo, float qtd, float valor) =>
+            ecf.Venderitem(codigo, "PRODUTO " + codigo, "T1800", qtd, valor, "UN", 0, "", 0, 0, DateTime.Today, "", "", "", "", "", "", 0, 0, 0, 1.5f, 0.9f, 0, "IBPT", "", 0);
+
+        static string Um(string sql) => Banco.Sql(sql)?.ToString();
+
+        static decimal Valor(string sql) => Convert.ToDecimal(Banco.Sql(sql));
+
+        [Fact]
+        public void Sat_sem_gerenciador_imprime_a_segunda_via_com_o_credito_do_cliente()
+        {
+            Abre(modeloECF.Sat, "96", "JalmeVel", "104", "1");
+            Banco.Sql("INSERT INTO CLIENTE (CODIGO, NOME) VALUES (7, 'MARIA');\nINSERT INTO CLIENTE_CREDITO (CLIENTE, VALOR, DATAHORAECF) VALUES (7, 30, NOW());\n" +
+                "INSERT INTO CLIENTE_CREDITO (CLIENTE, VALOR, DATAHORAECF) VALUES (7, 12.5, NOW())");
+            Assert.Equal(42.5, ecf.consultaCredito(7));
+            Assert.Equal(1, ecf.Aberturadodia(100, "DINHEIRO"));
+            Assert.Equal(1, ecf.Abrecupom("52998224725", "MARIA"));
+            Assert.Equal("00000001", ecf.nrCupom);
+            Assert.Equal(1, Vende("1", 2, 10));
+            Assert.Equal(1, Vende("2", 1, 5.5f));
+            Assert.Equal(1, ecf.CancelaItem(2));
+            Assert.Equal(0, ecf.CancelaItem(2));
+            Assert.Contains("Item já cancelado!", op.Avisos);
+            Assert.Equal(20, ecf.vlCupom);
+            Assert.Equal(1, ecf.IniciaFechamentoCupom(1, 0));
+            Assert.Equal(1, ecf.FormaPagamento("DINHEIRO", 50));
+            ecf.ClienteCODIGO = 7;
+            ecf.ClienteNOME = "MARIA";
+            ecf.impressao = true;
+            string pdf = Pdf.Impresso(() => Assert.Equal(1, ecf.FechaCupom()));
+            Assert.Contains("SALDO CARTAO", pdf);
+            Assert.Equal(19m, Valor("SELECT VLTOTAL FROM ECF_FECHACUPOM WHERE NUMEROCUPOM='00000001'"));
+        }
+
+        [Fact]
+        public void Fecha_o_dia_so_com_o_gerente_e_a_confirmacao_e_mostra_o_movimento()
+        {
+            Abre(modeloECF.Sat);
+            Assert.Equal(1, ecf.Aberturadodia(100, "DINHEIRO"));
+            string relatorio = null;
+            op.Janela = f =>
+            {
+                if (f is Funcoes.GerenteLibera g) { g.txtSenha.Text = "4321"; g.btnOK.PerformClick(); }
+                if (f is ExibeMovimentoDia m) { relatorio = m.Controls[0].Text; m.Close(); }
+            };
+            op.Resposta = t => DialogResult.No;
+            Assert.Equal(0, ecf.Fechamentododia());
+            Assert.Equal(0, Valor("SELECT COUNT(*) FROM ECF_FECHADIA"));
+            Assert.Equal(1, ecf.Aberturadodia(100, "DINHEIRO"));
+
+            op.Resposta = t => t.StartsWith("Deseja CANCELAR") ? DialogResult.No : DialogResult.Yes;
+            Assert.Equal(1, ecf.Fechamentododia());
+            Assert.Equal(1, Valor("SELECT COUNT(*) FROM ECF_FECHADIA"));
+            Assert.Equal(Path.Combine(Banco.Pasta, "2.rpt") + Environment.NewLine + "{ECF_ABRECUPOM.DataCupom}=#" + DateTime.Today.ToString("MM/dd/yyyy") + "#", relatorio.Replace("\\", "/"));
+            Assert.Equal(0, ecf.Aberturadodia(100, "DINHEIRO"));
+            Assert.Contains("Caixa/Turno Fechado", op.Avisos);
+
+            var relacao = new ExibeRelacaoDia();
+            relacao.carregaRelatorio(DateTime.Today.ToString("MM/dd/yyyy"));
+            Assert.Contains("{ECF_ABRECUPOM.DataCupom}>=#" + DateTime.Today.ToString("MM/dd/yyyy") + "#", Pdf.Impresso(relacao.Emitir));
+        }
+
+        [Fact]
+        public void Sat_nao_cancela_cupom_autorizado_ha_mais_de_30_minutos()
+        {
+            Abre(modeloECF.Sat);
+            Banco.Sql("INSERT INTO SAT_NUMERACAO (nCupom) VALUES (5);\nINSERT INTO SAT_CUPOMAUTORIZADO (NUMEROCUPOM, ERRO, TIMEST) VALUES ('00000005', 'Emitido com sucesso', '" +
+                DateTime.Now.AddMinutes(-40).ToString("yyyyMMddHHmmss") + "')");
+            string pedido = null;
+            op.Janela = f => { if (f is Funcoes.Informe i) { pedido = i.txtValor.Text; i.AcceptButton.PerformClick(); } };
+            string cupom = "";
+            Assert.Equal(2, ecf.CancelaCupom(ref cupom, 0));
+            Assert.Equal("00000005", pedido);
+            Assert.Equal(0, Valor("SELECT COUNT(*) FROM ECF_CANCELACUPOM"));
+        }
+    }
+
+    /// <summary>
+    /// Answers the windows a job opens while it runs: message boxes are recorded in Avisos and
+    /// answered by Resposta (OK-only boxes with OK); any other form is handed to Janela once.
+    /// </summary>
+    public class Operador : IDisposable
+    {
+        public readonly List<string> Avisos = new List<string>();
+        public Func<string, DialogResult> Resposta = texto => DialogResult.Yes;
+        public Action<Form> Janela = f => { };
+        readonly HashSet<Form> vistos = new HashSet<Form>();
+        readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+
+        public Operador()
+        {
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (!f.Visible || !vistos.Add(f)) continue;
+                    Type t = f.GetType();
+                    if (t.Name != "MessageBoxForm") { Janela(f); continue; }
+                    string texto = (string)t.GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                    var botoes = (MessageBoxButtons)t.GetField("msgbox_buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+                    Avisos.Add(texto);
+                    f.DialogResult = botoes == MessageBoxButtons.OK ? DialogResult.OK : Resposta(texto);
+                }
+            };
+            timer.Start();
+        }
+
+        public void Dispose() => timer.Dispose();
+    }
+
+    /// <summary>Text of the PDF files the CUPS PDF printer writes while an action runs.</summary>
+    public static class Pdf
+    {
+        static readonly string Pasta = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
+
+        public static string Impresso(Action acao, int arquivos = 1)
+        {
+            Directory.CreateDirectory(Pasta);
+            var antes = new HashSet<string>(Directory.GetFiles(Pasta));
+            acao();
+            var fim = DateTime.Now.AddSeconds(30);
+            string[] novos;
+            do
+            {
+                Thread.Sleep(300);
+                novos = Directory.GetFiles(Pasta).Where(a => !antes.Contains(a)).OrderBy(a => File.GetLastWriteTime(a)).ToArray();
+            } while (novos.Length < arquivos && DateTime.Now < fim);
+            Thread.Sleep(500);
+            return string.Join("\f", novos.Select(Texto));
+        }
+
+        static string Texto(string arquivo)
+        {
+            var p = Process.Start(new ProcessStartInfo("pdftotext", "-enc UTF-8 -layout \"" + arquivo + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+            string texto = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return texto;
+        }
+    }
+}
