@@ -1820,7 +1820,7 @@ namespace ECF_Padrao
                     if (cupomCancelado != 2)
                     {
                         ConexaoDB Dados1 = new ConexaoDB(TipoDB.Local);
-                        string datacupom = Dados1.Exec_MAX_String("SELECT SAT_CUPOMAUTORIZADO.TIMEST FROM SAT_CUPOMAUTORIZADO WHERE (((SAT_CUPOMAUTORIZADO.NUMEROCUPOM)='" + Cupom + "'));");
+                        string datacupom = Dados1.Exec_MAX_String("SELECT SAT_CUPOMAUTORIZADO.TIMEST FROM SAT_CUPOMAUTORIZADO WHERE (((SAT_CUPOMAUTORIZADO.NUMEROCUPOM)='" + Cupom + "'));") ?? DateTime.Now.ToString("yyyyMMddHHmmss");
 
                         Console.WriteLine("MES " + datacupom.Substring(4, 2));
                         Console.WriteLine("DIA " + datacupom.Substring(6, 2));
