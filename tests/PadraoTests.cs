@@ -44,6 +44,53 @@ namespace Tests
 
         static decimal Valor(string sql) => Convert.ToDecimal(Banco.Sql(sql));
 
+        public static object[][] Marcas = { new object[] { modeloECF.Bematech }, new object[] { modeloECF.Daruma }, new object[] { modeloECF.Elgin }, new object[] { modeloECF.Epson }, new object[] { modeloECF.Sweda } };
+
+        static string Bobina(modeloECF marca) => File.ReadAllText(Path.Combine(Banco.Pasta, "ecf-" + marca.ToString().ToLower() + "-bobina.txt"));
+
+        void Nova(modeloECF marca)
+        {
+            foreach (string f in Directory.GetFiles(Banco.Pasta, "ecf-" + marca.ToString().ToLower() + "-*")) File.Delete(f);
+            Abre(marca, "6", "1", "18", "1");
+        }
+
+        [Theory]
+        [MemberData(nameof(Marcas))]
+        public void Venda_e_cancelamento_na_impressora(modeloECF marca)
+        {
+            Nova(marca);
+            Assert.Equal(1, ecf.Aberturadodia(100, "DINHEIRO"));
+            Assert.Equal(1, ecf.CaixaSuprimento(50, "DINHEIRO", "TROCO"));
+            Assert.Equal(1, ecf.CaixaSangria(30, "RECOLHA"));
+            Assert.Equal(1, ecf.Gaveta());
+            Assert.Equal(1, ecf.ComprovanteGerencial("RELATORIO DE TESTE"));
+            Assert.Equal(marca == modeloECF.Sweda ? 0 : 1, ecf.EmiteTicketPV("123456789012"));
+            Assert.Equal(new[] { 1, 1 }, new[] { ecf.VerificaECFLigada(), ecf.ResetaImpresora() });
+
+            Assert.Equal(1, ecf.Abrecupom("52998224725", "MARIA"));
+            ecf.ClienteCODIGO = 7;
+            Assert.Equal(marca == modeloECF.Bematech || marca == modeloECF.Sweda ? 0 : 1, ecf.IdentificaConsumidor("52998224725", "MARIA", "RUA A"));
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { Vende("1", 2, 10), Vende("2", 1, 5.5f), ecf.CancelaItem(2) });
+            Assert.Equal(20, ecf.vlCupom);
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { ecf.IniciaFechamentoCupom(1, 0), ecf.FormaPagamento("DINHEIRO", 50), ecf.FechaCupom() });
+            string venda = ecf.nrCupom, cupom = "", numero = "";
+            Assert.Equal(1, ecf.ComprovanteVinculado("DINHEIRO", ref cupom));
+            Assert.Equal(1, ecf.NumeroCupom(ref numero));
+
+            Assert.Equal(1, ecf.Abrecupom("", ""));
+            Assert.Equal(new[] { 1, 1, 1, 1 }, new[] { Vende("3", 1, 10), ecf.IniciaFechamentoCupom(0, 0), ecf.FormaPagamento("DINHEIRO", 10), ecf.FechaCupom() });
+            Assert.Equal(1, ecf.CancelaCupom(ref cupom, 0));
+            Assert.Equal(venda, Um("SELECT NUMEROCUPOM FROM ECF_ABRECUPOM WHERE CPFCNPJ='52998224725' AND NOMECLIENTE='MARIA' AND CLIENTE=7"));
+            Assert.Equal("100|50|30|19|1|19|50|" + cupom + "|10|1", Um("SELECT CONCAT_WS('|', (SELECT SALDOINICIAL FROM ECF_ABERTURADIA), (SELECT SUPRIMENTO FROM ECF_SUPRIMENTO), " +
+                "(SELECT SANGRIA FROM ECF_SANGRIA), (SELECT VLTOTAL FROM ECF_FECHACUPOM WHERE NUMEROCUPOM='" + venda + "'), (SELECT SUM(CANCELADO) FROM ECF_VENDEITEM WHERE NUMEROCUPOM='" + venda + "'), " +
+                "(SELECT VALORPAGO FROM ECF_PAGAMENTO WHERE NUMEROCUPOM='" + venda + "'), (SELECT VLPAGOBRUTO FROM ECF_PAGAMENTO WHERE NUMEROCUPOM='" + venda + "'), " +
+                "(SELECT NUMEROCUPOM FROM ECF_CANCELACUPOM), (SELECT VLCANCELADO FROM ECF_CANCELACUPOM), (SELECT CANCELADO FROM ECF_VENDEITEM WHERE NUMEROCUPOM='" + cupom + "'))").Replace(".0000", ""));
+            string bobina = Bobina(marca);
+            foreach (string linha in new[] { @"SUPRIMENTO +50,00", @"SANGRIA +30,00", @"\[gaveta acionada\]", "RELATORIO DE TESTE", "CPF/CNPJ consumidor: 52998224725", "CANCELAMENTO ITEM 002",
+                @"DESCONTO R\$ +-1,00", @"TOTAL R\$ +19,00", "COO do cupom cancelado: " + cupom })
+                Assert.Matches(linha, bobina);
+        }
+
         [Fact]
         public void Sat_sem_gerenciador_imprime_a_segunda_via_com_o_credito_do_cliente()
         {
