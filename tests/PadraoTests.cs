@@ -92,6 +92,37 @@ namespace Tests
         }
 
         [Fact]
+        public void Leituras_X_e_Z_Sintegra_e_arquivo_do_PAF_assinado()
+        {
+            Nova(modeloECF.Bematech);
+            string chave = Path.Combine(Banco.Pasta, "soften.key");
+            if (!File.Exists(chave)) Process.Start("openssl", "genrsa -out \"" + chave + "\" 1024").WaitForExit();
+            foreach (string d in new[] { "nAssinado", "Assinado" })
+                if (Directory.Exists(Path.Combine(Banco.Pasta, d))) Directory.Delete(Path.Combine(Banco.Pasta, d), true);
+            File.Delete(Path.Combine(Banco.Pasta, "sistema.conf"));
+            Banco.Sql("DELETE FROM DESENVOLVEDOR;\nDELETE FROM MERCADORIA;\nDELETE FROM RELATIO60A;\n" +
+                "INSERT INTO DESENVOLVEDOR (CODIGO, CNPJ, IE, IM, DENOMINACAO, APLICACAO, VERSAO, MD5, VERSAOER, cNacionalECF) VALUES (1, '99.888.777/0001-66', '1234', '55', 'SOFTWARE HOUSE', 'PAF', '1.0', 'ABC', '0105', '654321');\n" +
+                "INSERT INTO MERCADORIA (CODIGO, DESCRICAO, UNIDADE, IAT, IPPT, SITUACAOTRIBUTARIA, VALORUNITARIO, ESTOQUE) VALUES (1, 'PRODUTO 1', 'UN', 'A', 'T', '1800', 10, 5)");
+            Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 1 }, new[] { ecf.Abrecupom("", ""), Vende("1", 2, 10), Vende("1", 1, 10), ecf.CancelaItem(2), ecf.IniciaFechamentoCupom(0, 0), ecf.FormaPagamento("DINHEIRO", 20), ecf.FechaCupom() });
+            Assert.Equal(1, ecf.LeituraX());
+            op.Resposta = t => t.StartsWith("Deseja emitir") ? DialogResult.Yes : DialogResult.No;
+            Assert.Equal(1, ecf.ReducaoZ());
+            Assert.Equal(new[] { "LEITURA X", "REDUCAO Z" }, Bobina(modeloECF.Bematech).Split('\n').Where(l => l.Contains("LEITURA X") || l.Contains("REDUCAO Z")).Select(l => l.Trim()));
+            Assert.Equal("000001|000003|00000000003000", Um("SELECT CONCAT_WS('|', CRZ, COO, VENDABRUTA) FROM ECF_REDUCAO WHERE DTMOVIMENTO=" + DateTime.Today.ToString("yyyyMMdd")));
+            Assert.Equal(1, ecf.DadosReducaoZsintegra());
+            Assert.Equal(DateTime.Today.ToString("yyyyMMdd") + "|" + ecf.Serie.Trim() + "|000001|000003|1", Um("SELECT CONCAT_WS('|', DATA, SERIE, COOINICIO, COOFIM, CRZ) FROM RELATIO60A"));
+
+            ecf.MovimentoECF(DateTime.Today, DateTime.Today);
+            string arquivo = Path.Combine(Banco.Pasta, "Assinado", "654321" + ecf.Serie.PadRight(14).Substring(0, 14) + DateTime.Today.ToString("ddMMyyyy") + ".txt");
+            Assert.Contains(op.Avisos, a => a.Contains(arquivo.Replace(Banco.Pasta, "")));
+            string[] linhas = File.ReadAllLines(arquivo);
+            Assert.Equal(new[] { "R01", "R02", "R03", "R03", "R04", "R05", "R05", "R07", "EAD" }, linhas.Select(l => l.Substring(0, 3)));
+            Assert.Equal("000001000003000001" + DateTime.Today.ToString("yyyyMMdd"), linhas[1].Substring(46, 26));
+            Assert.Equal("NS", string.Concat(linhas.Where(l => l.StartsWith("R05")).Select(l => l.Substring(l.IndexOf("T1800  ") + 7, 1))));
+            Assert.EndsWith("DINHEIRO0000000002000", linhas[7]);
+        }
+
+        [Fact]
         public void Sat_sem_gerenciador_imprime_a_segunda_via_com_o_credito_do_cliente()
         {
             Abre(modeloECF.Sat, "96", "JalmeVel", "104", "1");

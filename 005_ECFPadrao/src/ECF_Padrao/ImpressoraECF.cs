@@ -4960,7 +4960,7 @@ namespace ECF_Padrao
                                 DESCRICAOITEM = item["DESCRICAOITEM"].ToString().PadRight(100, ' ').Substring(0, 100);
                                 UNITEM = item["UNIDADE"].ToString().PadRight(3, ' ').Substring(0, 3);
                                 ALIQITEM = item["ALIQUOTAITEM"].ToString().PadRight(7, ' ').Substring(0, 7);
-                                if (item["CANCELADO"].ToString() == "-1")
+                                if (item["CANCELADO"].ToString() == "True")
                                 {
                                     CANCELADOITEM = "S";
                                 }
@@ -5076,7 +5076,7 @@ namespace ECF_Padrao
                         decimal.TryParse(VLPAGO, out vlpagodec);
                         vlpagodec *= 100;
                         vlpagodec = Math.Truncate(vlpagodec);
-                        VLPAGO = vlpagodec.ToString().PadRight(13, '0');
+                        VLPAGO = vlpagodec.ToString().PadLeft(13, '0');
                         VALORPAGO = VLPAGO;
                         R07 = R07 + "R07" + NUMEROFABRICACAO + MFADIC + MODELOECF + USUARIO + COO2 + CCF1 + GNF2 + COMPROVANTE + VALORPAGO + "\r\n";
                     }
