@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using ECF_Padrao;
@@ -123,6 +124,32 @@ namespace Tests
         }
 
         [Fact]
+        public void Sat_venda_autorizada_impressa_segunda_via_e_cancelamento()
+        {
+            Abre(modeloECF.Sat);
+            Banco.Sql("DELETE FROM FORMAPAGAMENTO;\nDELETE FROM MERCADORIA;\nDELETE FROM TABELA_IMPOSTO;\nINSERT INTO FORMAPAGAMENTO (DESCRICAO, codPagSAT) VALUES ('DINHEIRO', 1);\n" +
+                "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (1, '10');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, ORIGEM_ICMS, ALIQUOTA_ICMS, " +
+                "ALIQUOTA_BC_ICMS, TIPO_PIS, ALIQUOTA_BC_PIS, ALIQUOTA_PIS, TIPO_COFINS, ALIQUOTA_BC_COFINS, ALIQUOTA_COFINS, Unidade) VALUES (10, '22021000', '102', '00', '0', 18, 100, '01', 100, 1.65, '01', 100, 7.6, 'UN');\n" +
+                "INSERT INTO SAT_SHIPAY_QRCODE (Codigo, CUPOM, Pago, Cancelado, ID_Pedido, Valor) VALUES (1, 1, 1, 0, 'P1', 19)");
+            if (Directory.Exists(Path.Combine(Banco.Pasta, "CFE"))) Directory.Delete(Path.Combine(Banco.Pasta, "CFE"), true);
+            op.Janela = f => { if (f is Contagem) Sat.EnviarPendentes(); if (f is Funcoes.Informe i) i.AcceptButton.PerformClick(); };
+            Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { ecf.Aberturadodia(100, "DINHEIRO"), ecf.Abrecupom("52998224725", "MARIA"), Vende("1", 2, 10), ecf.IniciaFechamentoCupom(1, 0), ecf.FormaPagamento("DINHEIRO", 50) });
+            ecf.impressao = true;
+            string chave = null;
+            string extrato = Pdf.Impresso(() => Assert.Equal(1, ecf.FechaCupom()), () => chave = Regex.Replace(Um("SELECT CHAVE FROM SAT_CUPOMAUTORIZADO").Substring(3), "(.{4})(?!$)", "$1 "));
+            Assert.StartsWith("Emitido com sucesso", Um("SELECT ERRO FROM SAT_CUPOMAUTORIZADO WHERE NUMEROCUPOM='00000001'"));
+            foreach (string linha in new[] { "Extrato No. " + chave.Replace(" ", "").Substring(31, 6), "CPF/CNPJ do Consumidor: 52998224725", "001 10 PRODUTO 1", @"TOTAL R\$ +19.00", "Dinheiro +19.00" })
+                Assert.Matches(linha, extrato);
+            Assert.Contains("SEGUNDA VIA", Pdf.Impresso(ecf.SatSegundaVia, () => chave));
+
+            string cupom = "";
+            Assert.Contains("CANCELAMENTO", Pdf.Impresso(() => Assert.Equal(1, ecf.CancelaCupom(ref cupom, 1)), () => "Cupom cancelado: " + chave));
+            Assert.Contains(op.Avisos, a => a.StartsWith("Não foi possível realizar o estorno!"));
+            Assert.Equal("00000001|19|1|1|0", Um("SELECT CONCAT_WS('|', NUMEROCUPOM, VLCANCELADO, (SELECT MIN(CANCELADO) FROM ECF_VENDEITEM), (SELECT MIN(CANCELADO) FROM ECF_PAGAMENTO), " +
+                "(SELECT COUNT(*) FROM LOG)) FROM ECF_CANCELACUPOM").Replace(".0000", ""));
+        }
+
+        [Fact]
         public void Sat_sem_gerenciador_imprime_a_segunda_via_com_o_credito_do_cliente()
         {
             Abre(modeloECF.Sat, "96", "JalmeVel", "104", "1");
@@ -143,8 +170,7 @@ namespace Tests
             ecf.ClienteCODIGO = 7;
             ecf.ClienteNOME = "MARIA";
             ecf.impressao = true;
-            string pdf = Pdf.Impresso(() => Assert.Equal(1, ecf.FechaCupom()));
-            Assert.Contains("SALDO CARTAO", pdf);
+            Assert.Contains("SALDO CARTAO MÊS: 42,50", Pdf.Impresso(() => Assert.Equal(1, ecf.FechaCupom()), () => "CLIENTE: MARIA"));
             Assert.Equal(19m, Valor("SELECT VLTOTAL FROM ECF_FECHACUPOM WHERE NUMEROCUPOM='00000001'"));
         }
 
@@ -173,7 +199,7 @@ namespace Tests
 
             var relacao = new ExibeRelacaoDia();
             relacao.carregaRelatorio(DateTime.Today.ToString("MM/dd/yyyy"));
-            Assert.Contains("{ECF_ABRECUPOM.DataCupom}>=#" + DateTime.Today.ToString("MM/dd/yyyy") + "#", Pdf.Impresso(relacao.Emitir));
+            Assert.Contains("2.rpt", Pdf.Impresso(relacao.Emitir, () => "{ECF_ABRECUPOM.DataCupom}>=#" + DateTime.Today.ToString("MM/dd/yyyy") + "#"));
         }
 
         [Fact]
@@ -224,30 +250,31 @@ namespace Tests
         public void Dispose() => timer.Dispose();
     }
 
-    /// <summary>Text of the PDF files the CUPS PDF printer writes while an action runs.</summary>
+    /// <summary>
+    /// Text of the PDF the CUPS PDF printer writes for an action: the first new file (the printer is
+    /// shared) whose text contains the mark, which is read once the action has run.
+    /// </summary>
     public static class Pdf
     {
         static readonly string Pasta = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
-        public static string Impresso(Action acao, int arquivos = 1)
+        public static string Impresso(Action acao, Func<string> marca)
         {
             Directory.CreateDirectory(Pasta);
             var antes = new HashSet<string>(Directory.GetFiles(Pasta));
             acao();
-            var fim = DateTime.Now.AddSeconds(30);
-            string[] novos;
-            do
+            string m = marca();
+            for (var fim = DateTime.Now.AddSeconds(60); DateTime.Now < fim; Thread.Sleep(300))
             {
-                Thread.Sleep(300);
-                novos = Directory.GetFiles(Pasta).Where(a => !antes.Contains(a)).OrderBy(a => File.GetLastWriteTime(a)).ToArray();
-            } while (novos.Length < arquivos && DateTime.Now < fim);
-            Thread.Sleep(500);
-            return string.Join("\f", novos.Select(Texto));
+                string texto = Directory.GetFiles(Pasta).Where(a => !antes.Contains(a)).Select(Texto).FirstOrDefault(t => t.Contains(m));
+                if (texto != null) return texto;
+            }
+            return "";
         }
 
         static string Texto(string arquivo)
         {
-            var p = Process.Start(new ProcessStartInfo("pdftotext", "-enc UTF-8 -layout \"" + arquivo + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
+            var p = Process.Start(new ProcessStartInfo("pdftotext", "-enc UTF-8 -layout \"" + arquivo + "\" -") { RedirectStandardOutput = true, UseShellExecute = false, StandardOutputEncoding = System.Text.Encoding.UTF8 });
             string texto = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return texto;

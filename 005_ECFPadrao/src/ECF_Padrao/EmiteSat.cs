@@ -43,9 +43,9 @@ namespace ECF_Padrao
             XmlElement total = (XmlElement)xml.GetElementsByTagName("total")[0];
             string linha = "".PadLeft(48, '-');
             List<string> t = new List<string>();
-            t.Add(Campo(emit, "xFant"));
-            t.Add(Campo(emit, "xNome"));
-            t.Add(Campo(emit, "xLgr") + ", " + Campo(emit, "nro") + " " + Campo(emit, "xBairro") + " - " + Campo(emit, "xMun") + " " + Campo(emit, "CEP"));
+            t.AddRange(new[] { Campo(emit, "xFant"), Campo(emit, "xNome") }.Where(n => n.Length > 0));
+            if (Campo(emit, "xLgr").Length > 0)
+                t.Add(Campo(emit, "xLgr") + ", " + Campo(emit, "nro") + " " + Campo(emit, "xBairro") + " - " + Campo(emit, "xMun") + " " + Campo(emit, "CEP"));
             t.Add("CNPJ " + Campo(emit, "CNPJ") + "  IE " + Campo(emit, "IE") + "  IM " + Campo(emit, "IM"));
             t.Add(linha);
             t.Add("Extrato No. " + Campo("nCFe"));
@@ -114,7 +114,7 @@ namespace ECF_Padrao
 
         private string MeioPagamento(string cMP)
         {
-            switch (cMP)
+            switch (cMP.PadLeft(2, '0'))
             {
                 case "01": return "Dinheiro";
                 case "02": return "Cheque";
