@@ -60,6 +60,8 @@ namespace Tests
         public void Venda_e_cancelamento_na_impressora(modeloECF marca)
         {
             Nova(marca);
+            Assert.StartsWith(marca.ToString().Substring(0, 2).ToUpper(), ecf.Serie);
+            Assert.Equal(marca == modeloECF.Elgin ? 0 : 1, Valor("SELECT COUNT(*) FROM ECF_REDUCAO"));
             Assert.Equal(1, ecf.Aberturadodia(100, "DINHEIRO"));
             Assert.Equal(1, ecf.CaixaSuprimento(50, "DINHEIRO", "TROCO"));
             Assert.Equal(1, ecf.CaixaSangria(30, "RECOLHA"));
