@@ -256,11 +256,11 @@ namespace ECF_Padrao
                             }
                             if(c == 0)
                             {
+                                Retorno = "Não executado";
                                 if (MessageBox.Show("Deseja CONTINUAR com a emissão da REDUZÃO Z?", "Emitir REDUÇÃO Z?", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                                 {
                                     if (MessageBox.Show("Deseja CANCELAR a emissão da REDUÇÃO Z?", "Cancelar?", MessageBoxButtons.YesNo, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1) == DialogResult.No)
                                     {
-                                        Retorno = "Não executado";
                                         switch (TipoECF)
                                         {
                                             case modeloECF.Bematech:
@@ -1820,7 +1820,7 @@ namespace ECF_Padrao
                     if (cupomCancelado != 2)
                     {
                         ConexaoDB Dados1 = new ConexaoDB(TipoDB.Local);
-                        string datacupom = Dados1.Exec_MAX_String("SELECT SAT_CUPOMAUTORIZADO.TIMEST FROM SAT_CUPOMAUTORIZADO WHERE (((SAT_CUPOMAUTORIZADO.NUMEROCUPOM)='" + Cupom + "'));");
+                        string datacupom = Dados1.Exec_MAX_String("SELECT SAT_CUPOMAUTORIZADO.TIMEST FROM SAT_CUPOMAUTORIZADO WHERE (((SAT_CUPOMAUTORIZADO.NUMEROCUPOM)='" + Cupom + "'));") ?? DateTime.Now.ToString("yyyyMMddHHmmss");
 
                         Console.WriteLine("MES " + datacupom.Substring(4, 2));
                         Console.WriteLine("DIA " + datacupom.Substring(6, 2));
@@ -4960,7 +4960,7 @@ namespace ECF_Padrao
                                 DESCRICAOITEM = item["DESCRICAOITEM"].ToString().PadRight(100, ' ').Substring(0, 100);
                                 UNITEM = item["UNIDADE"].ToString().PadRight(3, ' ').Substring(0, 3);
                                 ALIQITEM = item["ALIQUOTAITEM"].ToString().PadRight(7, ' ').Substring(0, 7);
-                                if (item["CANCELADO"].ToString() == "-1")
+                                if (item["CANCELADO"].ToString() == "True")
                                 {
                                     CANCELADOITEM = "S";
                                 }
@@ -5076,7 +5076,7 @@ namespace ECF_Padrao
                         decimal.TryParse(VLPAGO, out vlpagodec);
                         vlpagodec *= 100;
                         vlpagodec = Math.Truncate(vlpagodec);
-                        VLPAGO = vlpagodec.ToString().PadRight(13, '0');
+                        VLPAGO = vlpagodec.ToString().PadLeft(13, '0');
                         VALORPAGO = VLPAGO;
                         R07 = R07 + "R07" + NUMEROFABRICACAO + MFADIC + MODELOECF + USUARIO + COO2 + CCF1 + GNF2 + COMPROVANTE + VALORPAGO + "\r\n";
                     }
