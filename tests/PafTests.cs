@@ -106,23 +106,24 @@ namespace Tests
             Menu("Abrir cupom");
 
             List<string> bicos = null;
+            List<int> listados = null, depois = null;
             Janela.Responder<ImportaPostoFiltra>(f =>
             {
                 ListBox lista = f.Controls.OfType<ListBox>().First();
                 bicos = lista.Items.Cast<string>().ToList();
                 lista.SelectedItem = "1001";
+                // ImportaPosto counts as shown while its Load still waits on this dialog.
+                Janela.Responder<ImportaPosto>(ip =>
+                {
+                    DataGridView grade = ip.Controls.OfType<DataGridView>().First();
+                    listados = grade.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToInt32(r.Cells["CODIGO"].Value)).ToList();
+                    grade.CurrentCell = grade.Rows[1].Cells[0];
+                    Janela.Responder<GerenteLibera>(g => { g.txtSenha.Text = "4321"; g.btnOK.PerformClick(); });
+                    typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grade, new object[] { new KeyEventArgs(Keys.F9) });
+                    depois = grade.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToInt32(r.Cells["CODIGO"].Value)).ToList();
+                    Botao(ip, "Faturar").PerformClick();
+                });
                 Botao(f, "OK").PerformClick();
-            });
-            List<int> listados = null, depois = null;
-            Janela.Responder<ImportaPosto>(ip =>
-            {
-                DataGridView grade = ip.Controls.OfType<DataGridView>().First();
-                listados = grade.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToInt32(r.Cells["CODIGO"].Value)).ToList();
-                grade.CurrentCell = grade.Rows[1].Cells[0];
-                Janela.Responder<GerenteLibera>(g => { g.txtSenha.Text = "4321"; g.btnOK.PerformClick(); });
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grade, new object[] { new KeyEventArgs(Keys.F9) });
-                depois = grade.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToInt32(r.Cells["CODIGO"].Value)).ToList();
-                Botao(ip, "Faturar").PerformClick();
             });
             Menu("Abastecimentos");
 
