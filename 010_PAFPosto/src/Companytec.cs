@@ -558,7 +558,7 @@ namespace PAF_Posto
 
         /// <summary>
         /// Reads the totalizer for each product in the given mode and stores it in POSTO_TOTAIS,
-        /// dated today. The nozzle is taken from MERCADORIA.CODIGO, not CODIGO_CBC.
+        /// dated today. The nozzle is MERCADORIA.CODIGO_CBC, as in MudaPreco.
         /// </summary>
         public void LeTotal(string Tipo)
         {
@@ -568,11 +568,11 @@ namespace PAF_Posto
                 System.Threading.Thread.Sleep(1000);
 
                 AcessoDados.ConexaoDB DadosFireBird = new AcessoDados.ConexaoDB(AcessoDados.TipoDB.Firebird);
-                DataTable dsCombustivel = Dados.Get_DS("SELECT CODIGO FROM MERCADORIA WHERE ((ESPECIAL = 'P') OR (ESPECIAL = 'POSTO'))").Tables[0];
+                DataTable dsCombustivel = DadosFireBird.Get_DS("SELECT CODIGO_CBC FROM MERCADORIA WHERE ((ESPECIAL = 'P') OR (ESPECIAL = 'POSTO'))").Tables[0];
                 foreach (DataRow linha in dsCombustivel.Rows)
                 {
                     string Bico = "";
-                    Bico = linha["CODIGO"].ToString().Trim().PadLeft(2, '0');
+                    Bico = linha["CODIGO_CBC"].ToString().Trim().PadLeft(2, '0');
 
                     string TxtTotal = "";
                     int soma = 0;
@@ -675,11 +675,11 @@ namespace PAF_Posto
                 System.Threading.Thread.Sleep(1000);
 
                 AcessoDados.ConexaoDB DadosFireBird = new AcessoDados.ConexaoDB(AcessoDados.TipoDB.Firebird);
-                DataTable dsCombustivel = DadosFireBird.Get_DS("SELECT CODIGO FROM MERCADORIA WHERE ((ESPECIAL = 'P') OR (ESPECIAL = 'POSTO'))").Tables[0];
+                DataTable dsCombustivel = DadosFireBird.Get_DS("SELECT CODIGO_CBC FROM MERCADORIA WHERE ((ESPECIAL = 'P') OR (ESPECIAL = 'POSTO'))").Tables[0];
                 foreach (DataRow linha in dsCombustivel.Rows)
                 {
                     string Bico = "";
-                    Bico = linha["CODIGO"].ToString().Trim().PadLeft(2, '0');
+                    Bico = linha["CODIGO_CBC"].ToString().Trim().PadLeft(2, '0');
 
                     string TxtMODO = "";
                     int soma = 0;
