@@ -98,6 +98,7 @@ namespace Tests
             Para();
             DataRow a = Abastecidas()[0];
             Assert.Equal(1001, Convert.ToInt32(a["BICO"]));
+            Assert.IsType<int>(a["CODIGO"]);
             Assert.Equal(12.5m, a["LITRAGEM"]);
             Assert.Equal(5m, a["PRECOUNITARIO"]);
             Assert.Equal(62.5m, a["VALORPAGAR"]);
