@@ -13,11 +13,11 @@ namespace Tests
 {
     /// <summary>
     /// Companytec against the concentrator stand-in (bin/Concentrador.exe) on a pseudo-terminal:
-    /// COM7 is PAF_COM7, linked to it. Fluxo runs in the background as PAF_ECF runs it.
+    /// COM7 is PAF_COM7 = bin/COM7, linked to it. Fluxo runs in the background as PAF_ECF runs it.
     /// </summary>
     public class PostoTests : IDisposable
     {
-        const string Caminho = "/tmp/paf-posto-COM7";
+        readonly string Caminho = System.IO.Path.Combine(Banco.Pasta, "COM7");
         readonly Process concentrador;
         readonly List<string> log = new List<string>();
         Companytec posto;
