@@ -27,9 +27,10 @@ namespace Tests
 
         public ProgramaTef()
         {
-            // The folders are the machine's: runs from other worktrees wait for this one (O_CREAT|O_RDWR, LOCK_EX).
+            // The folders are the machine's: a run from another worktree waits up to 5 minutes for
+            // this one (O_CREAT|O_RDWR; LOCK_EX|LOCK_NB).
             trava = open("/tmp/paf-tef.lock", 0x42, 438);
-            flock(trava, 2);
+            for (int i = 0; i < 600 && flock(trava, 6) != 0; i++) Thread.Sleep(500);
             foreach (string d in new[] { "/TEF_DIAL", "/TEF_DISC", "/winguest", "/SOLVEDEX", "/CAIXAPDV_TECBAN" })
                 if (Directory.Exists(d)) Directory.Delete(d, true);
             processo = Process.Start(new ProcessStartInfo("mono", Path.Combine(Banco.Pasta, "GerenciadorTEF.exe")) { UseShellExecute = false, RedirectStandardOutput = true });
