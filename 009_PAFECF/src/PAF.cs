@@ -585,7 +585,8 @@ namespace PAF_ECF
                 MessageBox.Show("Concentrador não configurado (CONFIG_DADOS " + ConfigPortaConcentrador + ").");
                 return;
             }
-            new Thread(() => comando()) { IsBackground = true }.Start();
+            // Cada comando pausa o Fluxo e usa a porta; um de cada vez.
+            new Thread(() => { lock (posto) comando(); }) { IsBackground = true }.Start();
         }
     }
 }
