@@ -181,5 +181,27 @@ namespace Tests
             Assert.Empty(paf.GetPromoSelecionadas());
             Assert.Equal(3, paf.GetComboBoxPagamentos().Items.Count);
         }
+
+        [Fact]
+        public void P3_desconto_variavel_reparte_entre_as_linhas_que_completam_a_aplicacao()
+        {
+            // 30% on each 2 units: 3 units in two lines make one application of 2 units at the average
+            // price (50,00 / 3), 10,00 off, shared by value between both lines.
+            Banco.Sql("INSERT INTO SCANNTECH_PROMOCOES (Codigo, TipoProm, Descricao, QuantidadeCondicao, QuantidadeBeneficio, PercentualDescontoPromocao, LimitePorTicket) VALUES (2, 'DESCUENTO_VARIABLE', 'LEVE 2 COM 30%', 2, 0, 30, 0);\n" +
+                "INSERT INTO SCANNTECH_PROMOCOES_ITENS (CodigoBarras, CodigoPromocao, Tipo) VALUES ('111', 2, 'Condicao'), ('222', 2, 'Condicao')");
+            Abre();
+            Menu("Abrir cupom");
+            Vende("111", "PRODUTO A", "1", "10,00");
+            Vende("222", "PRODUTO B", "2", "20,00");
+            Janela.Responder<SelectPromocao>(s =>
+            {
+                s.Controls.OfType<DataGridView>().First().Rows[0].Cells[0].Value = true;
+                Botao(s, "CONFIRMAR").PerformClick();
+            });
+            Menu("Promoções Scanntech");
+            Assert.Equal(2m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '111'"));
+            Assert.Equal(8m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '222'"));
+            Assert.Contains("NOVO TOTAL:  R$40,00", paf.Controls["txtCupom"].Text);
+        }
     }
 }

@@ -462,6 +462,8 @@ namespace PAF_ECF.Scanntech
                         // It changes the shared entry in produtosPromocao.
                         row.Quantidade -= row.Quantidade - (qntPromocao - qntLocal);
                         qntLocal = qntPromocao;
+                        indiceFim = produtos.IndexOf(row);
+                        break;
                     }
                     else if (qntTotal < qntPromocao) //Atualiza a quantidade de itens que serão calculadas
                     {
