@@ -370,6 +370,7 @@ namespace PAF_ECF
                 return;
             }
             Escreve("CUPOM " + MinhaECF.nrCupom + " FECHADO");
+            CarregaPagamentos();
             if (tefPendente == 1)
             {
                 MinhaECF.ImprimeTEF(formaTef, false);
@@ -398,6 +399,7 @@ namespace PAF_ECF
                 return;
             }
             Escreve("CUPOM " + cupom + " CANCELADO");
+            CarregaPagamentos();
             if (tefPendente == 1)
             {
                 TEF_discado.CancelaTef(ref MinhaECF);
