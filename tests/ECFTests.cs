@@ -20,9 +20,15 @@ namespace Tests
         static Type Nova(string marca)
         {
             foreach (string f in Directory.GetFiles(Banco.Pasta, "ecf-" + marca.ToLower() + "-*")) File.Delete(f);
-            foreach (string d in new[] { "nAssinado", "Assinado" })
-                if (Directory.Exists(Path.Combine(Banco.Pasta, d))) Directory.Delete(Path.Combine(Banco.Pasta, d), true);
+            LimpaArquivos();
             return Type.GetType("ECF_" + marca + ".Funcoes, ECF_" + marca, true);
+        }
+
+        /// <summary>Empties bin/nAssinado, the folder the build makes, and drops bin/Assinado.</summary>
+        public static void LimpaArquivos()
+        {
+            foreach (string f in Directory.GetFiles(Path.Combine(Banco.Pasta, "nAssinado"))) File.Delete(f);
+            if (Directory.Exists(Path.Combine(Banco.Pasta, "Assinado"))) Directory.Delete(Path.Combine(Banco.Pasta, "Assinado"), true);
         }
 
         static string Bobina(string marca) => File.ReadAllText(Path.Combine(Banco.Pasta, "ecf-" + marca.ToLower() + "-bobina.txt"));
@@ -56,7 +62,7 @@ namespace Tests
                 object[] total = { 0f };
                 Assert.Equal("", F(t, "Soften_CupomSubtotal", total));
                 Assert.Equal(3.25f, total[0]);
-                Assert.Equal(marca == "Bematech" ? "ERRO" : "", F(t, "Soften_IdentificaConsumidor", "12345678909", "FULANO", "RUA A"));
+                Assert.Equal("", F(t, "Soften_IdentificaConsumidor", "12345678909", "FULANO", "RUA A"));
             }
             Assert.Equal("", F(t, "Soften_IniciaFechamentoCupom", 0f));
             Assert.Equal("", F(t, "Soften_FormaPagamento", "Dinheiro", 10f));
@@ -103,7 +109,8 @@ namespace Tests
         [Theory]
         [InlineData("Bematech", "70,00")]
         [InlineData("Daruma", "70,00")]
-        [InlineData("Epson", "20,00")]
+        [InlineData("Epson", "70,00")]
+        [InlineData("Sweda", "70,00")]
         public void AberturaSuprimentoSangriaGavetaFechamento(string marca, string suprimentos)
         {
             Type t = Nova(marca);
@@ -127,13 +134,7 @@ namespace Tests
             Type t = Nova(marca);
             Venda(t, "Cartao", 12f);
             object[] texto = { "Cartao", "VIA DO CLIENTE\r\nAUTORIZACAO 123456" };
-            if (marca == "Epson")
-            {
-                Assert.Equal("", F(t, "Soften_AbreCupomVinculado", "Cartao"));
-                Assert.Equal("", F(t, "Soften_UsaCupomVinculado", (string)texto[1]));
-                Assert.Equal("", F(t, "Soften_FechaCupomVinculado"));
-            }
-            else Assert.Equal("", F(t, "Soften_CupomVinculado", texto));
+            Assert.Equal("", F(t, "Soften_CupomVinculado", texto));
             Assert.Equal("", F(t, "Soften_Gerencial", "PRIMEIRA LINHA\nSEGUNDA LINHA"));
             Venda(t, "Dinheiro", 1f);                 // the report was closed
             string bobina = Bobina(marca);
@@ -196,7 +197,6 @@ namespace Tests
             Chave();
             Venda(typeof(ECF_Bematech.Funcoes), "Dinheiro", 14.25f);
             Assert.Equal("", ECF_Bematech.Funcoes.Soften_ReducaoZ());
-            Directory.CreateDirectory(Path.Combine(Banco.Pasta, "nAssinado"));
             Assert.Equal("", ECF_Bematech.Funcoes.Soften_Sintegra60M());
             string[] m60 = File.ReadAllLines(Path.Combine(Banco.Pasta, "nAssinado", "Retorno.txt"));
             Assert.Equal("000000000001425", m60.First(l => l.StartsWith("Venda Bruta")).Substring(37, 15));

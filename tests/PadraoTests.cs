@@ -67,16 +67,16 @@ namespace Tests
             Assert.Equal(1, ecf.CaixaSangria(30, "RECOLHA"));
             Assert.Equal(1, ecf.Gaveta());
             Assert.Equal(1, ecf.ComprovanteGerencial("RELATORIO DE TESTE"));
-            Assert.Equal(marca == modeloECF.Sweda ? 0 : 1, ecf.EmiteTicketPV("123456789012"));
+            Assert.Equal(1, ecf.EmiteTicketPV("123456789012"));
             Assert.Equal(new[] { 1, 1 }, new[] { ecf.VerificaECFLigada(), ecf.ResetaImpresora() });
 
             Assert.Equal(1, ecf.Abrecupom("52998224725", "MARIA"));
             ecf.ClienteCODIGO = 7;
-            Assert.Equal(marca == modeloECF.Bematech || marca == modeloECF.Sweda ? 0 : 1, ecf.IdentificaConsumidor("52998224725", "MARIA", "RUA A"));
+            Assert.Equal(1, ecf.IdentificaConsumidor("52998224725", "MARIA", "RUA A"));
             Assert.Equal(new[] { 1, 1, 1 }, new[] { Vende("1", 2, 10), Vende("2", 1, 5.5f), ecf.CancelaItem(2) });
             Assert.Equal(20, ecf.vlCupom);
             Assert.Equal(new[] { 1, 1, 1 }, new[] { ecf.IniciaFechamentoCupom(1, 0), ecf.FormaPagamento("DINHEIRO", 50), ecf.FechaCupom() });
-            string venda = ecf.nrCupom, cupom = "", numero = "";
+            string venda = ecf.nrCupom, cupom = "VIA DO CLIENTE", numero = "";
             Assert.Equal(1, ecf.ComprovanteVinculado("DINHEIRO", ref cupom));
             Assert.Equal(1, ecf.NumeroCupom(ref numero));
 
@@ -89,7 +89,8 @@ namespace Tests
                 "(SELECT VALORPAGO FROM ECF_PAGAMENTO WHERE NUMEROCUPOM='" + venda + "'), (SELECT VLPAGOBRUTO FROM ECF_PAGAMENTO WHERE NUMEROCUPOM='" + venda + "'), " +
                 "(SELECT NUMEROCUPOM FROM ECF_CANCELACUPOM), (SELECT VLCANCELADO FROM ECF_CANCELACUPOM), (SELECT CANCELADO FROM ECF_VENDEITEM WHERE NUMEROCUPOM='" + cupom + "'))").Replace(".0000", ""));
             string bobina = Bobina(marca);
-            foreach (string linha in new[] { @"SUPRIMENTO +50,00", @"SANGRIA +30,00", @"\[gaveta acionada\]", "RELATORIO DE TESTE", "CPF/CNPJ consumidor: 52998224725", "CANCELAMENTO ITEM 002",
+            if (marca != modeloECF.Epson) Assert.Contains("Endereco: RUA A", bobina);     // Epson identifies on opening
+            foreach (string linha in new[] { @"SUPRIMENTO +100,00", @"SUPRIMENTO +50,00", @"APRESENTE NO CAIXA\s+\[CODE128 123456789012\]", "COMPROVANTE CREDITO OU DEBITO(.*\n)+VIA DO CLIENTE", @"SANGRIA +30,00", @"\[gaveta acionada\]", "RELATORIO DE TESTE", "CPF/CNPJ consumidor: 52998224725", "CANCELAMENTO ITEM 002",
                 @"DESCONTO R\$ +-1,00", @"TOTAL R\$ +19,00", "COO do cupom cancelado: " + cupom })
                 Assert.Matches(linha, bobina);
         }
@@ -100,12 +101,16 @@ namespace Tests
             Nova(modeloECF.Bematech);
             string chave = Path.Combine(Banco.Pasta, "soften.key");
             if (!File.Exists(chave)) Process.Start("openssl", "genrsa -out \"" + chave + "\" 1024").WaitForExit();
-            foreach (string d in new[] { "nAssinado", "Assinado" })
-                if (Directory.Exists(Path.Combine(Banco.Pasta, d))) Directory.Delete(Path.Combine(Banco.Pasta, d), true);
+            ECFTests.LimpaArquivos();
             File.Delete(Path.Combine(Banco.Pasta, "sistema.conf"));
             Banco.Sql("DELETE FROM DESENVOLVEDOR;\nDELETE FROM MERCADORIA;\nDELETE FROM RELATIO60A;\n" +
                 "INSERT INTO DESENVOLVEDOR (CODIGO, CNPJ, IE, IM, DENOMINACAO, APLICACAO, VERSAO, MD5, VERSAOER, cNacionalECF) VALUES (1, '99.888.777/0001-66', '1234', '55', 'SOFTWARE HOUSE', 'PAF', '1.0', 'ABC', '0105', '654321');\n" +
                 "INSERT INTO MERCADORIA (CODIGO, DESCRICAO, UNIDADE, IAT, IPPT, SITUACAOTRIBUTARIA, VALORUNITARIO, ESTOQUE) VALUES (1, 'PRODUTO 1', 'UN', 'A', 'T', '1800', 10, 5)");
+            Assert.Equal(new[] { 1, 1 }, new[] { ecf.TabMercadoria(""), ecf.Estoque("") });         // into the folder of the build
+            string[] tabela = File.ReadAllLines(Path.Combine(Banco.Pasta, "Assinado", "TabMercadoria.txt")), estoque = File.ReadAllLines(Path.Combine(Banco.Pasta, "Assinado", "TabEstoque.txt"));
+            Assert.Equal(new[] { "P1", "P2", "P9", "EA" }, tabela.Select(l => l.Substring(0, 2)));
+            Assert.EndsWith("PRODUTO 1".PadRight(50) + "UN    ATT1800000000001000", tabela[1]);
+            Assert.EndsWith("+000005000" + DateTime.Today.ToString("yyyyMMdd"), estoque[1]);
             Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 1 }, new[] { ecf.Abrecupom("", ""), Vende("1", 2, 10), Vende("1", 1, 10), ecf.CancelaItem(2), ecf.IniciaFechamentoCupom(0, 0), ecf.FormaPagamento("DINHEIRO", 20), ecf.FechaCupom() });
             Assert.Equal(1, ecf.LeituraX());
             op.Resposta = t => t.StartsWith("Deseja emitir") ? DialogResult.Yes : DialogResult.No;

@@ -75,6 +75,8 @@ namespace ECF_Bematech
         [DllImport("BemaFI32.dll")]
         public static extern int Bematech_FI_CodigoBarrasCODE128MFD(string Codigo);
         [DllImport("BemaFI32.dll")]
+        public static extern int Bematech_FI_IdentificaConsumidor(string CPF, string Nome, string Endereco);
+        [DllImport("BemaFI32.dll")]
         public static extern int Bematech_FI_LeituraX();
         [DllImport("BemaFI32.dll")]
         public static extern int Bematech_FI_LeituraXSerial();

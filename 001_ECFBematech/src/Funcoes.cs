@@ -991,11 +991,18 @@ namespace ECF_Bematech
        public static string Soften_IdentificaConsumidor(string CPF, string NOME, string ENDERECO)
        {
            
-           // Always returns "ERRO". The arguments are not used.
            string Retorno = "ERRO";
            try
            {
-
+               int iRetorno = BemaFI32.Bematech_FI_IdentificaConsumidor(CPF, NOME, ENDERECO);
+               if (iRetorno != 1)
+               {
+                   Retorno = BemaFI32.Analisa_iRetorno(iRetorno);
+               }
+               else
+               {
+                   Retorno = BemaFI32.Analisa_RetornoImpressora();
+               }
            }
            catch
            {

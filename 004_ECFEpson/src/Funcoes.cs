@@ -36,11 +36,14 @@ namespace ECF_Epson
             try
             {
                 string auxx = "00,00";
-                // auxx is computed but never sent, and the opening balance plays no part in the
-                // call.
                 auxx = string.Format("{0:0000}", (SaldoCaixa * 100f));
                 aux = Epson.EPSON_RelatorioFiscal_Abrir_Dia();
                 msg = Epson.Analisa_RetornoImpressora(aux);
+                // The opening balance goes in as a supply.
+                if (aux == 0 && SaldoCaixa > 0)
+                {
+                    msg = Soften_CaixaSuprimento(SaldoCaixa, FormaPagamento);
+                }
             }
             catch
             {
@@ -381,6 +384,22 @@ namespace ECF_Epson
         {
             int aux = 1;
             string msg = "";
+            try
+            {
+                msg = Soften_AbreCupomVinculado(Forma);
+                if (msg == "")
+                {
+                    msg = Soften_UsaCupomVinculado(Texto);
+                    string fecha = Soften_FechaCupomVinculado();
+                    if (msg == "")
+                    {
+                        msg = fecha;
+                    }
+                }
+            }
+            catch
+            {
+            }
             return msg;
         }
 
@@ -576,6 +595,30 @@ namespace ECF_Epson
         {
             int aux = 1;
             string msg = "";
+            try
+            {
+                aux = Epson.EPSON_NaoFiscal_Abrir_Relatorio_Gerencial("1");
+                msg = Epson.Analisa_RetornoImpressora(aux);
+                if (aux == 0)
+                {
+                    aux = Epson.EPSON_NaoFiscal_Imprimir_Linha("".PadLeft(15, ' ') + "APRESENTE NO CAIXA\r\n\r\n");
+                    msg = Epson.Analisa_RetornoImpressora(aux);
+                    if (aux == 0)
+                    {
+                        // CODE128 (73, as in ESC/POS), 50 dots high, width 2, the number below the bars.
+                        aux = Epson.EPSON_NaoFiscal_Imprimir_Codigo_Barras(73, 50, 2, 2, 0, Texto);
+                        msg = Epson.Analisa_RetornoImpressora(aux);
+                    }
+                    int fecha = Epson.EPSON_NaoFiscal_Fechar_Relatorio_Gerencial(true);
+                    if (aux == 0)
+                    {
+                        msg = Epson.Analisa_RetornoImpressora(fecha);
+                    }
+                }
+            }
+            catch
+            {
+            }
             return msg;
         }
 

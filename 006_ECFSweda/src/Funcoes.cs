@@ -36,7 +36,24 @@ namespace ECF_Sweda
         }
         public static string Soften_Abertuadodia(float SaldoCaixa, string FormaPagamento)
         {
-            return "";
+            int iRetorno = 0;
+            string sRetorno = "";
+            try
+            {
+                iRetorno = Sweda.ECF_AberturaDoDia(String.Format("{0:00.00}", SaldoCaixa), FormaPagamento);
+                if (iRetorno != Sweda.SUCESSO)
+                {
+                    sRetorno = Sweda.Analisa_iRetorno(iRetorno);
+                }
+                else
+                {
+                    sRetorno = Sweda.Analisa_RetornoImpressora();
+                }
+            }
+            catch
+            {
+            }
+            return sRetorno;
         }
         public static string Soften_ReducaoZPendente(ref bool Pendente)
         {
@@ -771,7 +788,7 @@ namespace ECF_Sweda
             TotalCupom = 0.0F;
             Soften_ResetaImpressora();
             int iRetorno = 0;
-            // These wrappers make no printer call and always report "ERRO". The subtotal stays 0.
+            // This wrapper makes no printer call and always reports "ERRO". The subtotal stays 0.
             string sRetorno = "ERRO";
             String Valor = "".PadLeft(14, ' ');
             return sRetorno;
@@ -780,13 +797,59 @@ namespace ECF_Sweda
         {
             int iRetorno = 0;
             string sRetorno = "ERRO";
+            try
+            {
+                iRetorno = Sweda.ECF_IdentificaConsumidor(CPF, NOME, ENDERECO);
+                if (iRetorno != Sweda.SUCESSO)
+                {
+                    sRetorno = Sweda.Analisa_iRetorno(iRetorno);
+                }
+                else
+                {
+                    sRetorno = Sweda.Analisa_RetornoImpressora();
+                }
+            }
+            catch
+            {
+            }
             return sRetorno;
         }
 
         public static string Soften_CodigoBarra(string Texto)
         {
             int iRetorno = Sweda.SUCESSO;
+            int iControle = Sweda.SUCESSO;
             string sRetorno = "ERRO";
+            try
+            {
+                iRetorno = Sweda.ECF_RelatorioGerencial("".PadLeft(15, ' ') + "APRESENTE NO CAIXA\r\n\r\n");
+                if (iRetorno != Sweda.SUCESSO)
+                {
+                    iControle = 0;
+                    sRetorno = Sweda.Analisa_iRetorno(iRetorno);
+                }
+                else
+                {
+                    sRetorno = Sweda.Analisa_RetornoImpressora();
+                    iRetorno = Sweda.ECF_CodigoBarrasCODE128MFD(Texto);
+                    if (iRetorno != Sweda.SUCESSO)
+                    {
+                        iControle = 0;
+                        sRetorno = Sweda.Analisa_iRetorno(iRetorno);
+                    }
+                }
+                iRetorno = Sweda.ECF_FechaRelatorioGerencial();
+                if (iRetorno != Sweda.SUCESSO)
+                {
+                    iControle = 0;
+                    sRetorno = Sweda.Analisa_iRetorno(iRetorno);
+                }
+                if (iControle == Sweda.SUCESSO)
+                    sRetorno = "";
+            }
+            catch
+            {
+            }
             return sRetorno;
         }
         /// <summary>

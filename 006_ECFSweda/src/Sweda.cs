@@ -16,6 +16,8 @@ namespace ECF_Sweda
         [DllImport("CONVECF.DLL")]
         public static extern int ECF_AbrePortaSerial();
         [DllImport("CONVECF.DLL")]
+        public static extern int ECF_AberturaDoDia(string ValorCompra, string FormaPagamento);
+        [DllImport("CONVECF.DLL")]
         public static extern int ECF_FechamentoDoDia();
         [DllImport("CONVECF.DLL")]
         public static extern int ECF_VerificaImpressoraLigada();
@@ -48,6 +50,8 @@ namespace ECF_Sweda
         [DllImport("CONVECF.DLL")]
         public static extern int ECF_CancelaCupom();
         [DllImport("CONVECF.DLL")]
+        public static extern int ECF_IdentificaConsumidor(string CPF, string Nome, string Endereco);
+        [DllImport("CONVECF.DLL")]
         public static extern int ECF_AbreComprovanteNaoFiscalVinculado(string FormaPagamento, string Valor, string NumeroCupom);
         [DllImport("CONVECF.DLL")]
         public static extern int ECF_UsaComprovanteNaoFiscalVinculado(string Texto);
@@ -57,6 +61,8 @@ namespace ECF_Sweda
         public static extern int ECF_RelatorioGerencial(string Texto);
         [DllImport("CONVECF.DLL")]
         public static extern int ECF_FechaRelatorioGerencial();
+        [DllImport("CONVECF.DLL")]
+        public static extern int ECF_CodigoBarrasCODE128MFD(string Codigo);
         [DllImport("CONVECF.DLL")]
         public static extern int ECF_AcionaGaveta();
         [DllImport("CONVECF.DLL")]
