@@ -50,16 +50,21 @@ namespace Tests
             Assert.Equal(1, dav.DAVAbre(1, "Maria", "529.982.247-25", 7, ref imp));
             string numero = dav.nrDAV;
             Assert.Equal(13, numero.Length);
-            Assert.Equal(1, dav.DAVVenderitem("10", "ARROZ", "T18", 2, 5.5f, "UN", 0, ref imp, 2, "T1"));
-            Assert.Equal(1, dav.DAVVenderitem("11", "FEIJAO", "T18", 1, 8f, "UN", 0, ref imp, 2, "T1"));
+            Assert.Equal(1, dav.DAVVenderitem("7891000100103", "ARROZ", "T18", 2, 5.5f, "UN", 0, ref imp, 2, "T1"));
+            Assert.Equal(1, dav.DAVVenderitem("7891000200204", "FEIJAO", "T18", 1, 8f, "UN", 0, ref imp, 2, "T1"));
             Assert.Equal(1, dav.DAVCancelaItem(2, ref imp));
+            Janela.Responder<Form>(f => f.Close());
+            Assert.Equal(0, dav.DAVCancelaItem(2, ref imp));
             Assert.Equal(11f, dav.vlCupom);
-            Assert.Equal(1, dav.DAVFormaPagamento("DINHEIRO", 11f, numero, 0, 0));
-            Assert.Equal(1, dav.DAVFecha("", ref imp, 0));
+            Assert.Equal("7891000200204", Banco.Sql("SELECT ITEM FROM DAV_CANCELAITEM WHERE NUMERODAV = '" + numero + "'"));
+            Assert.Equal(1, dav.DAVFormaPagamento("DINHEIRO", 10f, numero, 0, 0));
+            Assert.Equal(1, dav.DAVFecha("", ref imp, 1f));
 
             Assert.Contains("Cancelado item 002", imp);
             Assert.Contains("DINHEIRO", imp);
-            Assert.Equal(11m, Convert.ToDecimal(Banco.Sql("SELECT VLTOTAL FROM DAV_FECHACUPOM WHERE NUMERODAV = '" + numero + "'")));
+            // printed as stored: items 11,00, discount 1,00, total 10,00
+            Assert.Matches(@"TOTAL DOS ITENS +R\$ +11,00(.*\n)+TOTAL DESCONTO +R\$ +1,00\s+TOTAL +R\$ +10,00", imp);
+            Assert.Equal(10m, Convert.ToDecimal(Banco.Sql("SELECT VLTOTAL FROM DAV_FECHACUPOM WHERE NUMERODAV = '" + numero + "'")));
             Assert.Equal(1, Convert.ToInt32(Banco.Sql("SELECT CANCELADO FROM DAV_VENDEITEM WHERE NUMERODAV = '" + numero + "' AND ITEMORDEM = 2")));
             Assert.Equal("Maria", Banco.Sql("SELECT NOMECLIENTE FROM DAV_ABRECUPOM WHERE NUMERODAV = '" + numero + "'"));
             // the second copy: header once, the customer's acknowledgement, and nothing of an earlier DAV
@@ -86,7 +91,7 @@ namespace Tests
             Assert.Equal("0000000000057", pv.nrPV);
             Assert.Contains("MERCADO BOM LTDA", imp);
             Assert.Equal(1, pv.PVVenderitem("10", "ARROZ", "T18", 2, 3.5f, "UN", 0.5f, ref imp));
-            Assert.Equal(1, pv.PVVenderitem("11", "FEIJAO", "T18", 1, 8f, "UN", 0, ref imp));
+            Assert.Equal(1, pv.PVVenderitem("7891000200204", "FEIJAO", "T18", 1, 8f, "UN", 0, ref imp));
             Assert.Equal(1, pv.PVCancelaItem(2, ref imp));
             Janela.Responder<Form>(f => f.Close());
             Assert.Equal(0, pv.PVCancelaItem(2, ref imp));
@@ -94,7 +99,7 @@ namespace Tests
             Assert.Equal(1, pv.PVFecha("", ref imp));
             Assert.EndsWith("6,50", imp);
             Assert.Equal(6.5m, Convert.ToDecimal(Banco.Sql("SELECT VLTOTAL FROM PV_FECHACUPOM WHERE NUMEROPV = '0000000000057'")));
-            Assert.Equal(1L, Convert.ToInt64(Banco.Sql("SELECT COUNT(*) FROM PV_CANCELAITEM WHERE NUMEROPV = '0000000000057'")));
+            Assert.Equal("7891000200204", Banco.Sql("SELECT ITEM FROM PV_CANCELAITEM WHERE NUMEROPV = '0000000000057'"));
         }
 
         [Fact]

@@ -138,6 +138,31 @@ namespace Tests
         }
 
         [Fact]
+        public void E3_Sat_as_opcoes_do_menu_Fiscal_perguntam_antes_de_imprimir_e_pela_segunda_via()
+        {
+            Banco.Sql("DELETE FROM TABELA_IMPOSTO;\nDELETE FROM SAT_CUPOMAUTORIZADO;\nDELETE FROM ECF_FECHACUPOM;\nINSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (46, '1');\n" +
+                "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (1, '10');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, ORIGEM_ICMS, ALIQUOTA_ICMS, ALIQUOTA_BC_ICMS, " +
+                "TIPO_PIS, ALIQUOTA_BC_PIS, ALIQUOTA_PIS, TIPO_COFINS, ALIQUOTA_BC_COFINS, ALIQUOTA_COFINS, Unidade) VALUES (10, '22021000', '102', '00', '0', 18, 100, '01', 100, 1.65, '01', 100, 7.6, 'UN')");
+            Abre();
+            Menu("SAT: perguntar antes de imprimir");
+            Menu("SAT: segunda via ao fechar");
+            List<string> perguntas = new List<string>();
+            op.Janela = f =>
+            {
+                if (f is ECF_Padrao.Contagem) Sat.EnviarPendentes();
+                if (!(f is ECF_Padrao.Confirmacoes c)) return;
+                perguntas.Add(c.Controls["lblPergunta"].Text);
+                Botao(c, perguntas.Count == 1 ? "Sim" : "Não").PerformClick();
+            };
+            Menu("Abrir cupom");
+            Vende("1", "PRODUTO 1", "1", "10,00");
+            Menu("Iniciar fechamento");
+            Menu("Pagamento");
+            Menu("Fechar cupom");
+            Assert.Equal(new[] { "Deseja imprimir cupom?", "Deseja imprimir segunda via do cupom?" }, perguntas);
+        }
+
+        [Fact]
         public void P3_aplica_a_promocao_Scanntech_ao_cupom_aberto()
         {
             Banco.Sql("INSERT INTO SCANNTECH_PROMOCOES (Codigo, TipoProm, Descricao, QuantidadeCondicao, QuantidadeBeneficio, QuantidadeProdutoPago, LimitePorTicket) VALUES (1, 'LLEVA_PAGA', 'LEVE 3 PAGUE 2', 3, 0, 2, 0);\n" +

@@ -179,6 +179,28 @@ namespace Tests
         }
 
         [Fact]
+        public void Tef_aprovado_no_PAF_com_o_pagamento_recusado_pela_impressora_e_desfeito()
+        {
+            // Bematech, and no "Iniciar fechamento" before the card payment: the printer refuses it.
+            Banco.Sql("DELETE FROM CONFIG_DADOS;\nINSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (1, '3')");
+            Impressora();
+            using (new Operador())
+            using (PAF_ECF.PAF paf = new PAF_ECF.PAF())
+            {
+                paf.Show();
+                Action<string, string> menu = (grupo, texto) => paf.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(m => m.Text == grupo)
+                    .DropDownItems.OfType<ToolStripItem>().First(i => i.Text == texto).PerformClick();
+                foreach (var (caixa, texto) in new[] { ("txtCodigo", "1"), ("txtDescricao", "PRODUTO 1"), ("txtAliquota", "1800"), ("txtQuantidade", "1"), ("txtPreco", "18,00"), ("txtValor", "18,00") })
+                    paf.Controls[caixa].Text = texto;
+                menu("Venda", "Abrir cupom");
+                menu("Venda", "Vender item");
+                Mensagens(() => menu("TEF discado", "Pagamento com cartão"));
+            }
+            Assert.StartsWith("/TEF_DIAL 000-000 = NCN", tef.Pedidos().Last(p => p.StartsWith("/TEF_DIAL")));
+            Assert.Equal(new[] { "CRT", "1800", "D" }, new[] { Diario("/TEF_DIAL").Last()[1], Diario("/TEF_DIAL").Last()[2], Diario("/TEF_DIAL").Last()[6] });
+        }
+
+        [Fact]
         public void Amplacard_cartao_venda_cancelamento_saldo_e_itens()
         {
             Janela.Responder<EntraCartao>(f => Ok(f, "1234"));

@@ -221,10 +221,10 @@ namespace Funcoes
             try
             {
                 ImpCupom = ImpCupom + "".PadLeft(47, '-') + Environment.NewLine;
-                ImpCupom = ImpCupom + "TOTAL DOS ITENS ".PadRight(36, ' ').Substring(0, 33) + " R$" + String.Format("{0:0.00}", (vlCupom + vlDesconto)).PadLeft(10, ' ') + Environment.NewLine;
+                ImpCupom = ImpCupom + "TOTAL DOS ITENS ".PadRight(36, ' ').Substring(0, 33) + " R$" + String.Format("{0:0.00}", vlCupom).PadLeft(10, ' ') + Environment.NewLine;
                 ImpCupom = ImpCupom + "TOTAL ACRESCIMO ".PadRight(36, ' ').Substring(0, 33) + " R$" + String.Format("{0:0.00}", ("0,00")).PadLeft(10, ' ') + Environment.NewLine;
                 ImpCupom = ImpCupom + "TOTAL DESCONTO ".PadRight(36, ' ').Substring(0, 33) + " R$" + String.Format("{0:0.00}", vlDesconto).PadLeft(10, ' ') + Environment.NewLine;
-                ImpCupom = ImpCupom + "TOTAL ".PadRight(36, ' ').Substring(0, 33) + " R$" + String.Format("{0:0.00}", vlCupom).PadLeft(10, ' ') + Environment.NewLine + Environment.NewLine;
+                ImpCupom = ImpCupom + "TOTAL ".PadRight(36, ' ').Substring(0, 33) + " R$" + String.Format("{0:0.00}", (vlCupom - vlDesconto)).PadLeft(10, ' ') + Environment.NewLine + Environment.NewLine;
                 ImpCupom = ImpCupom + Observacao + Environment.NewLine;
 
                 ImpCupom = ImpCupom + "PAGAMENTO(S):" + Environment.NewLine;

@@ -104,6 +104,14 @@ namespace PAF_ECF
             });
         }
 
+        // Item marcável do menu: cada clique troca a opção.
+        private void Opcao(string grupo, string texto, Action<bool> define)
+        {
+            ToolStripMenuItem item = new ToolStripMenuItem(texto) { CheckOnClick = true };
+            item.CheckedChanged += (s, e) => define(item.Checked);
+            menu.Items.OfType<ToolStripMenuItem>().First(m => m.Text == grupo).DropDownItems.Add(item);
+        }
+
         private void Menus()
         {
             Tarefa("Caixa", "Abertura do dia", () => MinhaECF.Aberturadodia(Numero(txtValor), cbPagamentos.Text));
@@ -185,6 +193,9 @@ namespace PAF_ECF
             });
             Tarefa("Fiscal", "Movimento do dia", () => MinhaECF.EmiteMovimentoDia());
             Tarefa("Fiscal", "Relação do dia", () => { ExibeRelacaoDia relacao = new ExibeRelacaoDia(); relacao.carregaRelatorio(DateTime.Today.ToString("MM/dd/yyyy")); relacao.Emitir(); });
+            Opcao("Fiscal", "SAT: perguntar antes de imprimir", marcado => MinhaECF.impressao_Confirma = marcado);
+            Opcao("Fiscal", "SAT: segunda via ao fechar", marcado => MinhaECF.impressao_SegVia = marcado);
+            Opcao("Fiscal", "SAT: cupom na tela", marcado => MinhaECF.impressao_Tela = marcado);
         }
 
         private void PAF_Load(object sender, EventArgs e)
@@ -427,15 +438,15 @@ namespace PAF_ECF
                 formaTef = forma;
                 return;
             }
-            // Como em TestaTEFAberto: só a transação recusada (2) é desfeita.
+            // Desfeita a transação recusada (2) e a aprovada (1) cujo pagamento a impressora recusou.
             if (tecban)
             {
-                if (transacao == 2) TEF_tecban.CancelaTef(ref MinhaECF);
+                if (transacao != 0) TEF_tecban.CancelaTef(ref MinhaECF);
                 TEF_tecban.EncerraTEF();
             }
             else
             {
-                if (transacao == 2) TEF_discado.CancelaTef(ref MinhaECF);
+                if (transacao != 0) TEF_discado.CancelaTef(ref MinhaECF);
                 TEF_discado.EncerraTEF();
             }
         }
