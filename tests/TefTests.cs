@@ -197,7 +197,8 @@ namespace Tests
                 Mensagens(() => menu("TEF discado", "Pagamento com cartão"));
             }
             Assert.StartsWith("/TEF_DIAL 000-000 = NCN", tef.Pedidos().Last(p => p.StartsWith("/TEF_DIAL")));
-            Assert.Equal(new[] { "CRT", "1800", "D" }, new[] { Diario("/TEF_DIAL").Last()[1], Diario("/TEF_DIAL").Last()[2], Diario("/TEF_DIAL").Last()[6] });
+            string[] venda = Diario("/TEF_DIAL").Last();
+            Assert.Equal(new[] { "CRT", "1800", "D" }, new[] { venda[1], venda[2], venda[6] });
         }
 
         [Fact]
