@@ -28,7 +28,7 @@ namespace Tests
                     "DELETE FROM ECF_FECHACUPOM;\nDELETE FROM ECF_CANCELACUPOM;\nDELETE FROM SAT_CUPOMAUTORIZADO;\nDELETE FROM SAT_CUPOMCANCELADO;\n" +
                     "DELETE FROM SAT_VENDEITEM;\nDELETE FROM SAT_PRINCIPAL;\nDELETE FROM CONFIG_DADOS WHERE CODIGO = 90;\nDELETE FROM FORMAPAGAMENTO;\n" +
                     "DELETE FROM MERCADORIA;\nDELETE FROM TABELA_IMPOSTO;\nINSERT INTO FORMAPAGAMENTO (DESCRICAO, codPagSAT) VALUES ('DINHEIRO', 1);\n" +
-                    "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (1, '10');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, " +
+                    "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (7891000100103, '10');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, " +
                     "ORIGEM_ICMS, ALIQUOTA_ICMS, ALIQUOTA_BC_ICMS, TIPO_PIS, ALIQUOTA_BC_PIS, ALIQUOTA_PIS, TIPO_COFINS, ALIQUOTA_BC_COFINS, ALIQUOTA_COFINS, Unidade) " +
                     "VALUES (10, '22021000', '102', '00', '0', 18, 100, '01', 100, 1.65, '01', 100, 7.6, 'UN')", ini);
             Banco.Sql("DELETE FROM SAT_VENDEITEM;\nDELETE FROM SAT_PRINCIPAL", "DBSiem.ini");
@@ -57,7 +57,7 @@ namespace Tests
             string n(decimal v) => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
             Banco.Sql("INSERT INTO ECF_ABRECUPOM (SERIE, NUMEROCUPOM, CPFCNPJ) VALUES ('CFe-SAT', '" + cupom + "', '123.456.789-09');\n" +
                 "INSERT INTO ECF_VENDEITEM (SERIE, NUMEROCUPOM, ITEMORDEM, CODIGOITEM, DESCRICAOITEM, QUANTIDADEITEM, VLUNITARIOITEM, VLTOTALITEM, VLDESCONTO, VLACRESCIMO) " +
-                "VALUES ('CFe-SAT', '" + cupom + "', 1, '1', 'REFRIGERANTE', " + n(qtd) + ", " + n(unitario) + ", " + n(qtd * unitario) + ", 0, 0);\n" +
+                "VALUES ('CFe-SAT', '" + cupom + "', 1, '7891000100103', 'REFRIGERANTE', " + n(qtd) + ", " + n(unitario) + ", " + n(qtd * unitario) + ", 0, 0);\n" +
                 "INSERT INTO ECF_INICIAFECHAMENTO (SERIE, NUMEROCUPOM, VLTOTALCUPOM, VLDESCONTOTOTAL, VLACRESCIMOTOTAL) VALUES ('CFe-SAT', '" + cupom + "', " + n(qtd * unitario - desconto) + ", " + n(desconto) + ", 0);\n" +
                 "INSERT INTO ECF_PAGAMENTO (SERIE, NUMEROCUPOM, FORMAPAGAMENTO, VALORPAGO) VALUES ('CFe-SAT', '" + cupom + "', 'DINHEIRO', " + n(pago) + ");\n" +
                 "INSERT INTO ECF_FECHACUPOM (SERIE, NUMEROCUPOM, VLTOTAL) VALUES ('CFe-SAT', '" + cupom + "', " + n(qtd * unitario - desconto) + ")", ini);
