@@ -21,27 +21,6 @@ namespace Tests
                 "INSERT INTO DAV_TIPO (CODIGO, TIPO) VALUES (1, 'ORCAMENTO')");
         }
 
-        /// <summary>Prints through imprime; the text of the new PDF (cups-pdf, ~/PDF) that holds espera.</summary>
-        private static string Pdf(Action imprime, string espera)
-        {
-            string pasta = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PDF");
-            Directory.CreateDirectory(pasta);
-            var antes = Directory.GetFiles(pasta);
-            imprime();
-            for (int i = 0; i < 300; i++)
-            {
-                Thread.Sleep(100);
-                foreach (string novo in Directory.GetFiles(pasta, "*.pdf").Except(antes))
-                {
-                    var p = Process.Start(new ProcessStartInfo("pdftotext", "\"" + novo + "\" -") { RedirectStandardOutput = true, UseShellExecute = false });
-                    string saida = p.StandardOutput.ReadToEnd();
-                    p.WaitForExit();
-                    if (saida.Contains(espera)) return saida;
-                }
-            }
-            return "";
-        }
-
         [Fact]
         public void F1_DAV_abre_vende_cancela_paga_fecha_e_imprime()
         {
@@ -71,7 +50,7 @@ namespace Tests
             Assert.Single(dav.SegVia.Split('\n'), l => l.StartsWith("Numero DAV:"));
             Assert.Contains("Reconheço e pagarei esta divida.", dav.SegVia);
 
-            string pdf = Pdf(() => Assert.Equal("", dav.Dav_ImprimeCupom(dav.SegVia)), "Numero DAV: " + numero.Substring(3));
+            string pdf = Pdf.Impresso(() => Assert.Equal("", dav.Dav_ImprimeCupom(dav.SegVia)), () => "Numero DAV: " + numero.Substring(3));
             Assert.Contains("ARROZ", pdf);
             Assert.Contains("ASS.CLIENTE", pdf);
 
