@@ -74,6 +74,7 @@ namespace ECF_Daruma
             try
             {
                 rt = DarumaFramework.rVerificarImpressoraLigada_ECF_Daruma();
+                retorno = DarumaFramework.Confere_Erro(rt);
             }
             catch
             {
