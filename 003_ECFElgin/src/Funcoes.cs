@@ -6,7 +6,8 @@ namespace ECF_Elgin
 {
     /// <summary>
     /// Static wrappers around the Elgin printer calls. Every method returns "" when the call
-    /// succeeded with no printer message, and the decoded message otherwise. Any exception is
+    /// succeeded with no printer message, and the decoded message otherwise. Apart from
+    /// Soften_VenderItem, which returns the exception message, any exception is
     /// swallowed and returns whatever message had been set so far.
     /// </summary>
     public class Funcoes
@@ -78,11 +79,11 @@ namespace ECF_Elgin
 
                 if (iRetornoImpressora != 1)
                 {
-                    // This overwrites the message from the first read, so the caller sees only the
-                    // result of the printer clock read.
+                    // This overwrites the message from the first read, so a failed printer clock
+                    // read is the one the caller sees.
                     sRetorno = Elgin.Analisa_iRetorno(iRetornoImpressora);
                 }
-                else
+                else if (sRetorno == "")
                 {
                     sRetorno = Elgin.Analisa_RetornoImpressora();
                 }
@@ -352,7 +353,7 @@ namespace ECF_Elgin
             {
                 // Truncates to the lengths this wrapper sends. Any rate code that is not 4 or 2
                 // characters long is replaced with "FF". A null argument throws, and the catch
-                // below returns "".
+                // below returns the exception message.
                 if (Codigo.Length > 13) Codigo = Codigo.Substring(0, 13);
                 if (Descricao.Length > 29) Descricao = Descricao.Substring(0, 29);
                 if ((Aliquota.Length != 4) && (Aliquota.Length != 2)) Aliquota = "FF";
@@ -372,8 +373,9 @@ namespace ECF_Elgin
                     sRetorno = Elgin.Analisa_RetornoImpressora();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                sRetorno = ex.Message;
             }
 
             return sRetorno;
@@ -597,8 +599,9 @@ namespace ECF_Elgin
                     if (sRetorno != "")
                     {
                         // A printer-status message after a successful open counts as failure.
-                        // Setting iRetorno to 0 skips the text and the close, but OK stays 1, so
-                        // that message is cleared at the end.
+                        // Setting iRetorno to 0 skips the text and the close, and clearing OK
+                        // keeps that message for the caller.
+                        OK = 0;
                         iRetorno = 0;
                     }
                 }
@@ -640,7 +643,7 @@ namespace ECF_Elgin
                         OK = 0;
                         sRetorno = Elgin.Analisa_iRetorno(iRetorno);
                     }
-                    else
+                    else if (OK == 1)
                     {
                         sRetorno = Elgin.Analisa_RetornoImpressora();
                     }
@@ -657,9 +660,9 @@ namespace ECF_Elgin
                     }
                 }
 
-                // OK is cleared only when a call returns something other than 1. Status messages
-                // from calls that returned 1 are therefore discarded, and the method returns "" as
-                // long as every call returned 1.
+                // OK is cleared when a call returns something other than 1 or the open reports a
+                // status message. Other status messages from calls that returned 1 are therefore
+                // discarded.
                 if (OK == 1)
                 {
                     sRetorno = "";
@@ -772,7 +775,7 @@ namespace ECF_Elgin
                             OK = 0;
                             sRetorno = Elgin.Analisa_iRetorno(iRetorno);
                         }
-                        else
+                        else if (OK == 1)
                         {
                             sRetorno = Elgin.Analisa_RetornoImpressora();
                         }
@@ -792,7 +795,7 @@ namespace ECF_Elgin
                         OK = 0;
                         sRetorno = Elgin.Analisa_iRetorno(iRetorno);
                     }
-                    else
+                    else if (OK == 1)
                     {
                         sRetorno = Elgin.Analisa_RetornoImpressora();
                     }
@@ -1086,7 +1089,7 @@ namespace ECF_Elgin
                     OK = 0;
                     sRetorno = Elgin.Analisa_iRetorno(iRetorno);
                 }
-                else
+                else if (OK == 1)
                 {
                     sRetorno = Elgin.Analisa_RetornoImpressora();
                 }
