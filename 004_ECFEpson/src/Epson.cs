@@ -270,7 +270,7 @@ namespace ECF_Epson
         public static extern int EPSON_Obter_Contadores(StringBuilder pszDados);
 
         [DllImport("InterfaceEpson.dll")]
-        public static extern int EPSON_Obter_Estado_Impressora(string pszDados);
+        public static extern int EPSON_Obter_Estado_Impressora(StringBuilder pszDados);
 
         [DllImport("InterfaceEpson.dll")]
         public static extern int EPSON_Obter_GT(string pszDados);
@@ -538,7 +538,9 @@ namespace ECF_Epson
 
                 // The state is queried before Retorno is checked. A failed state read therefore
                 // wins over a failed command and produces its own message.
-                Comando_EPSON = EPSON_Obter_Estado_Impressora(Status_Erro);
+                StringBuilder Buffer_Status = new StringBuilder(Status_Erro.Length);
+                Comando_EPSON = EPSON_Obter_Estado_Impressora(Buffer_Status);
+                Status_Erro = Buffer_Status.ToString();
 
                 if (Comando_EPSON != 0)
                 {
