@@ -8,7 +8,8 @@ namespace ECF_Epson
     /// <summary>
     /// Static wrappers over the Epson calls. Every method returns the text from
     /// Analisa_RetornoImpressora, and an empty string means success to the callers. Exceptions are
-    /// swallowed, so the message from the last completed call is returned.
+    /// mostly swallowed, so the message from the last completed call is returned. Opening the port
+    /// and selling an item return the exception message instead.
     /// </summary>
     public class Funcoes
     {
@@ -23,8 +24,9 @@ namespace ECF_Epson
                 aux = Epson.EPSON_Serial_Abrir_Porta(115200, COM);
                 msg = Epson.Analisa_RetornoImpressora(aux);
             }
-            catch
+            catch (Exception ex)
             {
+                msg = ex.Message;
             }
             return msg;
         }
@@ -214,8 +216,9 @@ namespace ECF_Epson
 
                 msg = Epson.Analisa_RetornoImpressora(aux);
             }
-            catch
+            catch (Exception ex)
             {
+                msg = ex.Message;
             }
             return msg;
         }
@@ -476,9 +479,9 @@ namespace ECF_Epson
                     erro2 = Epson.EPSON_NaoFiscal_Fechar_Relatorio_Gerencial(true);
                     msg = Epson.Analisa_RetornoImpressora(erro2);
                 }
-                // A successful open forces the empty message, hiding any line or close error
-                // reported above.
-                if (aux==0)
+                // The empty message is forced only when the open, the lines and the close all
+                // returned 0.
+                if (aux==0 && erro==0 && erro2==0)
                 {
                     msg = "";
                 }
