@@ -54,6 +54,8 @@ namespace ECF_Padrao
             cupomImprimir = cupom;
             this.Refresh();
             pnlFundo.BackColor = Color.FromArgb(0, 51, 94);
+            this.Tempo.Stop();
+            this.Tempo.Start();
             this.ShowDialog();
         }
 
