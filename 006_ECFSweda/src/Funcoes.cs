@@ -29,8 +29,9 @@ namespace ECF_Sweda
                     sRetorno = Sweda.Analisa_RetornoImpressora();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                sRetorno = ex.Message;
             }
             return sRetorno;
         }
@@ -81,8 +82,9 @@ namespace ECF_Sweda
                     sRetorno = Sweda.Analisa_RetornoImpressora();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                sRetorno = ex.Message;
             }
             return sRetorno;
         }
@@ -264,8 +266,9 @@ namespace ECF_Sweda
                     sRetorno = Sweda.Analisa_RetornoImpressora();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                sRetorno = ex.Message;
             }
             return sRetorno;
         }
@@ -468,7 +471,10 @@ namespace ECF_Sweda
                     // A printer message after a successful open is treated as failure, so no text
                     // is printed and the receipt isn't closed.
                     if (sRetorno != "")
+                    {
                         iRetorno = 0;
+                        iControle = 0;
+                    }
                 }
 
                 Int32 iRetornoTexto = 0;
