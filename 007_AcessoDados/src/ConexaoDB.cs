@@ -576,7 +576,7 @@ namespace AcessoDados
                             // é uma data com hora
                             dataDb = sql.Substring(i, 21);
                             i += 20;
-                            sqlNovo += "'" + dataDb.Substring(7, 4) + "-" + dataDb.Substring(1, 2) + "-" + dataDb.Substring(4, 2) + " " + dataDb.Substring(13,8) + "'";
+                            sqlNovo += "'" + dataDb.Substring(7, 4) + "-" + dataDb.Substring(1, 2) + "-" + dataDb.Substring(4, 2) + " " + dataDb.Substring(12,8) + "'";
                         }
                         else
                         {
