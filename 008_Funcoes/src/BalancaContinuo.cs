@@ -10,9 +10,16 @@ namespace Funcoes
         private static SerialPort _serialPort;
 
         public string peso = "";
+        private string leituraAnterior = "";
+        private int contLeituraIgual = 0;
         public void Pesar(string PortName, int BaudRate, long parity, int databits)
         {
             StringComparer stringComparer = StringComparer.OrdinalIgnoreCase;
+            try
+            {
+                if (_serialPort != null && _serialPort.IsOpen) _serialPort.Close();
+            }
+            catch { }
             _serialPort = new SerialPort();
             _serialPort.PortName = PortName;
 
@@ -61,9 +68,6 @@ namespace Funcoes
             pesoLeitura = pesoLeitura.Replace((char)2, '0');
             pesoLeitura = pesoLeitura.Replace((char)3, (char)13);
             string[] readings = pesoLeitura.Split((char)13);
-
-            string leituraAnterior = "";
-            int contLeituraIgual = 0;
 
             foreach (String leitura in readings)
             {
