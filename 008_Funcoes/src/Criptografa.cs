@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -14,7 +15,7 @@ namespace Funcoes
         public static string GerarSenha()
         {
             DESCryptoServiceProvider sc = (DESCryptoServiceProvider)DESCryptoServiceProvider.Create();
-            return Encoding.ASCII.GetString(sc.Key);
+            return Convert.ToBase64String(sc.Key);
         }
 
         public static void CriptografarArquivo(string sInputFilename, string sOutputFilename)
@@ -43,6 +44,7 @@ namespace Funcoes
             }
             catch
             {
+                throw;
             }
         }
 
@@ -62,9 +64,9 @@ namespace Funcoes
                 desdecrypt, CryptoStreamMode.Read);
 
 
-                StreamWriter fsDecrypted = new StreamWriter(sOutputFilename);
+                FileStream fsDecrypted = new FileStream(sOutputFilename, FileMode.Create, FileAccess.Write);
 
-                fsDecrypted.Write(new StreamReader(cryptostreamDecr).ReadToEnd());
+                cryptostreamDecr.CopyTo(fsDecrypted);
                 fsDecrypted.Flush();
                 fsDecrypted.Close();
 
@@ -72,6 +74,7 @@ namespace Funcoes
             }
             catch
             {
+                throw;
             }
         }
     }   
