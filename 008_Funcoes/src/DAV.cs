@@ -398,6 +398,7 @@ namespace Funcoes
             {
                 MessageBox.Show(ex.Message.ToString());
                 retorno = 0;
+                return retorno;
             }
 
             blnCanc = false;
@@ -444,6 +445,7 @@ namespace Funcoes
         {
             if (nrDAV == "") return -1;
             int retorno = 0;
+            float vlPagoAnterior = vlPago;
             try
             {
 
@@ -504,8 +506,11 @@ namespace Funcoes
                     retorno = 0;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message.ToString());
+                vlPago = vlPagoAnterior;
+                retorno = 0;
             }
             return retorno;
         }
