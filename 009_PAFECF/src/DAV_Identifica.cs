@@ -110,7 +110,7 @@ namespace PAF_ECF
                 textBox1.Text = "";
             // When config_17 is 1, a customer other than the walk-in record stays locked to its
             // stored data.
-            if (textBox2.Text.Trim().ToUpper() != "AO CONSUMIDOR" && configDefine.config_17 == 1L)
+            if (codigoNumero != 0L && textBox2.Text.Trim().ToUpper() != "AO CONSUMIDOR" && configDefine.config_17 == 1L)
             {
                 textBox1.Enabled = false;
                 textBox2.Enabled = false;
