@@ -62,7 +62,9 @@ namespace PAF_ECF
 				// listed.
 				if (num == 0)
 				{
+					valores = null;
 					Close();
+					return;
 				}
 			}
 			// Zero means no nozzle filter, since listar filters only when the value is above 0.
@@ -135,8 +137,8 @@ namespace PAF_ECF
 			try
 			{
 				long num = 0L;
-				// F9 only proceeds when cell 0 parses to a positive code.
-				long.TryParse(gridLista.CurrentRow.Cells[0].Value.ToString(), out num);
+				// F9 only proceeds when the CODIGO cell parses to a positive code.
+				long.TryParse(gridLista.CurrentRow.Cells["CODIGO"].Value.ToString(), out num);
 				if (num > 0L)
 				{
 					using (Funcoes.GerenteLibera gerenteLibera = new Funcoes.GerenteLibera())
