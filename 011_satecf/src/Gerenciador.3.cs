@@ -510,7 +510,7 @@ namespace sat_ecf
                         {
                             if (((codigo.Length == 8) || (codigo.Length == 12) || (codigo.Length == 13) || (codigo.Length == 14))) xml += ("            <cEAN>" + codigo + "</cEAN>").Trim();
                         }
-                        xml += ("            <xProd>" + descricao + "</xProd>").Trim();
+                        xml += ("            <xProd>" + System.Security.SecurityElement.Escape(descricao) + "</xProd>").Trim();
                         xml += ("            <NCM>" + ncm + "</NCM>").Trim();
                         xml += ("            <CFOP>" + cfop + "</CFOP>").Trim();
                         xml += ("            <uCom>" + unidade + "</uCom>").Trim();
@@ -538,9 +538,9 @@ namespace sat_ecf
                             xml += ("                    <xTextoDet>" + codProdANP.Trim() + "</xTextoDet>").Trim();
                             xml += "                </obsFiscoDet>".Trim();
                         }
-                        // vOutro carries only the spread subtotal surcharge. The item's own
-                        // surcharge goes into the net value but not into this tag.
-                        if (vlRatAcre > 0.01) xml += ("            <vOutro>" + vlRatAcre.ToString("f2").Replace(",", ".") + "</vOutro>").Trim();
+                        // vOutro carries the spread subtotal surcharge plus the item's own
+                        // surcharge, matching the net value.
+                        if ((vlRatAcre + acrescimo) > 0.01) xml += ("            <vOutro>" + (vlRatAcre + acrescimo).ToString("f2").Replace(",", ".") + "</vOutro>").Trim();
                         xml += "         </prod>".Trim();
                         xml += "         <imposto>".Trim();
                         xml += ("            <vItem12741>" + approxImpostos.ToString("f2").Replace(",", ".") + "</vItem12741>").Trim();
@@ -888,14 +888,14 @@ namespace sat_ecf
                             float valor = 0;
                             float.TryParse(dr["VALORPAGO"].ToString(), out valor);
                             xml += "         <MP>".Trim();
-                            xml += "            <cMP>" + dr["codPagSAT"].ToString() + "</cMP>".Trim();
+                            xml += ("            <cMP>" + dr["codPagSAT"].ToString() + "</cMP>").Trim();
                             if (TouA == 1)
                             {
-                                xml += "            <vMP>" + valor.ToString("f2").Replace(",", ".") + "</vMP>".Trim();
+                                xml += ("            <vMP>" + valor.ToString("f2").Replace(",", ".") + "</vMP>").Trim();
                             }
                             else
                             {
-                                xml += "            <vMP>" + valor.ToString("f2").Replace(",", ".") + "</vMP>".Trim();
+                                xml += ("            <vMP>" + valor.ToString("f2").Replace(",", ".") + "</vMP>").Trim();
                             }
                             xml += "         </MP>".Trim();
                         }
@@ -941,7 +941,7 @@ namespace sat_ecf
                 }
 
                 // CONVERTE O ARQUIVO XML DO CF-E PARA BYTE
-                byte[] bytes = System.Text.Encoding.Default.GetBytes(xml);
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(xml);
 
                 retorno = System.Text.Encoding.UTF8.GetString(bytes);
             }
