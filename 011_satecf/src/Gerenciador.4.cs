@@ -314,7 +314,7 @@ namespace sat_ecf {
 
 
                 if (xml_cfe_base64.Length > 0) {
-                    byte[] bytes = Encoding.Default.GetBytes(xml_cfe_base64);
+                    byte[] bytes = Encoding.UTF8.GetBytes(xml_cfe_base64);
                     XMLRetorno = Encoding.UTF8.GetString(bytes); // XML BASE4 DECODIFICADO
                 }
             } catch (Exception ex) {
@@ -415,6 +415,8 @@ namespace sat_ecf {
                     NOME_ = dt.Rows[0]["NOMECLIENTE"].ToString().Replace("&", "").Replace("(", "").Replace(")", "").Replace("*", "").Replace("+", "").Replace("-", "");
                 }
                 fc += "      <dest>".Trim();
+                if (CPF_CNPJ.Length == 11) fc += ("         <CPF>" + CPF_CNPJ + "</CPF>").Trim();
+                if (CPF_CNPJ.Length == 14) fc += ("         <CNPJ>" + CPF_CNPJ + "</CNPJ>").Trim();
                 fc += "      </dest>".Trim();
                 fc += "      <total/>".Trim();
                 fc += "   </infCFe>".Trim();

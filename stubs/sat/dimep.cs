@@ -153,7 +153,7 @@ namespace sat_ecf
                 return Erro(sessao, "07007", "1006", "Cancelamento rejeitado: prazo de 30 minutos esgotado");
 
             inf["emit"].AppendChild(Elemento(doc, "CNPJ", e[5]));
-            if (e[4] != "") inf["dest"].AppendChild(Elemento(doc, e[4].Length > 11 ? "CNPJ" : "CPF", e[4]));
+            if (e[4] != "" && !inf["dest"].HasChildNodes) inf["dest"].AppendChild(Elemento(doc, e[4].Length > 11 ? "CNPJ" : "CPF", e[4]));
             inf["total"].AppendChild(Elemento(doc, "vCFe", e[3]));
             return Emite(sessao, doc, inf, int.Parse(e[0]) + 1, "07000", "Cupom cancelado com sucesso + conteúdo CF-e-SAT cancelado.",
                 e[3], e[4], e[5], false);
