@@ -83,7 +83,7 @@ namespace sat_ecf
             // database receives anything.
             chave = CHAVE.Replace("CFe", "").Substring(31, 6);
 
-            // Any exception from an insert is caught and discarded, with no report and no
+            // Any exception from an insert is caught and shown in a message box, with no
             // rollback. If a step fails partway through a branch, the rows already written stay in
             // one database while the later ones are never written to the other. The return values
             // kept in i and yy are never examined, so a failure signalled only through a return
@@ -389,6 +389,7 @@ namespace sat_ecf
             }
             catch (Exception e)
             {
+                MessageBox.Show("Erro ao gravar dados do SAT no PDV " + PDV + ": " + e.Message);
             }
         }
 
