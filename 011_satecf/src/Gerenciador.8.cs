@@ -43,7 +43,7 @@ namespace sat_ecf
                 // Used when vlClick is 1. The text is pasted inside the closing parenthesis of
                 // each WHERE clause, so it must start with a space and AND to join the earlier
                 // conditions.
-                FILTROESTADO = " AND (((SAT_CUPOMAUTORIZADO.ERRO) Like '%Emitido com sucesso%') AND ((SAT_CUPOMCANCELADO.ERRO) Is Null)) OR (((SAT_CUPOMCANCELADO.ERRO)=''))";
+                FILTROESTADO = " AND (((SAT_CUPOMAUTORIZADO.ERRO) Like '%Emitido com sucesso%') AND (((SAT_CUPOMCANCELADO.ERRO) Is Null) OR ((SAT_CUPOMCANCELADO.ERRO)='')))";
             }
             else if (vlClick == 2)
             {
