@@ -135,18 +135,16 @@ namespace TEF_Melreto
                     String strResponse = "";
                     strResponse = Response.ReadLine();
                     Response.Close();
-                    if (strResponse.Length > 20)
+                    if (strResponse.Length > 551)
                     {
                         // The reply is read by fixed positions. Characters 4 to 19 echo the card
                         // and 20 to 21 hold the status, where "01" means the card is accepted. The
-                        // Substring calls below assume the line is long enough to reach each
-                        // offset they use.
+                        // length check above lets the Substring calls below reach offset 551.
                         if (strResponse.Substring(20, 2) == "01")                                                       // Verifica se o cartão confere
                         {
-                            // The echo is compared with CartaoN as entered, not with the
-                            // zero-padded copy sent at 112. So a card number shorter than 16
-                            // characters never matches its own padded echo.
-                            if (CartaoN == strResponse.Substring(4, 16))
+                            // The echo is compared with CartaoN zero-padded to 16 characters,
+                            // the same form sent at 112.
+                            if (CartaoN.PadLeft(16, '0') == strResponse.Substring(4, 16))
                             {
                                 Conferencia infoCartao = new Conferencia();
                                 infoCartao.Texto = "Empresa: " + strResponse.Substring(22, 40) + Environment.NewLine +
@@ -311,7 +309,7 @@ namespace TEF_Melreto
                 // "000000001234". The item count is padded to 2 digits, so 100 or more items widen
                 // the field and shift every field after it.
                 pedido = "0305" + Loja + Caixa.Substring(1,2) + CartaoN.PadLeft(16,'0') +                               // inicia geração do pedido
-                            TipoVenda.ToString().PadLeft(3,'0') + Convert.ToString(Math.Truncate(ValorVenda * 100)).PadLeft(12,'0') + ParcelaEsc.ToString().PadLeft(2, '0') + 
+                            TipoVenda.ToString().PadLeft(3,'0') + Convert.ToString(Math.Truncate(Math.Round(ValorVenda * 100, 2))).PadLeft(12,'0') + ParcelaEsc.ToString().PadLeft(2, '0') + 
                             Cupom.PadLeft(6,'0') + "0000000000000" + Convert.ToString(Itens.Count).PadLeft(2,'0') + Senha + Environment.NewLine;
 
                 // Each item is one fixed-width line. It holds a 16-digit barcode, a 5-digit
@@ -325,8 +323,8 @@ namespace TEF_Melreto
                     {
                         pedido = pedido + "1802" + item.Barra.PadLeft(16, '0') +
                             item.Quantidade.ToString().PadLeft(5, '0') +
-                            Convert.ToString(Math.Truncate(item.VlTotalCDesc * 100)).PadLeft(8, '0') +
-                            Convert.ToString(Math.Truncate(item.VlTotalSDesc * 100)).PadLeft(8, '0') +
+                            Convert.ToString(Math.Truncate(Math.Round(item.VlTotalCDesc * 100, 2))).PadLeft(8, '0') +
+                            Convert.ToString(Math.Truncate(Math.Round(item.VlTotalSDesc * 100, 2))).PadLeft(8, '0') +
                             item.Descricao.PadRight(40, ' ') +
                             dataEntrega.PadRight(8, ' ') +
                             recM.PadRight(10, ' ') +
@@ -342,8 +340,8 @@ namespace TEF_Melreto
                         DateTime.TryParse(dataEntrega, out datEntrega);
                         pedido = pedido + "1802" + item.Barra.PadLeft(16, '0') +
                             item.Quantidade.ToString().PadLeft(5, '0') +
-                            Convert.ToString(Math.Truncate(item.VlTotalCDesc * 100)).PadLeft(8, '0') +
-                            Convert.ToString(Math.Truncate(item.VlTotalSDesc * 100)).PadLeft(8, '0') +
+                            Convert.ToString(Math.Truncate(Math.Round(item.VlTotalCDesc * 100, 2))).PadLeft(8, '0') +
+                            Convert.ToString(Math.Truncate(Math.Round(item.VlTotalSDesc * 100, 2))).PadLeft(8, '0') +
                             item.Descricao.PadRight(40, ' ') +
                             string.Format("{0:ddMMyyyy}", datEntrega) +
                             recM.PadRight(10, ' ') +
@@ -370,9 +368,9 @@ namespace TEF_Melreto
                     if (strResponse.Length > 5)
                     {
                         // In a sale reply, positions 47 to 48 hold the approval status and 61 to
-                        // 70 the authorization number. The Length > 5 check does not guarantee the
-                        // line reaches these offsets.
-                        if (strResponse.Substring(47, 2) == "01")                                                       // Verifica se a venda foi aprovada
+                        // 70 the authorization number. A line too short to reach them is shown as a
+                        // refusal.
+                        if (strResponse.Length > 70 && strResponse.Substring(47, 2) == "01")                            // Verifica se a venda foi aprovada
                         {
                             Conferencia nCupom = new Conferencia();
                             String nLinha = "";
@@ -460,7 +458,7 @@ namespace TEF_Melreto
                     StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");
                     String strResponse = "";
                     strResponse = Response.ReadLine();
-                    if (strResponse.Length > 20)
+                    if (strResponse.Length > 154)
                     {
                         // A cancellation counts only when the status at 47 is "01" and the two
                         // characters at 153 are not "00".
@@ -536,7 +534,7 @@ namespace TEF_Melreto
                     StreamReader Response = new StreamReader(@"\winguest\RET\" + Loja + Caixa + ".RET");             // le o arquivo resposta
                     String strResponse = "";
                     strResponse = Response.ReadLine();
-                    if (strResponse.Length > 20)
+                    if (strResponse.Length > 38)
                     {
                         // In a balance reply, the status is at 25 and the balance follows as 12
                         // digits in cents. "000000012345" gives 123.45. The request does not
