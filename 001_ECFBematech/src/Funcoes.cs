@@ -9,7 +9,8 @@ namespace ECF_Bematech
    /// <summary>
    /// Static wrappers over the BemaFI32 calls. Each method returns a message string: the decoded
    /// error when the call does not return 1, otherwise the printer status text from
-   /// Analisa_RetornoImpressora. Every exception is swallowed, so a failure inside the try returns
+   /// Analisa_RetornoImpressora. Soften_Fechamentododia and Soften_VenderItem return the message
+   /// of an exception. Every other exception is swallowed, so a failure inside the try returns
    /// whatever message was set so far, which is often empty.
    /// </summary>
    public class Funcoes
@@ -164,9 +165,9 @@ namespace ECF_Bematech
                    Mensagem = BemaFI32.Analisa_RetornoImpressora();
                }
            }
-           catch
+           catch (Exception ex)
            {
-
+               Mensagem = ex.Message;
            }
            return Mensagem;
        }
@@ -341,9 +342,9 @@ namespace ECF_Bematech
                    Mensagem = BemaFI32.Analisa_RetornoImpressora();
                }
            }
-           catch
+           catch (Exception ex)
            {
-
+               Mensagem = ex.Message;
            }
            return Mensagem;
        }
@@ -708,7 +709,7 @@ namespace ECF_Bematech
                                Resultado1 = 0;
                                Mensagem = BemaFI32.Analisa_iRetorno(iRetorno);
                            }
-                           else
+                           else if (Resultado1 == 1)
                            {
                                Mensagem = BemaFI32.Analisa_RetornoImpressora();
                            }
@@ -723,13 +724,13 @@ namespace ECF_Bematech
                        Resultado1 = 0;
                        Mensagem = BemaFI32.Analisa_iRetorno(iRetorno1);
                    }
-                   else
+                   else if (Resultado1 == 1)
                    {
                        Mensagem = BemaFI32.Analisa_RetornoImpressora();
                    }
                }
-               // A failure on an earlier line sets Resultado1 to 0, so its message may be replaced
-               // by the status text of later lines or the close.
+               // A failure on an earlier line sets Resultado1 to 0, and its message is kept over
+               // the status text of later lines or the close.
                if (Resultado1 == 1)
                {
                    Mensagem = "";
@@ -1057,7 +1058,7 @@ namespace ECF_Bematech
                    Resultado1 = 0;
                    Mensagem = BemaFI32.Analisa_iRetorno(iRetorno);
                }
-               else
+               else if (Resultado1 == 1)
                {
                    Mensagem = BemaFI32.Analisa_RetornoImpressora();
                }
