@@ -57,8 +57,9 @@ namespace ECF_Daruma
                 rt = DarumaFramework.iReducaoZ_ECF_Daruma(DateTime.Now.ToString("ddMMyy"), DateTime.Now.ToString("HHmmss"));
                 retorno = DarumaFramework.Confere_Erro(rt);
             }
-            catch
+            catch (Exception ex)
             {
+                retorno = ex.Message;
             }
             return (retorno);
         }
@@ -174,8 +175,9 @@ namespace ECF_Daruma
                 rt = DarumaFramework.iCFVender_ECF_Daruma(Aliquota, string.Format("{0:00.000}", Quantidade), string.Format("{0:00.000}", ValorUnitario), "D$", "0,00", Codigo, Unidade, Descricao);
                 retorno = DarumaFramework.Confere_Erro(rt);
             }
-            catch
+            catch (Exception ex)
             {
+                retorno = ex.Message;
             }
             return (retorno);
         }
@@ -315,7 +317,7 @@ namespace ECF_Daruma
                 if (retorno != "")
                 {
                     // rt works as a sticky success flag. Any step that returns a message clears
-                    // it, while retorno keeps only the most recent message.
+                    // it, and retorno keeps the first such message.
                     rt = 0;
                 }
                 int rt3 = 0;
@@ -333,7 +335,7 @@ namespace ECF_Daruma
                             rt = 0;
                         }
                         rt3 = DarumaFramework.iCCDImprimirTexto_ECF_Daruma(Texto.Substring(480));
-                        retorno = DarumaFramework.Confere_Erro(rt3);
+                        if (rt == 1) retorno = DarumaFramework.Confere_Erro(rt3);
                         if (retorno != "")
                         {
                             rt = 0;
@@ -349,7 +351,7 @@ namespace ECF_Daruma
                         }
                     }
                     rt3 = DarumaFramework.iCCDFechar_ECF_Daruma();
-                    retorno = DarumaFramework.Confere_Erro(rt3);
+                    if (rt == 1) retorno = DarumaFramework.Confere_Erro(rt3);
                     if (retorno != "")
                     {
                         rt = 0;
@@ -425,7 +427,7 @@ namespace ECF_Daruma
                         // Each line is sent on its own with CRLF put back, because ReadLine strips
                         // the line endings.
                         rt2 = DarumaFramework.iRGImprimirTexto_ECF_Daruma(line + "\r\n");
-                        retorno = DarumaFramework.Confere_Erro(rt2);
+                        if (rt == 1) retorno = DarumaFramework.Confere_Erro(rt2);
                         if (retorno != "")
                         {
                             rt = 0;
@@ -438,7 +440,7 @@ namespace ECF_Daruma
                 {
                     rt3 = 0;
                     rt3 = DarumaFramework.iRGFechar_ECF_Daruma();
-                    retorno = DarumaFramework.Confere_Erro(rt3);
+                    if (rt == 1) retorno = DarumaFramework.Confere_Erro(rt3);
                     if (retorno != "")
                     {
                         rt = 0;
@@ -618,7 +620,7 @@ namespace ECF_Daruma
                 {
                     RetAux = 0;
                     RetAux = DarumaFramework.iImprimirCodigoBarras_ECF_Daruma("5", "2", "162", "1", Texto, "1", " \r\n" + "".PadLeft(18, ' ') + "BOAS COMPRAS\r\n");
-                    retorno = DarumaFramework.Confere_Erro(RetAux);
+                    if (rt == 1) retorno = DarumaFramework.Confere_Erro(RetAux);
                     if (retorno != "")
                     {
                         rt = 0;
@@ -631,7 +633,7 @@ namespace ECF_Daruma
                 {
                     RetAux = 0;
                     RetAux = DarumaFramework.iRGFechar_ECF_Daruma();
-                    retorno = DarumaFramework.Confere_Erro(RetAux);
+                    if (rt == 1) retorno = DarumaFramework.Confere_Erro(RetAux);
                     if (retorno != "")
                     {
                         rt = 0;
