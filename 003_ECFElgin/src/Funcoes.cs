@@ -7,8 +7,8 @@ namespace ECF_Elgin
     /// <summary>
     /// Static wrappers around the Elgin printer calls. Every method returns "" when the call
     /// succeeded with no printer message, and the decoded message otherwise. Apart from
-    /// Soften_VenderItem, which returns the exception message, any exception is
-    /// swallowed and returns whatever message had been set so far.
+    /// Soften_Fechamentododia and Soften_VenderItem, which return the exception message, any
+    /// exception is swallowed and returns whatever message had been set so far.
     /// </summary>
     public class Funcoes
     {
@@ -154,9 +154,9 @@ namespace ECF_Elgin
                     sRetorno = Elgin.Analisa_RetornoImpressora();
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                ;
+                sRetorno = ex.Message;
             }
 
             return sRetorno;
