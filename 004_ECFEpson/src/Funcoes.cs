@@ -8,8 +8,8 @@ namespace ECF_Epson
     /// <summary>
     /// Static wrappers over the Epson calls. Every method returns the text from
     /// Analisa_RetornoImpressora, and an empty string means success to the callers. Exceptions are
-    /// mostly swallowed, so the message from the last completed call is returned. Opening the port
-    /// and selling an item return the exception message instead.
+    /// mostly swallowed, so the message from the last completed call is returned. Opening the port,
+    /// closing the day and selling an item return the exception message instead.
     /// </summary>
     public class Funcoes
     {
@@ -69,8 +69,9 @@ namespace ECF_Epson
                 aux = Epson.EPSON_RelatorioFiscal_RZ("", "", 2, "    ");
                 msg = Epson.Analisa_RetornoImpressora(aux);
             }
-            catch
+            catch (Exception ex)
             {
+                msg = ex.Message;
             }
             return msg;
 
