@@ -6,8 +6,9 @@ namespace ECF_Sweda
 {
     /// <summary>
     /// Every wrapper returns "" on success, or the text from Analisa_iRetorno or
-    /// Analisa_RetornoImpressora on failure. Exceptions are swallowed, and the last message reached
-    /// is returned, so callers must test for "" rather than catch.
+    /// Analisa_RetornoImpressora on failure. Opening the port, closing the day and selling an item
+    /// return the message of an exception. Other exceptions are swallowed, and the last message
+    /// reached is returned, so callers must test for "" rather than catch.
     /// </summary>
     public class Funcoes
     {
@@ -504,7 +505,7 @@ namespace ECF_Sweda
                             iControle = 0;
                             sRetorno = Sweda.Analisa_iRetorno(iRetornoTexto);
                         }
-                        else
+                        else if (iControle == Sweda.SUCESSO)
                         {
                             sRetorno = Sweda.Analisa_RetornoImpressora();
                         }
@@ -631,7 +632,7 @@ namespace ECF_Sweda
                             iControle = 0;
                             sRetorno = Sweda.Analisa_iRetorno(iRetorno);
                         }
-                        else
+                        else if (iControle == Sweda.SUCESSO)
                         {
                             sRetorno = Sweda.Analisa_RetornoImpressora();
                         }
@@ -648,7 +649,7 @@ namespace ECF_Sweda
                         iControle = 0;
                         sRetorno = Sweda.Analisa_iRetorno(iRetornoFecha);
                     }
-                    else
+                    else if (iControle == Sweda.SUCESSO)
                     {
                         sRetorno = Sweda.Analisa_RetornoImpressora();
                     }
