@@ -56,6 +56,8 @@ namespace Tests
             string padded = "#" + hoje.ToString("MM/dd/yyyy") + "#";
             Assert.Equal(12.5, db.Exec_MAX_Double("SELECT Sum(CLIENTE_CREDITO.VALOR) AS SomaDeVALOR FROM CLIENTE_CREDITO WHERE (((CLIENTE_CREDITO.DATAHORAECF)>=" + padded + ") AND ((CLIENTE_CREDITO.CLIENTE)=3));"));
             Assert.Equal(12.5, db.Exec_MAX_Double("SELECT Sum(CLIENTE_CREDITO.VALOR) AS SomaDeVALOR FROM CLIENTE_CREDITO WHERE (((CLIENTE_CREDITO.DATAHORAECF) >=#" + hoje.Month + "/1/" + hoje.Year + "# And (CLIENTE_CREDITO.DATAHORAECF)<=#" + hoje.Month + "/" + DateTime.DaysInMonth(hoje.Year, hoje.Month) + "/" + hoje.Year + " 23:59:59#) AND ((CLIENTE_CREDITO.CLIENTE)=3));"));
+            // the time of a date-and-time literal is kept whole
+            Assert.Equal(12.5, db.Exec_MAX_Double("SELECT Sum(CLIENTE_CREDITO.VALOR) AS SomaDeVALOR FROM CLIENTE_CREDITO WHERE (((CLIENTE_CREDITO.DATAHORAECF)>=#01/01/2001 10:00:00#) AND ((CLIENTE_CREDITO.CLIENTE)=3));"));
         }
 
         [Fact]

@@ -64,6 +64,7 @@ namespace Tests
             Banco.Sql("INSERT INTO CLIENTE (CODIGO, CPF, NOME) VALUES (7, '529.982.247-25', 'MARIA PAF SILVA'), (8, '111.222.333-44', 'JOSE')");
             Abre();
             string aviso = null;
+            bool livre = false;
             Janela.Responder<DAV_Identifica>(d =>
             {
                 // An invalid CPF keeps the dialog open; then the customer comes from the search.
@@ -72,6 +73,10 @@ namespace Tests
                 Botao(d, "&Confirmar (ESC)").PerformClick();
                 aviso = d.Visible ? d.Controls.OfType<Label>().First(l => l.ForeColor == System.Drawing.Color.Red).Text : "fechou";
                 cpf.Text = "";
+                // A search closed without a pick leaves the boxes open.
+                Janela.Responder<ConsultaCliente>(c => c.Close());
+                Botao(d, "Buscar cliente (F1)").PerformClick();
+                livre = cpf.Enabled;
                 Janela.Responder<ConsultaCliente>(c =>
                 {
                     c.Controls.OfType<TextBox>().First().Text = "MAR";
@@ -82,6 +87,7 @@ namespace Tests
             });
             Menu("DAV: identificar e abrir");
             Assert.Equal("* CPF invalido!", aviso);
+            Assert.True(livre);
             Assert.Equal(7, Convert.ToInt32(Um("SELECT CLIENTE FROM DAV_ABRECUPOM")));
             Assert.Equal("529.982.247-25", Um("SELECT CPFCNPJ FROM DAV_ABRECUPOM"));
 

@@ -97,6 +97,7 @@ namespace Tests
         {
             Venda("DBPdv1.ini", "101", 2, 5, 0, 20);
             Venda("DBPdv2.ini", "201", 3, 2.5m, 0.5m, 7);
+            Banco.Sql("UPDATE ECF_VENDEITEM SET DESCRICAOITEM = 'AGUA & SUCO' WHERE NUMEROCUPOM = '201'", "DBPdv2.ini");
 
             Sat.EnviarPendentes();
 
@@ -142,7 +143,8 @@ namespace Tests
                 (cancelado == null ? "" : "INSERT INTO SAT_CUPOMCANCELADO (SERIE, NUMEROCUPOM, VLTOTAL, ERRO, CHAVE) VALUES ('CFe-SAT', '" + cupom + "', 5, '" + cancelado + "', 'CFe9" + cupom + "');\n");
             Banco.Sql(linha("401", "2024-02-05", "Emitido com sucesso + conteúdo notas.", null, 0) + linha("402", "2024-01-20", "EMITIDO COM SUCESSO", null, 0) +
                 linha("403", "2024-02-01", "Emitido com sucesso + conteúdo notas.", "Cupom cancelado com sucesso + conteúdo CF-e-SAT cancelado.", 0) +
-                linha("404", "2024-02-09", null, null, 1) + linha("405", "2024-01-14", "Emitido com sucesso", null, 0).TrimEnd('\n', ';'), "DBPdv1.ini");
+                linha("404", "2024-02-09", null, null, 1) + linha("405", "2024-01-14", "Emitido com sucesso", null, 0) +
+                linha("406", "2023-05-05", "Emitido com sucesso", "", 0).TrimEnd('\n', ';'), "DBPdv1.ini");
             Banco.Sql(linha("501", "2024-02-02", "Emitido com sucesso", null, 0).TrimEnd('\n', ';'), "DBPdv2.ini");
             Abrir();
             DataGridView grade = Campo<DataGridView>("dgVendas");
