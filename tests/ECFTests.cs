@@ -8,8 +8,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The printer drivers (001-004, 006) through their Funcoes, against the native stand-ins of
-    /// stubs/ecf. Each test starts from a new printer and reads the tape bin/ecf-marca-bobina.txt.
+    /// The printer drivers (ECF_Bematech, ECF_Daruma, ECF_Elgin, ECF_Epson, ECF_Sweda) through their
+    /// Funcoes, against the native stand-ins of stubs/ecf. Each test starts from a new printer and reads the tape bin/ecf-marca-bobina.txt.
     /// </summary>
     public class ECFTests
     {

@@ -1,7 +1,8 @@
 // Stand-in for System.IO.Ports.SerialPort: under Mono it cannot open a pseudo-terminal (modem ioctls)
-// and never raises DataReceived. Only the members the repository's callers use (008 BalancaContinuo
-// and Mensagem, 010 Serial, a field in 005). Compiled as source into each project that uses it, so it
-// takes the place of System.dll's type (warning CS0436 is silenced); internal, so it never leaks.
+// and never raises DataReceived. Only the members the repository's callers use (Funcoes
+// BalancaContinuo and Mensagem, PAF_Posto Serial, a field in ECF_Padrao). Compiled as source into
+// each project that uses it, so it takes the place of System.dll's type (warning CS0436 is
+// silenced); internal, so it never leaks.
 // Port names: "COMn" opens the path in the environment variable PAF_COMn (e.g. PAF_COM3=/tmp/balanca,
 // a pseudo-terminal of a device stand-in), else /dev/ttyS(n-1); any other name is opened as a path.
 // libc open(O_RDWR|O_NOCTTY|O_NONBLOCK), raw mode at BaudRate, pending input flushed, no modem
