@@ -22,7 +22,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F1_DAV_abre_vende_cancela_paga_fecha_e_imprime()
+        public void DAV_abre_vende_cancela_paga_fecha_e_imprime()
         {
             var dav = new DAV { Turno = 1, nomeCaixa = "CAIXA 1", nomeTurno = "TURNO 1" };
             string imp = "";
@@ -60,7 +60,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F2_PV_pede_numero_vende_cancela_uma_vez_e_fecha()
+        public void PV_pede_numero_vende_cancela_uma_vez_e_fecha()
         {
             Banco.Sql("INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (10, '1')");
             var pv = new PV();
@@ -82,7 +82,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F3_F4_Empresa_vem_do_DESENVOLVEDOR_e_depois_do_sistema_conf_cifrado()
+        public void Empresa_vem_do_DESENVOLVEDOR_e_depois_do_sistema_conf_cifrado()
         {
             string conf = Path.Combine(Banco.Pasta, "sistema.conf");
             File.Delete(conf);
@@ -101,7 +101,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F5_F6_balancas_pesam_o_que_o_arquivo_de_peso_diz()
+        public void Balancas_pesam_o_que_o_arquivo_de_peso_diz()
         {
             File.WriteAllText(Path.Combine(Banco.Pasta, "peso.txt"), "1250\n");
             Assert.Equal(1.25f, new CapturaPeso { Porta = 1 }.Pesa());
@@ -129,7 +129,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F7_ValidaDOC_confere_os_digitos_de_CPF_e_CNPJ()
+        public void ValidaDOC_confere_os_digitos_de_CPF_e_CNPJ()
         {
             var f = new Funcoes.Funcoes();
             Assert.True(f.ValidaDOC("529.982.247-25"));
@@ -141,7 +141,7 @@ namespace Tests
         }
 
         [Fact]
-        public void F8_Consultar_recusa_sem_servidor_de_licencas()
+        public void Consultar_recusa_sem_servidor_de_licencas()
         {
             var f = new Funcoes.Funcoes();
             Task<bool> consulta = Task.Run(() => f.Consultar("11222333000181", "token", "PDV", "", DateTime.Now));

@@ -59,7 +59,7 @@ namespace Tests
         static object Um(string sql, string ini = "DBLocal.ini") => Banco.Sql(sql, ini);
 
         [Fact]
-        public void P1_identifica_o_cliente_e_imprime_o_DAV()
+        public void Identifica_o_cliente_e_imprime_o_DAV()
         {
             Banco.Sql("INSERT INTO CLIENTE (CODIGO, CPF, NOME) VALUES (7, '529.982.247-25', 'MARIA PAF SILVA'), (8, '111.222.333-44', 'JOSE')");
             Abre();
@@ -101,7 +101,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P2_fatura_abastecimentos_no_cupom_e_o_gerente_cancela_um_com_F9()
+        public void Fatura_abastecimentos_no_cupom_e_o_gerente_cancela_um_com_F9()
         {
             Banco.Sql("INSERT INTO MERCADORIA (CODIGO, CODIGO_CBC, DESCRICAO, ESPECIAL, SITUACAOTRIBUTARIA, UNIDADE) VALUES (1001, '01', 'GASOLINA COMUM', 'P', 'F', 'L');\n" +
                 "INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (88, '1')");
@@ -144,7 +144,7 @@ namespace Tests
         }
 
         [Fact]
-        public void E3_Sat_as_opcoes_do_menu_Fiscal_perguntam_antes_de_imprimir_e_pela_segunda_via()
+        public void Sat_as_opcoes_do_menu_Fiscal_perguntam_antes_de_imprimir_e_pela_segunda_via()
         {
             Banco.Sql("DELETE FROM TABELA_IMPOSTO;\nDELETE FROM SAT_CUPOMAUTORIZADO;\nDELETE FROM ECF_FECHACUPOM;\nINSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (46, '1');\n" +
                 "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (1, '10');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, ORIGEM_ICMS, ALIQUOTA_ICMS, ALIQUOTA_BC_ICMS, " +
@@ -169,7 +169,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_aplica_a_promocao_Scanntech_ao_cupom_aberto()
+        public void Aplica_a_promocao_Scanntech_ao_cupom_aberto()
         {
             Banco.Sql("INSERT INTO SCANNTECH_PROMOCOES (Codigo, TipoProm, Descricao, QuantidadeCondicao, QuantidadeBeneficio, QuantidadeProdutoPago, LimitePorTicket) VALUES (1, 'LLEVA_PAGA', 'LEVE 3 PAGUE 2', 3, 0, 2, 0);\n" +
                 "INSERT INTO SCANNTECH_PROMOCOES_ITENS (CodigoBarras, CodigoPromocao, Tipo) VALUES ('789001', 1, 'Condicao');\n" +
@@ -214,7 +214,7 @@ namespace Tests
         }
 
         [Fact]
-        public void P3_desconto_variavel_reparte_entre_as_linhas_que_completam_a_aplicacao()
+        public void Desconto_variavel_reparte_entre_as_linhas_que_completam_a_aplicacao()
         {
             // 30% on each 2 units: 3 units in two lines make one application of 2 units at the average
             // price (50,00 / 3), 10,00 off, shared by value between both lines.

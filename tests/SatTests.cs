@@ -93,7 +93,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S2_envia_vendas_pendentes_dos_dois_PDVs()
+        public void Envia_vendas_pendentes_dos_dois_PDVs()
         {
             Venda("DBPdv1.ini", "101", 2, 5, 0, 20);
             Venda("DBPdv2.ini", "201", 3, 2.5m, 0.5m, 7);
@@ -117,7 +117,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S3_envia_cancelamento_e_marca_os_itens()
+        public void Envia_cancelamento_e_marca_os_itens()
         {
             Venda("DBPdv1.ini", "301", 1, 4, 0, 4);
             Abrir();
@@ -134,7 +134,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S5_lista_por_PDV_e_periodo_com_filtros_cores_e_contagens()
+        public void Lista_por_PDV_e_periodo_com_filtros_cores_e_contagens()
         {
             string linha(string cupom, string data, string erro, string cancelado, int bloqueado) =>
                 "INSERT INTO ECF_ABRECUPOM (SERIE, NUMEROCUPOM, DataCupom) VALUES ('CFe-SAT', '" + cupom + "', '" + data + "');\n" +
@@ -178,7 +178,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S7_desbloqueia_cupom_recusado_e_reenvia_pelo_seu_PDV()
+        public void Desbloqueia_cupom_recusado_e_reenvia_pelo_seu_PDV()
         {
             Venda("DBPdv2.ini", "601", 1, 10, 0, 5);
             Abrir();
@@ -204,7 +204,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S8_servidor_tcp_conecta_pinga_e_derruba_cliente_ocioso()
+        public void Servidor_tcp_conecta_pinga_e_derruba_cliente_ocioso()
         {
             Banco.Sql("INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (90, '1')", "DBPdv1.ini");
             Abrir();
