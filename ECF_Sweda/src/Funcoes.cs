@@ -874,7 +874,7 @@ namespace ECF_Sweda
             //ou seja, não houve substituição.
             try
             {
-                string szSubstituicao = new string(' ', (int)2);
+                string szSubstituicao = new string(' ', 2);
                 StringBuilder szNumSucesso = new StringBuilder(2);
                 iRetorno = Sweda.ECF_NumeroSubstituicoesProprietario(szNumSucesso);
                 szSubstituicao = szNumSucesso.ToString();
@@ -886,7 +886,7 @@ namespace ECF_Sweda
             }
             try
             {
-                string szUltimaReducaoMFD = new string(' ', (int)1278);
+                string szUltimaReducaoMFD = new string(' ', 1278);
                 StringBuilder szUltimaReducaoMFDString = new StringBuilder(1278);
                 iRetorno = Sweda.ECF_DadosUltimaReducaoMFD(szUltimaReducaoMFDString);
                 // Commas are removed before slicing, so every offset below counts characters in
@@ -968,8 +968,8 @@ namespace ECF_Sweda
             //Data e hora da emissão da redução.
             try
             {
-                string szDatahora = new string(' ', (int)6);
-                string szHora = new string(' ', (int)6);
+                string szDatahora = new string(' ', 6);
+                string szHora = new string(' ', 6);
                 StringBuilder szRetDatahora = new StringBuilder(6);
                 StringBuilder szRetHora = new StringBuilder(6);
                 iRetorno = Sweda.ECF_DataHoraReducao(szRetDatahora, szRetHora);
@@ -986,7 +986,7 @@ namespace ECF_Sweda
             //Venda bruta diária.
             try
             {
-                string szVendaBruta = new string(' ', (int)18);
+                string szVendaBruta = new string(' ', 18);
                 StringBuilder szRetVendaBruta = new StringBuilder(18);
                 iRetorno = Sweda.ECF_VendaBruta(szRetVendaBruta);
                 szVendaBruta = szRetVendaBruta.ToString();
@@ -998,7 +998,7 @@ namespace ECF_Sweda
             //Número de série de fabricação do ECF.
             try
             {
-                string szSerie = new string(' ', (int)15);
+                string szSerie = new string(' ', 15);
                 StringBuilder szRetSerie = new StringBuilder(15);
                 iRetorno = Sweda.ECF_NumeroSerieMFD(szRetSerie);
                 szSerie = szRetSerie.ToString();
@@ -1010,9 +1010,9 @@ namespace ECF_Sweda
             //Data e hora de gravação do SW Básico e flag de MF adicional.
             try
             {
-                string szDatahora = new string(' ', (int)20);
-                string szHora = new string(' ', (int)20);
-                string szFlag = new string(' ', (int)5);
+                string szDatahora = new string(' ', 20);
+                string szHora = new string(' ', 20);
+                string szFlag = new string(' ', 5);
                 StringBuilder szRetDatahora = new StringBuilder(20);
                 StringBuilder szRetHora = new StringBuilder(20);
                 StringBuilder szRetFlag = new StringBuilder(5);
@@ -1035,9 +1035,9 @@ namespace ECF_Sweda
             //Marca, modelo e tipo do ECF.
             try
             {
-                string szMarca = new string(' ', (int)15);
-                string szModelo = new string(' ', (int)20);
-                string szTipo = new string(' ', (int)7);
+                string szMarca = new string(' ', 15);
+                string szModelo = new string(' ', 20);
+                string szTipo = new string(' ', 7);
                 StringBuilder szRetMarca = new StringBuilder(15);
                 StringBuilder szRetModelo = new StringBuilder(20);
                 StringBuilder szRetTipo = new StringBuilder(7);
@@ -1055,7 +1055,7 @@ namespace ECF_Sweda
             //Versão do firmware.
             try
             {
-                string szVersao = new string(' ', (int)4);
+                string szVersao = new string(' ', 4);
                 StringBuilder szRetVersao = new StringBuilder(4);
                 iRetorno = Sweda.ECF_VersaoFirmware(szRetVersao);
                 szVersao = szRetVersao.ToString();
@@ -1067,7 +1067,7 @@ namespace ECF_Sweda
             //Número sequencial do ECF na empresa.
             try
             {
-                string szCaixa = new string(' ', (int)4);
+                string szCaixa = new string(' ', 4);
                 StringBuilder szRetCaixa = new StringBuilder(4);
                 iRetorno = Sweda.ECF_NumeroCaixa(szRetCaixa);
                 szCaixa = szRetCaixa.ToString();
@@ -1081,7 +1081,7 @@ namespace ECF_Sweda
             //CNPJ do emitente.
             try
             {
-                string szCNPJ = new string(' ', (int)20);
+                string szCNPJ = new string(' ', 20);
                 StringBuilder szRetCNPJ = new StringBuilder(20);
                 iRetorno = Sweda.ECF_CNPJMFD(szRetCNPJ);
                 szCNPJ = szRetCNPJ.ToString();
@@ -1095,7 +1095,7 @@ namespace ECF_Sweda
             //Inscrição estadual do emitente.
             try
             {
-                string szIE = new string(' ', (int)20);
+                string szIE = new string(' ', 20);
                 StringBuilder szRetIE = new StringBuilder(20);
                 iRetorno = Sweda.ECF_InscricaoEstadualMFD(szRetIE);
                 szIE = szRetIE.ToString();

@@ -174,7 +174,7 @@ namespace Funcoes
                 retorno = 1;
 
                 vlCupom = vlCupom + (Quantidade * ValorUnitario) - VlDesconto;
-                vlCupom = (float)(float)Math.Round((decimal)vlCupom, 2);
+                vlCupom = (float)Math.Round((decimal)vlCupom, 2);
 
                 nrItem++;
                 string resultado = "";
