@@ -49,11 +49,6 @@ namespace Funcoes
             _serialPort.Handshake = Handshake.None;
             _serialPort.ReadTimeout = 500;
             _serialPort.WriteTimeout = 500;
-            try
-            {
-                if (_serialPort != null && _serialPort.IsOpen) _serialPort.Close();
-            }
-            catch { }
             _serialPort.Open();
             _continue = true;
 
