@@ -55,33 +55,37 @@ namespace Tests
             Assert.Equal("", F(t, "Soften_AbreCupom", abre));
             Assert.Equal(new object[] { "000001", "000001" }, abre.Skip(1));
             Assert.Equal("", F(t, "Soften_VenderItem", "7891", "ARROZ", "1800", 2f, 5.5f, "UN", 0f));
-            Assert.Equal("", F(t, "Soften_VenderItem", "7892", "FEIJAO", "FF", 1f, 3.25f, "KG", 0f));
+            Assert.Equal("", F(t, "Soften_VenderItem", "7892", "FEIJAO", "FF", 1f, 3.25f, "KG", 0.25f));
             Assert.Equal("", F(t, "Soften_CancelaItem", 1));
             if (marca == "Bematech" || marca == "Daruma" || marca == "Elgin")
             {
                 object[] total = { 0f };
                 Assert.Equal("", F(t, "Soften_CupomSubtotal", total));
-                Assert.Equal(3.25f, total[0]);
+                Assert.Equal(3f, total[0]);
                 Assert.Equal("", F(t, "Soften_IdentificaConsumidor", "12345678909", "FULANO", "RUA A"));
             }
             Assert.Equal("", F(t, "Soften_IniciaFechamentoCupom", 0f));
             Assert.Equal("", F(t, "Soften_FormaPagamento", "Dinheiro", 10f));
             Assert.Equal("", F(t, "Soften_FechaCupom", "Volte sempre"));
+            object[] gt = { "" };
+            Assert.Equal("", F(t, "Soften_GrandeTotal", gt));
+            if (marca != "Epson") Assert.Equal(1425, decimal.Parse((string)gt[0]));     // Epson's GrandeTotal reads nothing back
             Assert.Equal("", F(t, "Soften_LeituraX"));
             Assert.Equal("", F(t, "Soften_ReducaoZ"));
             Assert.NotEqual("", F(t, "Soften_AbreCupom", "", "", ""));     // the day is closed by its Z
 
             string bobina = Bobina(marca);
-            foreach (string s in new[] { "CPF/CNPJ consumidor: 12345678909", "001 7891 ARROZ", "CANCELAMENTO ITEM 001", "TROCO R$", "6,75", "Volte sempre", "LEITURA X", "REDUCAO Z" })
+            foreach (string s in new[] { "CPF/CNPJ consumidor: 12345678909", "001 7891 ARROZ", "CANCELAMENTO ITEM 001", "desconto item", "Volte sempre", "LEITURA X", "REDUCAO Z" })
                 Assert.Contains(s, bobina);
             Assert.Matches(@"VENDA BRUTA +14,25", bobina);
+            Assert.Matches(@"TROCO R\$ +7,00", bobina);
             if (marca == "Elgin") return;           // Elgin's DadosReducao reads nothing back
 
             MethodInfo m = t.GetMethod("Soften_DadosReducao");
             object[] a = m.GetParameters().Select(p => (object)"").ToArray();
             m.Invoke(null, a);
             Func<string, string> z = n => (string)a[m.GetParameters().First(p => p.Name == n).Position];
-            Assert.Equal(new decimal[] { 1, 3, 1, 1425, 1100, 1425, 0, 325 }, new[] { "CRZ", "COO", "CCF", "VENDABRUTA", "VENDACANCELADA", "GTFINAL", "GTINICIAL", "VENDAF" }.Select(n => decimal.Parse(z(n))));
+            Assert.Equal(new decimal[] { 1, 3, 1, 1425, 1100, 1425, 0, 300 }, new[] { "CRZ", "COO", "CCF", "VENDABRUTA", "VENDACANCELADA", "GTFINAL", "GTINICIAL", "VENDAF" }.Select(n => decimal.Parse(z(n))));
             foreach (string data in new[] { "DTMOVIMENTO", "DTEMISSAO", "DATASB" })
                 Assert.Equal(DateTime.Today.ToString("yyyyMMdd"), z(data));
             Assert.Equal("1800", z("ALIQ1").Trim());

@@ -56,8 +56,8 @@ namespace ECF_Bematech
 
        /// <summary>
        /// Sets Pendente when the movement date held by the printer is older than the printer's
-       /// current date. Only the outcome of the second call survives in the message unless the
-       /// movement date is all zeros.
+       /// current date. A failed movement-date read keeps its message; the clock read's message
+       /// replaces it only when the clock read fails.
        /// </summary>
        public static string Soften_ReducaoZPendente(ref bool Pendente)
        {
@@ -88,7 +88,7 @@ namespace ECF_Bematech
                {
                    Mensagem = BemaFI32.Analisa_iRetorno(iRetorno1);
                }
-               else
+               else if (Mensagem == "")
                {
                    Mensagem = BemaFI32.Analisa_RetornoImpressora();
                }

@@ -170,9 +170,9 @@ namespace ECF_Daruma
                 if (Descricao.Length > 29) Descricao = Descricao.Substring(0, 29);
                 if ((Aliquota.Length != 4) && (Aliquota.Length != 2)) Aliquota = "FF";
                 // Quantity and unit price use three decimals in the current culture. For example
-                // 1.5 becomes "01,500". The discount parameter is not passed on, and a fixed
-                // "0,00" is sent instead.
-                rt = DarumaFramework.iCFVender_ECF_Daruma(Aliquota, string.Format("{0:00.000}", Quantidade), string.Format("{0:00.000}", ValorUnitario), "D$", "0,00", Codigo, Unidade, Descricao);
+                // 1.5 becomes "01,500". The discount goes as a value discount ("D$") with two
+                // decimals.
+                rt = DarumaFramework.iCFVender_ECF_Daruma(Aliquota, string.Format("{0:00.000}", Quantidade), string.Format("{0:00.000}", ValorUnitario), "D$", string.Format("{0:00.00}", VlDesconto), Codigo, Unidade, Descricao);
                 retorno = DarumaFramework.Confere_Erro(rt);
             }
             catch (Exception ex)

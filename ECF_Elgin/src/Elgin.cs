@@ -206,7 +206,7 @@ namespace ECF_Elgin
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
         public static extern int Elgin_FormatoDadosMFD(string ArquivoOrigem, string ArquivoDestino, string TipoFormato, string TipoDownload, string ParametroInicial, string ParametroFinal, string UsuarioECF);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
-        public static extern int Elgin_GrandeTotal(string GrandeTotal);
+        public static extern int Elgin_GrandeTotal(StringBuilder GrandeTotal);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
         public static extern int Elgin_GrandeTotalUltimaReducaoMFD(string cGT);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]

@@ -227,10 +227,12 @@ namespace ECF_Elgin
 
             try
             {
-                // The blank 18-character string is handed to the printer call to receive the grand
-                // total. ValorTotal is not reassigned afterwards.
+                // An 18-character buffer is handed to the printer call to receive the grand total,
+                // and its text comes back through ValorTotal.
                 ValorTotal = "".PadLeft(18, ' ');
-                iRetorno = Elgin.Elgin_GrandeTotal(ValorTotal);
+                StringBuilder Total = new StringBuilder(ValorTotal.Length);
+                iRetorno = Elgin.Elgin_GrandeTotal(Total);
+                ValorTotal = Total.ToString();
 
                 if (iRetorno != 1)
                 {
@@ -360,9 +362,9 @@ namespace ECF_Elgin
 
 
                 // The quantity is formatted with three decimals and the unit price with two, both
-                // using the current culture's separator. VlDesconto is not sent here, and the
-                // discount argument is fixed at "0".
-                iRetorno = Elgin.Elgin_VendeItem(Codigo, Descricao, Aliquota, "F", string.Format("{0:00.000}", Quantidade), 2, string.Format("{0:00.00}", ValorUnitario), "$", "0");
+                // using the current culture's separator. VlDesconto goes as the value discount
+                // ("$") with two decimals.
+                iRetorno = Elgin.Elgin_VendeItem(Codigo, Descricao, Aliquota, "F", string.Format("{0:00.000}", Quantidade), 2, string.Format("{0:00.00}", ValorUnitario), "$", string.Format("{0:00.00}", VlDesconto));
 
                 if (iRetorno != 1)
                 {

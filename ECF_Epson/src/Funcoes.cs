@@ -216,6 +216,14 @@ namespace ECF_Epson
                 aux = Epson.EPSON_Fiscal_Vender_Item(Codigo, Descricao, string.Format("{0:00000}", (Quantidade * 1000f)), 3, Unidade, string.Format("{0:0000}", (ValorUnitario * 100f)), 2, Aliquota, 2);
 
                 msg = Epson.Analisa_RetornoImpressora(aux);
+
+                // An item sold with no message takes a discount above zero as a value discount,
+                // with 2 implied decimals like the subtotal's.
+                if (msg == "" && VlDesconto > 0)
+                {
+                    aux = Epson.EPSON_Fiscal_Desconto_Acrescimo_Item(string.Format("{0:0000}", (VlDesconto * 100f)), 2, true, false);
+                    msg = Epson.Analisa_RetornoImpressora(aux);
+                }
             }
             catch (Exception ex)
             {

@@ -38,6 +38,8 @@ int EPSON_Fiscal_Vender_Item(const char *cod, const char *desc, const char *qtd,
     CMD(ecf_vende(cod, desc, aliq, inteiro(qtd, casasqtd, 3), inteiro(preco, casaspreco, 3), un, 0))
 int EPSON_Fiscal_Cancelar_Ultimo_Item(void) CMD(ecf_cancela_item(0))
 int EPSON_Fiscal_Cancelar_Item(const char *item) CMD(atoi(item) > 0 ? ecf_cancela_item(atoi(item)) : ERRO_PARAM)
+int EPSON_Fiscal_Desconto_Acrescimo_Item(const char *v, int casas, int desconto, int percentual)
+    CMD(!desconto || percentual ? ERRO_PARAM : ecf_desconto_item(inteiro(v, casas, 2)))
 int EPSON_Fiscal_Desconto_Acrescimo_Subtotal(const char *v, int casas, int desconto, int percentual)
     CMD(!desconto || percentual ? ERRO_PARAM : ecf_totaliza(inteiro(v, casas, 2)))
 int EPSON_Fiscal_Pagamento(const char *num, const char *v, int casas, const char *descricao1, const char *descricao2) CMD(paga(num, v, casas, descricao1))

@@ -283,13 +283,12 @@ int ecf_vende(const char *cod, const char *desc, const char *aliq, cent qtd, cen
     total = (qtd * preco + 5000) / 10000;
     if (desconto > total) return ERRO_PARAM;
     if ((t = tributo(aliq)) < 0) return t;
-    E.it_valor[E.nit] = total - desconto;
+    E.it_valor[E.nit] = total;
     E.it_trib[E.nit] = t;
     E.it_canc[E.nit++] = 0;
     E.bruta += total;
     E.gt += total;
-    E.desc += desconto;
-    E.tot[t] += total - desconto;
+    E.tot[t] += total;
     snprintf(q, sizeof q, "%lld,%03lld %s X %lld,%03lld", qtd / 1000, qtd % 1000, un, preco / 1000, preco % 1000);
     if (E.umalinha) imprime("%03d %s %s %s %s %s", E.nit, cod, desc, q, rotulo(E.aliq, t), moeda(total));
     else {
@@ -297,7 +296,18 @@ int ecf_vende(const char *cod, const char *desc, const char *aliq, cent qtd, cen
         imprime("    %-26s%18s", q, moeda(total));
         imprime("    %s", rotulo(E.aliq, t));
     }
-    if (desconto) linha("    desconto item", -desconto);
+    return desconto ? ecf_desconto_item(desconto) : OK;
+}
+
+int ecf_desconto_item(cent desconto)
+{
+    int i = E.nit - 1;
+    if (E.doc != CF || E.fase != VENDA || i < 0 || E.it_canc[i]) return recusa(ST2_NAO_EXECUTADO);
+    if (desconto <= 0 || desconto > E.it_valor[i]) return ERRO_PARAM;
+    E.it_valor[i] -= desconto;
+    E.desc += desconto;
+    E.tot[E.it_trib[i]] -= desconto;
+    linha("    desconto item", -desconto);
     return OK;
 }
 

@@ -76,6 +76,7 @@ int ecf_cnf(int suprimento, cent valor, const char *forma);
 int ecf_abre_cf(const char *cpf, const char *nome, const char *endereco);
 int ecf_vende(const char *cod, const char *desc, const char *aliq, cent qtd_mil, cent preco_mil, const char *un, cent desconto);
 int ecf_cancela_item(int n);            /* n = 0: the last item */
+int ecf_desconto_item(cent desconto);   /* a value discount on the last item sold */
 int ecf_totaliza(cent desconto);
 int ecf_paga(const char *forma, const char *descricao, cent v);
 int ecf_texto_cf(const char *t);
