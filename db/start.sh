@@ -1,7 +1,7 @@
 #!/bin/sh
 # Starts a private MariaDB (127.0.0.1:$DB_PORT, data under $DB_DIR), creates the databases pdv1, pdv2,
-# siem and rede with db/schema.sql, and writes the .ini files beside the programs (bin/):
-# DBLocal and DBPdv1 -> pdv1, DBPdv2 -> pdv2, DBSiem -> siem, DBRede -> rede; db/seed.sql goes into pdv1.
+# pdv3, siem and rede with db/schema.sql, and writes the .ini files beside the programs (bin/):
+# DBLocal and DBPdv1 -> pdv1, DBPdv2 -> pdv2, DBPdv3 -> pdv3, DBSiem -> siem, DBRede -> rede; db/seed.sql goes into pdv1.
 # Stop it with: kill $(cat $DB_DIR/mysqld.pid)
 set -e
 PORT=${DB_PORT:-3307}
@@ -19,11 +19,11 @@ if ! mariadb-admin --socket="$SOCK" -uroot ping >/dev/null 2>&1; then
 fi
 mariadb --socket="$SOCK" -uroot -e "SET GLOBAL sql_mode = 'NO_ENGINE_SUBSTITUTION'"
 mkdir -p "$ROOT/bin"
-for db in pdv1 pdv2 siem rede; do
+for db in pdv1 pdv2 pdv3 siem rede; do
   mariadb --socket="$SOCK" -uroot -e "DROP DATABASE IF EXISTS $db; CREATE DATABASE $db"
   mariadb --socket="$SOCK" -uroot $db < "$ROOT/db/schema.sql"
 done
 mariadb --socket="$SOCK" -uroot pdv1 < "$ROOT/db/seed.sql"
 ini() { echo "Server=127.0.0.1;Port=$PORT;Database=$2;Uid=root;Pwd=;SslMode=None;CharSet=utf8mb4" > "$ROOT/bin/$1"; }
-ini 'DBLocal.ini' pdv1; ini 'DBPdv1.ini' pdv1; ini 'DBPdv2.ini' pdv2; ini 'DBSiem.ini' siem; ini 'DBRede.ini' rede
+ini 'DBLocal.ini' pdv1; ini 'DBPdv1.ini' pdv1; ini 'DBPdv2.ini' pdv2; ini 'DBPdv3.ini' pdv3; ini 'DBSiem.ini' siem; ini 'DBRede.ini' rede
 echo "MariaDB on 127.0.0.1:$PORT ($DIR)"

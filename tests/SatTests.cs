@@ -28,9 +28,9 @@ namespace Tests
                     "DELETE FROM ECF_FECHACUPOM;\nDELETE FROM ECF_CANCELACUPOM;\nDELETE FROM SAT_CUPOMAUTORIZADO;\nDELETE FROM SAT_CUPOMCANCELADO;\n" +
                     "DELETE FROM SAT_VENDEITEM;\nDELETE FROM SAT_PRINCIPAL;\nDELETE FROM CONFIG_DADOS WHERE CODIGO = 90;\nDELETE FROM FORMAPAGAMENTO;\n" +
                     "DELETE FROM MERCADORIA;\nDELETE FROM TABELA_IMPOSTO;\nINSERT INTO FORMAPAGAMENTO (DESCRICAO, codPagSAT) VALUES ('DINHEIRO', 1);\n" +
-                    "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (7891000100103, '10');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, " +
+                    "INSERT INTO MERCADORIA (CODIGO, codSIEM) VALUES (7891000100103, '10'), (7891000100110, '10'), (7891000100127, '40');\nINSERT INTO TABELA_IMPOSTO (Codigo, NCM, CFOPpreferencial, TIPO_ICMS, " +
                     "ORIGEM_ICMS, ALIQUOTA_ICMS, ALIQUOTA_BC_ICMS, TIPO_PIS, ALIQUOTA_BC_PIS, ALIQUOTA_PIS, TIPO_COFINS, ALIQUOTA_BC_COFINS, ALIQUOTA_COFINS, Unidade) " +
-                    "VALUES (10, '22021000', '102', '00', '0', 18, 100, '01', 100, 1.65, '01', 100, 7.6, 'UN')", ini);
+                    "VALUES (10, '22021000', '102', '00', '0', 18, 100, '01', 100, 1.65, '01', 100, 7.6, 'UN'), (40, '22021000', '102', '40', '0', 0, 100, '01', 100, 1.65, '01', 100, 7.6, 'UN')", ini);
             Banco.Sql("DELETE FROM SAT_VENDEITEM;\nDELETE FROM SAT_PRINCIPAL", "DBSiem.ini");
             if (Directory.Exists(Path.Combine(Banco.Pasta, "CFE"))) Directory.Delete(Path.Combine(Banco.Pasta, "CFE"), true);
             // Any message box or dialog is closed and noted, so a test fails instead of hanging.
@@ -52,15 +52,18 @@ namespace Tests
             g?.Dispose();
         }
 
-        private static void Venda(string ini, string cupom, decimal qtd, decimal unitario, decimal desconto, decimal pago)
+        /// <summary>A sale of qtd x unitario, then one unit of each of outros (codes 7891000100110, 7891000100127), with a subtotal discount or surcharge.</summary>
+        private static void Venda(string ini, string cupom, decimal qtd, decimal unitario, decimal desconto, decimal pago, decimal acrescimo = 0, params decimal[] outros)
         {
             string n(decimal v) => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            decimal total = qtd * unitario + outros.Sum() - desconto + acrescimo;
             Banco.Sql("INSERT INTO ECF_ABRECUPOM (SERIE, NUMEROCUPOM, CPFCNPJ) VALUES ('CFe-SAT', '" + cupom + "', '123.456.789-09');\n" +
                 "INSERT INTO ECF_VENDEITEM (SERIE, NUMEROCUPOM, ITEMORDEM, CODIGOITEM, DESCRICAOITEM, QUANTIDADEITEM, VLUNITARIOITEM, VLTOTALITEM, VLDESCONTO, VLACRESCIMO) " +
-                "VALUES ('CFe-SAT', '" + cupom + "', 1, '7891000100103', 'REFRIGERANTE', " + n(qtd) + ", " + n(unitario) + ", " + n(qtd * unitario) + ", 0, 0);\n" +
-                "INSERT INTO ECF_INICIAFECHAMENTO (SERIE, NUMEROCUPOM, VLTOTALCUPOM, VLDESCONTOTOTAL, VLACRESCIMOTOTAL) VALUES ('CFe-SAT', '" + cupom + "', " + n(qtd * unitario - desconto) + ", " + n(desconto) + ", 0);\n" +
+                "VALUES ('CFe-SAT', '" + cupom + "', 1, '7891000100103', 'REFRIGERANTE', " + n(qtd) + ", " + n(unitario) + ", " + n(qtd * unitario) + ", 0, 0)" +
+                string.Concat(outros.Select((v, i) => ", ('CFe-SAT', '" + cupom + "', " + (i + 2) + ", '" + (7891000100110 + 17 * i) + "', 'SUCO', 1, " + n(v) + ", " + n(v) + ", 0, 0)")) + ";\n" +
+                "INSERT INTO ECF_INICIAFECHAMENTO (SERIE, NUMEROCUPOM, VLTOTALCUPOM, VLDESCONTOTOTAL, VLACRESCIMOTOTAL) VALUES ('CFe-SAT', '" + cupom + "', " + n(total) + ", " + n(desconto) + ", " + n(acrescimo) + ");\n" +
                 "INSERT INTO ECF_PAGAMENTO (SERIE, NUMEROCUPOM, FORMAPAGAMENTO, VALORPAGO) VALUES ('CFe-SAT', '" + cupom + "', 'DINHEIRO', " + n(pago) + ");\n" +
-                "INSERT INTO ECF_FECHACUPOM (SERIE, NUMEROCUPOM, VLTOTAL) VALUES ('CFe-SAT', '" + cupom + "', " + n(qtd * unitario - desconto) + ")", ini);
+                "INSERT INTO ECF_FECHACUPOM (SERIE, NUMEROCUPOM, VLTOTAL) VALUES ('CFe-SAT', '" + cupom + "', " + n(total) + ")", ini);
         }
 
         /// <summary>Opens the window as the program does (Load runs); its timer is then driven by the test.</summary>
@@ -98,6 +101,9 @@ namespace Tests
             Venda("DBPdv1.ini", "101", 2, 5, 0, 20);
             Venda("DBPdv2.ini", "201", 3, 2.5m, 0.5m, 7);
             Banco.Sql("UPDATE ECF_VENDEITEM SET DESCRICAOITEM = 'AGUA & SUCO' WHERE NUMEROCUPOM = '201'", "DBPdv2.ini");
+            // A subtotal surcharge and a subtotal discount of 10,00 spread over 33,33 + 33,33 + 33,34; the last item has no ICMS rate.
+            Venda("DBPdv1.ini", "102", 1, 33.33m, 0, 110, 10, 33.33m, 33.34m);
+            Venda("DBPdv1.ini", "103", 1, 33.33m, 10, 90, 0, 33.33m, 33.34m);
 
             Sat.EnviarPendentes();
 
@@ -112,7 +118,11 @@ namespace Tests
             Assert.Equal("10,00|1,80|0,17|0,76|1,65", Valor("SELECT CONCAT_WS('|', vItem, vlICMS, vlPIS, vlCOFINS, ALIQ_PIS) FROM SAT_VENDEITEM WHERE nCFe = '101'"));
             Assert.Equal("1,80", Valor("SELECT vlICMS FROM SAT_VENDEITEM WHERE nCFe = '101' AND PDV = 1", "DBSiem.ini"));
             Assert.Equal("7,00", Valor("SELECT vItem FROM SAT_VENDEITEM WHERE nCFe = '201' AND PDV = 2", "DBSiem.ini"));
-            Assert.Equal("2", Valor("SELECT COUNT(*) FROM SAT_PRINCIPAL", "DBSiem.ini"));
+            Assert.Equal("8", Valor("SELECT COUNT(*) FROM SAT_PRINCIPAL", "DBSiem.ini"));     // a header row per item
+            // The largest base takes the rounding cent, so the CF-e totals the coupon.
+            Assert.Equal("110.0000|90.0000", Valor("SELECT GROUP_CONCAT(CAST(VLTOTAL AS CHAR) ORDER BY NUMEROCUPOM SEPARATOR '|') FROM SAT_CUPOMAUTORIZADO WHERE NUMEROCUPOM IN ('102', '103')"));
+            Assert.Equal("30,00/30,00|30,00/30,00|30,00/30,00", Valor("SELECT GROUP_CONCAT(CONCAT(vItem, '/', VL_BC_PIS) ORDER BY Numerico SEPARATOR '|') FROM SAT_VENDEITEM WHERE nCFe = '103'"));
+            Assert.Equal("0|0", Valor("SELECT CONCAT(VL_BC_ICMS, '|', ALIQ_ICMS) FROM SAT_VENDEITEM WHERE nCFe = '102' AND cProd = '40'", "DBSiem.ini"));
             Assert.Empty(dialogos);
         }
 
@@ -130,6 +140,16 @@ namespace Tests
             Assert.Equal("4.0000", Valor("SELECT CAST(VLTOTAL AS CHAR) FROM SAT_CUPOMCANCELADO WHERE NUMEROCUPOM = '301'"));
             Assert.Equal("1", Valor("SELECT SAT + 0 FROM ECF_CANCELACUPOM WHERE NUMEROCUPOM = '301'"));
             Assert.Equal("1", Valor("SELECT CANCELADO + 0 FROM SAT_VENDEITEM WHERE nCFe = '301'"));
+
+            // PDV 1's 302 is no longer the SAT's last sale once PDV 2's 303 is sent: its cancellation is refused, 303's goes through.
+            Venda("DBPdv1.ini", "302", 1, 4, 0, 4);
+            Venda("DBPdv2.ini", "303", 1, 4, 0, 4);
+            Tick();
+            Banco.Sql("INSERT INTO ECF_CANCELACUPOM (SERIE, NUMEROCUPOM, VLCANCELADO) VALUES ('CFe-SAT', '302', 4)", "DBPdv1.ini");
+            Banco.Sql("INSERT INTO ECF_CANCELACUPOM (SERIE, NUMEROCUPOM, VLCANCELADO) VALUES ('CFe-SAT', '303', 4)", "DBPdv2.ini");
+            Tick();
+            Assert.Equal("0|0", Valor("SELECT CONCAT((SELECT COUNT(*) FROM SAT_CUPOMCANCELADO WHERE NUMEROCUPOM = '302'), '|', CANCELADO + 0) FROM SAT_VENDEITEM WHERE nCFe = '302'"));
+            Assert.Equal("1", Valor("SELECT CANCELADO + 0 FROM SAT_VENDEITEM WHERE nCFe = '303'", "DBPdv2.ini"));
             Assert.Empty(dialogos);
         }
 
@@ -146,6 +166,8 @@ namespace Tests
                 linha("404", "2024-02-09", null, null, 1) + linha("405", "2024-01-14", "Emitido com sucesso", null, 0) +
                 linha("406", "2023-05-05", "Emitido com sucesso", "", 0).TrimEnd('\n', ';'), "DBPdv1.ini");
             Banco.Sql(linha("501", "2024-02-02", "Emitido com sucesso", null, 0).TrimEnd('\n', ';'), "DBPdv2.ini");
+            Banco.Sql("DELETE FROM ECF_ABRECUPOM;\nDELETE FROM ECF_FECHACUPOM;\nDELETE FROM SAT_CUPOMAUTORIZADO;\n" + linha("701", "2024-02-03", "Emitido com sucesso", null, 0).TrimEnd('\n', ';'), "DBPdv3.ini");
+            Banco.Sql("UPDATE CD_CONFIG_DEFINE SET RESULTADO = '3' WHERE CAMPO = '174'", "DBSiem.ini");
             Abrir();
             DataGridView grade = Campo<DataGridView>("dgVendas");
             Campo<DateTimePicker>("DataInicial").Value = new DateTime(2024, 1, 15);
@@ -170,6 +192,12 @@ namespace Tests
             Campo<CheckBox>("checkBox1").Checked = false;
             Campo<ComboBox>("comboBox1").SelectedIndex = 1;
             Assert.Equal("501", cupons());
+            // Each PDV button lists its own PDV.
+            foreach (var pdv in new[] { ("rbPDV2", "501"), ("rbPDV3", "701"), ("rbPDV1", "403,402,401") })
+            {
+                Campo<RadioButton>(pdv.Item1).Checked = true;
+                Assert.Equal(pdv.Item2, cupons());
+            }
             Assert.Empty(dialogos);
 
             Campo<DateTimePicker>("DataInicial").Value = new DateTime(2024, 2, 11);

@@ -309,11 +309,10 @@ namespace sat_ecf
 
                             foreach (DataRow dr in dtb2.Rows)
                             {
-                                // Only the first row whose VLTOTALITEM text equals the text of the
-                                // largest base takes the difference. In the example, the 33.34
-                                // item goes from 3.33 to 3.34. If no row's text matches, no share
-                                // is adjusted.
-                                if (valorRateio.ToString() == dr["VLTOTALITEM"].ToString())
+                                // The first row with the code of the largest base takes the
+                                // difference. In the example, the 33.34 item goes from 3.33 to
+                                // 3.34.
+                                if (nomeRateio == dr["CODIGOITEM"].ToString())
                                 {
                                     float vlDescRat = 0;
                                     float.TryParse(dr["vlDescRat"].ToString(), out vlDescRat);
@@ -363,7 +362,7 @@ namespace sat_ecf
 
                             foreach (DataRow dr in dtb2.Rows)
                             {
-                                if (valorRateio.ToString() == dr["VLTOTALITEM"].ToString())
+                                if (nomeRateio == dr["CODIGOITEM"].ToString())
                                 {
                                     float vlAcrescRat = 0;
                                     float.TryParse(dr["vlAcrescRat"].ToString(), out vlAcrescRat);

@@ -306,6 +306,7 @@ namespace sat_ecf
             rbPDV5.TabStop = true;
             rbPDV5.Text = "5";
             rbPDV5.UseVisualStyleBackColor = true;
+            rbPDV5.CheckedChanged += new EventHandler(rbPDV1_CheckedChanged);
             rbPDV5.Visible = false;
             // 
             // rbPDV4
@@ -318,6 +319,7 @@ namespace sat_ecf
             rbPDV4.TabStop = true;
             rbPDV4.Text = "4";
             rbPDV4.UseVisualStyleBackColor = true;
+            rbPDV4.CheckedChanged += new EventHandler(rbPDV1_CheckedChanged);
             rbPDV4.Visible = false;
             // 
             // rbPDV3
@@ -330,6 +332,7 @@ namespace sat_ecf
             rbPDV3.TabStop = true;
             rbPDV3.Text = "3";
             rbPDV3.UseVisualStyleBackColor = true;
+            rbPDV3.CheckedChanged += new EventHandler(rbPDV1_CheckedChanged);
             rbPDV3.Visible = false;
             // 
             // rbPDV2
@@ -342,6 +345,7 @@ namespace sat_ecf
             rbPDV2.TabStop = true;
             rbPDV2.Text = "2";
             rbPDV2.UseVisualStyleBackColor = true;
+            rbPDV2.CheckedChanged += new EventHandler(rbPDV1_CheckedChanged);
             rbPDV2.Visible = false;
             // 
             // rbPDV1

@@ -373,7 +373,8 @@ namespace sat_ecf
                         string AVAL = "";
                         int Contador30 = 0;
                         // Same retry pattern with "OK" as success. The flag is set only after the
-                        // cancelled-coupon step has finished or given up.
+                        // cancelled-coupon step has finished or given up; then the coupon's items
+                        // are flagged cancelled on its PDV.
                         while (AVAL != "OK")
                         {
                             string ComandoSQL = "UPDATE ECF_CANCELACUPOM SET ECF_CANCELACUPOM.SAT=Yes WHERE (((ECF_CANCELACUPOM.SERIE)='CFe-SAT') AND ((ECF_CANCELACUPOM.NUMEROCUPOM)='" + cupomSql + "'));";
@@ -411,6 +412,7 @@ namespace sat_ecf
 
                             }
                         }
+                        AtualizaSatItemCancelado(Cupom, nPDV);
                     }
                     catch (Exception eeddv)
                     {
@@ -497,7 +499,8 @@ namespace sat_ecf
                             NCMItem = row["NCM"].ToString();
                             //Variaveis Imposto
                             CSTICMSItem = row["CSTICMS"].ToString();
-                            // The ICMS base is taken from vItem, the item total.
+                            // The ICMS base is taken from vItem, the item total; an item with no
+                            // ICMS rate gets a base of "0" below.
                             VlBCICMSItem = row["vItem"].ToString().Replace(".", ","); ;
                             AliqICMSItem = row["pICMS"].ToString().Replace(".", ",");
                             VlICMSItem = row["VLICMS"].ToString().Replace(".", ",");
@@ -533,7 +536,7 @@ namespace sat_ecf
                             // Blank values become "0" so every item reaches the insert with
                             // numeric text.
                             if (VlBCICMSItem == "") { VlBCICMSItem = "0"; }
-                            if (AliqICMSItem == "") { AliqICMSItem = "0"; }
+                            if (AliqICMSItem == "") { AliqICMSItem = "0"; VlBCICMSItem = "0"; }
                             if (VlICMSItem == "") { VlICMSItem = "0"; }
                             if (VlPISItem == "") { VlPISItem = "0"; }
                             if (AliqPISItem == "") { AliqPISItem = "0"; }

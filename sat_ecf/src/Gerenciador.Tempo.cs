@@ -148,15 +148,9 @@ namespace sat_ecf
 
                         }
 
-                        // This runs after every cancellation attempt, successful or not, and
-                        // before AtualizaSatItemCancelado. It receives this handler's sender and
-                        // e.
+                        // This runs after every cancellation attempt, successful or not. It
+                        // receives this handler's sender and e.
                         btnLocalizar_Click(sender, e);
-                        // This sits outside the try, so it runs even when building or sending the
-                        // cancellation failed. If it throws, the outer catch ends the PDV 1
-                        // cancellation loop and the remaining rows wait for the next tick. Only
-                        // PDV 1 makes this call.
-                        AtualizaSatItemCancelado(rPdvCanc[0].ToString(), "1");
 
                     }
                 }
@@ -227,7 +221,7 @@ namespace sat_ecf
                     // Sales run before cancellations for each checkout. Because this sales query
                     // has no limit, a sale and its cancellation that are both pending go out in
                     // that order within one tick. For PDV 1 that holds only when the sale is among
-                    // its five rows. Unlike PDV 1, no item update follows these sends.
+                    // its five rows.
                     DataTable dtPdvCancela = dbPAF2.Get_DS("SELECT ECF_CANCELACUPOM.NUMEROCUPOM FROM ECF_CANCELACUPOM INNER JOIN ECF_FECHACUPOM ON ECF_CANCELACUPOM.NUMEROCUPOM = ECF_FECHACUPOM.NUMEROCUPOM WHERE(((ECF_CANCELACUPOM.SERIE) = 'CFe-SAT') AND((ECF_CANCELACUPOM.SAT) = No) AND((ECF_FECHACUPOM.BLOCK_ENVIO) = False));").Tables[0];
 
                     if (dtPdvCancela.Rows.Count > 0)
