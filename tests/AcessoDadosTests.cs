@@ -85,6 +85,7 @@ namespace Tests
             Assert.Equal("Salvo com sucesso", db.Set_DS(tab));
             Assert.Equal("José", db.Exec_MAX_String("SELECT NOME FROM CLIENTE WHERE CODIGO = 8"));
             Assert.Equal(0, db.Exec_MAX_Double("SELECT NULL"));
+            Assert.Equal("", db.Configuracao_string(35));      // no row
         }
 
         [Fact]

@@ -72,6 +72,9 @@ namespace Tests
             Assert.Equal(1, pv.PVVenderitem("10", "ARROZ", "T18", 2, 3.5f, "UN", 0.5f, ref imp));
             Assert.Equal(1, pv.PVVenderitem("7891000200204", "FEIJAO", "T18", 1, 8f, "UN", 0, ref imp));
             Assert.Equal(1, pv.PVCancelaItem(2, ref imp));
+            // A weighed item (1,00165) cancelled: the total stays in cents.
+            Assert.Equal(1, pv.PVVenderitem("20", "BANANA", "T18", 0.335f, 2.99f, "KG", 0, ref imp));
+            Assert.Equal(1, pv.PVCancelaItem(3, ref imp));
             Janela.Responder<Form>(f => f.Close());
             Assert.Equal(0, pv.PVCancelaItem(2, ref imp));
             Assert.Equal(6.5f, pv.vlCupom);

@@ -156,6 +156,7 @@ namespace Tests
                 Assert.False((bool)Tef(classe, "VerificaUltimaTransacao"));
             });
             Assert.StartsWith("Última Transação TEF foi Cancelada", textos.Single());
+            Assert.EndsWith("Valor...: 6000,00", textos.Single());
 
             // Undo of an unconfirmed cheque sale.
             Mensagens(() =>
@@ -252,10 +253,18 @@ namespace Tests
             Assert.Equal(1, amplacard.Saldo(ref saldo));
             Assert.Equal(500f, saldo);
 
+            // The stand-in's reply of covered items gets a line too short to read, which is skipped.
             string itens = "";
             Janela.Responder<Conferencia>(c => { itens = c.Texto; Ok(c); });
+            System.Threading.Tasks.Task curta = System.Threading.Tasks.Task.Run(() =>
+            {
+                for (int i = 0; i < 100 && !Directory.GetFiles("/winguest/RET", "*.RET").Any(r => File.ReadAllText(r).StartsWith("5301")); i++) Thread.Sleep(20);
+                File.AppendAllText(Directory.GetFiles("/winguest/RET", "*.RET").Single(), "5301" + "ITEM SEM FABRICANTE".PadRight(43) + "\n");
+            });
             Assert.Equal(1, amplacard.ConsultaConveniado());
+            curta.Wait();
             Assert.Contains("ANALGESICO 500MG 20 COMPRIMIDOS", itens);
+            Assert.DoesNotContain("ITEM SEM FABRICANTE", itens);
         }
 
         [Fact]

@@ -218,7 +218,8 @@ namespace AcessoDados
                     Object Temp = Comando.ExecuteScalar();
                     Conexao.Close();
 
-                    Ret = (String)Convert.ChangeType(Temp, typeof(System.String));
+                    // No row (null) leaves Ret empty.
+                    if (Temp != null) Ret = (String)Convert.ChangeType(Temp, typeof(System.String));
                 }
 
                 return Ret;

@@ -20,11 +20,11 @@ namespace Funcoes
         public Mensagem(string Texto, int Tempo, string x)
         {
             Text = "Mensagem";
-            ClientSize = new Size(420, 130);
+            ClientSize = new Size(420, 160);
             StartPosition = FormStartPosition.CenterScreen;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             Label lblTexto = new Label { Text = Texto, Font = new Font(Font.FontFamily, 11), TextAlign = ContentAlignment.MiddleCenter };
-            lblTexto.SetBounds(10, 10, 400, 75);
+            lblTexto.SetBounds(10, 10, 400, 105);
             Controls.Add(lblTexto);
             if (Tempo > 0)
             {
@@ -36,7 +36,7 @@ namespace Funcoes
             else
             {
                 Button btnOK = new Button { Text = "OK", DialogResult = DialogResult.OK };
-                btnOK.SetBounds(170, 95, 80, 25);
+                btnOK.SetBounds(170, 125, 80, 25);
                 Controls.Add(btnOK);
                 AcceptButton = btnOK;
             }

@@ -291,9 +291,10 @@ namespace Funcoes
                     ImpCupom = ImpCupom + "Cancelado item " + Item.ToString().PadLeft(3, '0') + "                      -" + String.Format("{0:0.00}", xvalor - xdesconto).PadRight(7, ' ') + "\r\n";
                     cancela = 1;
 
-                    // Subtracts the same net value that PVVenderitem added, so the total stays
-                    // consistent. This result is not re-rounded.
+                    // Subtracts the same net value that PVVenderitem added and rounds the total
+                    // to cents, as PVVenderitem does.
                     vlCupom -= (xvalor - xdesconto);
+                    vlCupom = (float)Math.Round((decimal)vlCupom, 2);
 
                     string Msg = "";
 

@@ -610,9 +610,8 @@ namespace TEF_Melreto
                             while ((nLinha = Response.ReadLine()) != null)
                             {
                                 // Each item line is read at fixed offsets up to position 100. A
-                                // line longer than 6 but shorter than 101 characters throws, and
-                                // the outer catch ends the method.
-                                if (nLinha.Length > 6)
+                                // line too short to reach it is skipped.
+                                if (nLinha.Length > 100)
                                 {
                                     nCupom.Texto = nCupom.Texto + nLinha.Substring(4, 40) + Environment.NewLine;
                                     nCupom.Texto = nCupom.Texto + nLinha.Substring(44,40) + Environment.NewLine;

@@ -517,14 +517,15 @@ namespace TEF_Padrao
                         // request type in field 000 returns false, and the file is left in place.
                         if (string.Compare(strLine.Substring(0, 3), "000") == 0)
                         {
-                            // cVal takes the field 000 text, so the parsed amount is 0 and the
-                            // amount line is not shown.
+                            // cVal briefly holds the request type; the 003 line below replaces
+                            // it with the amount.
                             cVal = strLine.Substring(10, strLine.Length - 10);
                             if (string.Compare(strLine.Substring(10, strLine.Length - 10), "NCN") != 0)
                             {
                                 return false;
                             }
                         }
+                        if (string.Compare(strLine.Substring(0, 3), "003") == 0) { cVal = strLine.Substring(10, strLine.Length - 10); }
                         if (string.Compare(strLine.Substring(0, 3), "010") == 0) { cRed = strLine.Substring(10, strLine.Length - 10); }
                         if (string.Compare(strLine.Substring(0, 3), "012") == 0) { cNumeroDOC = strLine.Substring(10, strLine.Length - 10); }
                         strLine = Arquivo.ReadLine();
