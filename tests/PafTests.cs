@@ -23,7 +23,7 @@ namespace Tests
         {
             Banco.Sql(string.Join(";\n", new[] { "CONFIG_DADOS", "CLIENTE", "DAV_TIPO", "DAV_ABRECUPOM", "FORMAPAGAMENTO", "MERCADORIA", "SAT_NUMERACAO",
                 "ECF_ABRECUPOM", "ECF_VENDEITEM", "SCANNTECH_PROMOCOES", "SCANNTECH_PROMOCOES_ITENS", "SCANNTECH_PROMOCOES_PAGAMENTO" }.Select(t => "DELETE FROM " + t)));
-            Banco.Sql("INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (107, '4321');\nINSERT INTO DAV_TIPO (CODIGO, TIPO) VALUES (1, 'ORÇAMENTO');\n" +
+            Banco.Sql("INSERT INTO CONFIG_DADOS (CODIGO, DEFINICAO) VALUES (107, '4321');\nINSERT INTO DAV_TIPO (CODIGO, TIPO) VALUES (1, 'ORÇAMENTO'), (2, 'PEDIDO');\n" +
                 "INSERT INTO FORMAPAGAMENTO (codPagSAT, DESCRICAO, INDICE) VALUES (1, 'Dinheiro', 1), (3, 'Cartão de Crédito', 2), (2, 'Cheque', 3)");
             Banco.Sql("DELETE FROM POSTO_COMPANYTEC", "DBRede.ini");
         }
@@ -98,6 +98,15 @@ namespace Tests
             Assert.Contains("BISCOITO", pdf);
             Assert.Contains("Cliente: MARIA PAF SILVA", pdf);
             Assert.Equal(9m, Um("SELECT VLTOTAL FROM DAV_FECHACUPOM ORDER BY ID DESC LIMIT 1"));
+
+            // With no CPF and no customer, the type picked in the box is the DAV's.
+            Janela.Responder<DAV_Identifica>(d =>
+            {
+                d.Controls.OfType<ComboBox>().First().SelectedIndex = 1;
+                Botao(d, "&Confirmar (ESC)").PerformClick();
+            });
+            Menu("DAV: identificar e abrir");
+            Assert.Equal(2, Convert.ToInt32(Um("SELECT TIPODAV FROM DAV_ABRECUPOM ORDER BY ID DESC LIMIT 1")));
         }
 
         [Fact]
@@ -171,25 +180,31 @@ namespace Tests
         [Fact]
         public void Aplica_a_promocao_Scanntech_ao_cupom_aberto()
         {
-            Banco.Sql("INSERT INTO SCANNTECH_PROMOCOES (Codigo, TipoProm, Descricao, QuantidadeCondicao, QuantidadeBeneficio, QuantidadeProdutoPago, LimitePorTicket) VALUES (1, 'LLEVA_PAGA', 'LEVE 3 PAGUE 2', 3, 0, 2, 0);\n" +
-                "INSERT INTO SCANNTECH_PROMOCOES_ITENS (CodigoBarras, CodigoPromocao, Tipo) VALUES ('789001', 1, 'Condicao');\n" +
+            // Promotion 3 has no payment rows; promotion 4 is met only by the last coupon.
+            Banco.Sql("INSERT INTO SCANNTECH_PROMOCOES (Codigo, TipoProm, Descricao, QuantidadeCondicao, QuantidadeBeneficio, QuantidadeProdutoPago, LimitePorTicket) VALUES (1, 'LLEVA_PAGA', 'LEVE 3 PAGUE 2', 3, 0, 2, 0), " +
+                "(3, 'DESCUENTO_FIJO', 'SUCO', 1, 0, 0, 0), (4, 'LLEVA_PAGA', 'LEVE 2 PAGUE 1', 2, 0, 1, 0);\n" +
+                "INSERT INTO SCANNTECH_PROMOCOES_ITENS (CodigoBarras, CodigoPromocao, Tipo) VALUES ('789001', 1, 'Condicao'), ('789002', 3, 'Condicao'), ('789004', 4, 'Condicao'), ('789005', 4, 'Condicao');\n" +
                 "INSERT INTO SCANNTECH_PROMOCOES_PAGAMENTO (CodigoPromocao, CodigoTipoPagamento, DescricaoPagamento) VALUES (1, 10, 'Cartao de Credito')");
             Abre();
             Menu("Abrir cupom");
             Vende("789001", "BISCOITO", "3", "4,00");
             Vende("789002", "SUCO", "1", "10,00");
 
-            // A click on the check box (Mono commits bool true), then Confirmar.
+            // A click on the check box (Mono commits bool true), then Confirmar. The promotion with
+            // no payment rows stays shown beside the one that asks for a card.
             int listadas = 0;
+            bool semPagamentoVisivel = false;
             Janela.Responder<SelectPromocao>(s =>
             {
                 DataGridView grade = s.Controls.OfType<DataGridView>().First();
                 listadas = grade.Rows.Count;
                 grade.Rows[0].Cells[0].Value = true;
+                semPagamentoVisivel = grade.Rows[1].Visible;
                 Botao(s, "CONFIRMAR").PerformClick();
             });
             Menu("Promoções Scanntech");
-            Assert.Equal(1, listadas);
+            Assert.Equal(2, listadas);
+            Assert.True(semPagamentoVisivel);
             Assert.Equal(4m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789001'"));
             Assert.Equal("LEVE 3 PAGUE 2", Um("SELECT PromocaoScanntech FROM ECF_VENDEITEM WHERE CODIGOITEM = '789001'"));
             Assert.Equal(0m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789002'"));
@@ -207,10 +222,32 @@ namespace Tests
             Assert.True(marcada);
             Assert.Equal(4m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789001'"));
 
+            // Its item cancelled, the promotion is no longer met: confirmed again, it no longer
+            // limits the payments.
+            Digita("txtCodigo", "1");
+            Menu("Cancelar item");
+            Janela.Responder<SelectPromocao>(s => Botao(s, "CONFIRMAR").PerformClick());
+            Menu("Promoções Scanntech");
+            Assert.Empty(paf.GetPromoSelecionadas());
+            Assert.Equal(3, paf.GetComboBoxPagamentos().Items.Count);
+
             // A new coupon starts with no promotion and every payment method.
             Menu("Abrir cupom");
             Assert.Empty(paf.GetPromoSelecionadas());
             Assert.Equal(3, paf.GetComboBoxPagamentos().Items.Count);
+
+            // Buy 2 pay 1 over 10,00 and 1,00: the 1,00 line cannot take its 5,00 share, so the
+            // split ends with the first line's.
+            Vende("789004", "CAFE", "1", "10,00");
+            Vende("789005", "BALA", "1", "1,00");
+            Janela.Responder<SelectPromocao>(s =>
+            {
+                s.Controls.OfType<DataGridView>().First().Rows[0].Cells[0].Value = true;
+                Botao(s, "CONFIRMAR").PerformClick();
+            });
+            Menu("Promoções Scanntech");
+            Assert.Equal(5m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789004'"));
+            Assert.Equal(0m, Um("SELECT VLDESCONTO FROM ECF_VENDEITEM WHERE CODIGOITEM = '789005'"));
         }
 
         [Fact]

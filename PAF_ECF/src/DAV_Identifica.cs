@@ -177,7 +177,8 @@ namespace PAF_ECF
             }
             else
             {
-                // A document type already set is kept. Code 1 is used only when none is set.
+                // The type picked in the box is used. Code 1 is used only when none is picked.
+                _ = int.TryParse(comboBox1.SelectedValue.ToString(), out Dav_Tipo);
                 if (Dav_Tipo == 0)
                     Dav_Tipo = 1;
                 Dav_IdCliente = 1;

@@ -78,8 +78,8 @@ namespace PAF_ECF.Scanntech
                     {
                         // Payments are built as "code: description" joined by ", ". The same pair
                         // repeats for each item of the promotion, so a pair already present is
-                        // skipped.
-                        if (!pagamentos.Contains($"{row[2]}: {row[3]}"))
+                        // skipped. A promotion with no payment rows keeps an empty text.
+                        if (!(row[2] is DBNull) && !pagamentos.Contains($"{row[2]}: {row[3]}"))
                         {
                             if (!string.IsNullOrEmpty(pagamentos) && !pagamentos.EndsWith(", "))
                                 pagamentos += ", ";
@@ -123,6 +123,8 @@ namespace PAF_ECF.Scanntech
                     }
                 }
             }
+            // An earlier selection that the sale no longer meets is not listed, so it is dropped.
+            promoSelecionadas.RemoveAll(p => !dataGridView.Rows.Cast<DataGridViewRow>().Any(r => r.Cells[1].Value.ToString() == p.Cells[1].Value.ToString()));
             // Rows that clash with the payments of earlier selections start out hidden.
             foreach (DataGridViewRow row in promoSelecionadas)
             {
@@ -748,6 +750,7 @@ namespace PAF_ECF.Scanntech
 
             while (quantidade != 0)
             {
+                int devidas = quantidade;
                 foreach (ProdutoPromocao produto in produtos)
                 {
                     if (quantidade == 0)
@@ -787,6 +790,9 @@ namespace PAF_ECF.Scanntech
 
                     Console.WriteLine($"Desconto produto {produto.Ordem}: {produto.Desconto}");
                 }
+                // A pass in which no product can take more units ends the split.
+                if (quantidade == devidas)
+                    break;
             }
 
             return produtos;
