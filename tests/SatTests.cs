@@ -206,6 +206,38 @@ namespace Tests
         }
 
         [Fact]
+        public void Exporta_os_XML_da_lista_para_a_pasta_escolhida()
+        {
+            string cfe = Path.Combine(Banco.Pasta, "CFE"), destino = Path.Combine(Path.GetTempPath(), "sat-exporta");
+            string chave = new string('1', 44), cancelada = new string('2', 44);
+            Directory.CreateDirectory(cfe);
+            if (Directory.Exists(destino)) Directory.Delete(destino, true);
+            Directory.CreateDirectory(destino);
+            File.WriteAllText(Path.Combine(cfe, "venda.XML"), "<CFe/>");
+            File.WriteAllText(Path.Combine(cfe, "canc.XML"), "<CFe/>");
+            // The cancellation's status text is in upper case.
+            Banco.Sql("INSERT INTO ECF_ABRECUPOM (SERIE, NUMEROCUPOM, DataCupom) VALUES ('CFe-SAT', '801', '2024-03-01');\n" +
+                "INSERT INTO ECF_FECHACUPOM (SERIE, NUMEROCUPOM, SAT, BLOCK_ENVIO) VALUES ('CFe-SAT', '801', 1, 0);\n" +
+                "INSERT INTO SAT_CUPOMAUTORIZADO (SERIE, NUMEROCUPOM, VLTOTAL, ERRO, CHAVE, ARQ_ASSINADO) VALUES ('CFe-SAT', '801', 5, 'EMITIDO COM SUCESSO', 'CFe" + chave + "', '" + Path.Combine(cfe, "venda.XML") + "');\n" +
+                "INSERT INTO SAT_CUPOMCANCELADO (SERIE, NUMEROCUPOM, VLTOTAL, ERRO, CHAVE, ARQ_ASSINADO) VALUES ('CFe-SAT', '801', 5, 'CUPOM CANCELADO COM SUCESSO', 'CFe" + cancelada + "', '" + Path.Combine(cfe, "canc.XML") + "')", "DBPdv1.ini");
+            Abrir();
+            Campo<DateTimePicker>("DataInicial").Value = Campo<DateTimePicker>("DataFinal").Value = new DateTime(2024, 3, 1);
+            Sat.Executar(g, "btnLocalizar_Click", null, EventArgs.Empty);
+
+            // The folder dialog closed with no folder chosen exports nothing (not into the root).
+            Sat.Executar(g, "btnExportarXML_Click", null, EventArgs.Empty);
+            Assert.False(File.Exists("/PDV1SAT-" + chave + "-Ass.XML"));
+
+            // Closed again, it keeps the folder chosen before.
+            Campo<FolderBrowserDialog>("DirectoryDialog").SelectedPath = destino;
+            Sat.Executar(g, "btnExportarXML_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "PDV1SAT-" + chave + "-Ass.XML", "PDV1SAT-" + cancelada + "-Canc-Ass.XML" }, Directory.GetFiles(destino).Select(Path.GetFileName).OrderBy(n => n));
+
+            // The tax ID digit sum reads a blank CPF mask as 0.
+            Assert.Equal(0, g.RetResumoCNPJ("___.___.___-__"));
+        }
+
+        [Fact]
         public void Desbloqueia_cupom_recusado_e_reenvia_pelo_seu_PDV()
         {
             Venda("DBPdv2.ini", "601", 1, 10, 0, 5);

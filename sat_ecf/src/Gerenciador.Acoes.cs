@@ -204,7 +204,8 @@ namespace sat_ecf
 
 
 
-            if (!Directory.Exists(dir))
+            // A dialog closed with no folder chosen leaves only the separator, which is no folder.
+            if (DirectoryDialog.SelectedPath == "" || !Directory.Exists(dir))
             {
                 MessageBox.Show("Diretório invalido!");
             }
@@ -254,9 +255,8 @@ namespace sat_ecf
                         string erroAutorizacao = "";
                         erroAutorizacao = dgVendas.Rows[i].Cells[5].Value.ToString();
 
-                        // Only the lower-case phrase in column 5 is matched here. VerificaTipo
-                        // also accepts the upper-case form.
-                        if (erroAutorizacao.Contains("cancelado com sucesso"))
+                        // Column 5 is matched in lower or upper case, as in VerificaTipo.
+                        if (erroAutorizacao.Contains("cancelado com sucesso") || erroAutorizacao.Contains("CANCELADO COM SUCESSO"))
                         {
                             xmlOrigem2 = Convert.ToString(dgVendas.Rows[i].Cells[7].Value);
                             try
@@ -786,7 +786,7 @@ namespace sat_ecf
                 return 0;
             }
             else
-        if (Numero == "__.___.___/____-__" || Numero == "___.___.___-___")
+        if (Numero == "__.___.___/____-__" || Numero == "___.___.___-__")
             {
                 return 0;
             }
