@@ -382,17 +382,18 @@ namespace PAF_ECF
             }
             Escreve("CUPOM " + MinhaECF.nrCupom + " FECHADO");
             CarregaPagamentos();
+            // A failed confirmation keeps the session and its files for the power-failure recovery.
             if (tefPendente == 1)
             {
                 MinhaECF.ImprimeTEF(formaTef, false);
-                TEF_discado.ConfirmaTef(ref MinhaECF);
-                TEF_discado.EncerraTEF();
+                if (TEF_discado.ConfirmaTef(ref MinhaECF))
+                    TEF_discado.EncerraTEF();
             }
             if (tefPendente == 2)
             {
                 MinhaECF.ImprimeTEFtecban(formaTef, false);
-                TEF_tecban.ConfirmaTef(ref MinhaECF);
-                TEF_tecban.EncerraTEF();
+                if (TEF_tecban.ConfirmaTef(ref MinhaECF))
+                    TEF_tecban.EncerraTEF();
             }
             if (comprovanteAmplacard.Length > 0)
             {

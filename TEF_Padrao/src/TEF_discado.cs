@@ -589,8 +589,8 @@ namespace TEF_Padrao
 
         /// <summary>
         /// Reads TEFTEMP.TXT, the copy of the last request written by CriaArquivoTEF. It reports a
-        /// cancellation only when that request was NCN; any other request type returns false and
-        /// leaves the file.
+        /// cancellation only when that request was NCN; any other request type closes the file,
+        /// leaves it and returns false.
         /// </summary>
         public static bool VerificaUltimaTransacao()
         {//Verifica em arquivo se a última transação foi cancelada durante a emissão da CCF
@@ -616,6 +616,7 @@ namespace TEF_Padrao
                             sValor = sLinha.Substring(10, sLinha.Length - 10);
                             if (String.Compare(sLinha.Substring(10, sLinha.Length - 10), "NCN") != 0)
                             {
+                                leitor.Close();
                                 return false;
                             }
                         }
@@ -1148,13 +1149,12 @@ namespace TEF_Padrao
                     iTransacaoTEF = TransacaoTEF(DT01.ToString("HHmmss"), Cupom, Valor.Replace(",", ""), false, ref Tela);
                     if (iTransacaoTEF == 2)
                     {
-                        // After a failed sale the session is already closed, yet the printing loop
-                        // below still runs.
                         CancelaTef(ref MinhaECF);
                         EncerraTEF();
                     }
+                    // Only an approved sale (1) prints its receipt and is confirmed.
                     //IMPRIMIR NÃO FISCAL DO CARTAO
-                    while (true)
+                    while (iTransacaoTEF == 1)
                     {
                         //Imprimi o comprovante para autenticacao
                         if (!MinhaECF.ImprimeTEF(" ", true))
@@ -1171,8 +1171,9 @@ namespace TEF_Padrao
                         else
                         {
                             //CONFIRMA A TRANSAÇÃO TEF
-                            ConfirmaTef(ref MinhaECF);
-                            EncerraTEF();
+                            // A failed confirmation keeps the session, so the check below undoes it.
+                            if (ConfirmaTef(ref MinhaECF))
+                                EncerraTEF();
                             break;
                         }
                     }
@@ -1241,7 +1242,7 @@ namespace TEF_Padrao
 
         /// <summary>
         /// Returns 1 when the file is absent afterwards, including when it never existed. Returns 0
-        /// once more than 20 deletes have run without error and the file is still present.
+        /// once more than 20 deletes have run, failed or not, and the file is still present.
         /// </summary>
         private static int Mata_Arquivo(String path)
         {
@@ -1268,7 +1269,7 @@ namespace TEF_Padrao
                                 }
                             }
                         }
-                        catch { }
+                        catch { if (ContIt > 20) { return 0; } }
                         ContIt++;
                     }
                 }

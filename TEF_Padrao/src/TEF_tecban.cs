@@ -514,7 +514,7 @@ namespace TEF_Padrao
                     while (strLine != null)
                     {
                         // Only the NCN requests that CancelaTef writes are reported. Any other
-                        // request type in field 000 returns false, and the file is left in place.
+                        // request type in field 000 closes the file, leaves it and returns false.
                         if (string.Compare(strLine.Substring(0, 3), "000") == 0)
                         {
                             // cVal briefly holds the request type; the 003 line below replaces
@@ -522,6 +522,7 @@ namespace TEF_Padrao
                             cVal = strLine.Substring(10, strLine.Length - 10);
                             if (string.Compare(strLine.Substring(10, strLine.Length - 10), "NCN") != 0)
                             {
+                                Arquivo.Close();
                                 return false;
                             }
                         }
@@ -977,8 +978,9 @@ namespace TEF_Padrao
                         //Cancela o Cupom O Serviço TEF
                         CancelaTef(ref MinhaECF); EncerraTEF();
                     }
+                    // Only an approved sale (1) prints its receipt and is confirmed.
                     //Loop de segurança
-                    while (true)
+                    while (ret == 1)
                     {
                         //Imprime Comprovante TEF
                         if (!MinhaECF.ImprimeTEFtecban(" ", true))
@@ -998,8 +1000,9 @@ namespace TEF_Padrao
                         else
                         {
                             //Confirma o TEF no Gerenciador
-                            ConfirmaTef(ref MinhaECF);
-                            EncerraTEF();
+                            // A failed confirmation keeps the session, so the check below undoes it.
+                            if (ConfirmaTef(ref MinhaECF))
+                                EncerraTEF();
                             break;
                         }
                     }
