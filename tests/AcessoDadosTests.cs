@@ -50,6 +50,8 @@ namespace Tests
             DataTable tab = db.Get_DS("SELECT TOP 5 ECF_FECHACUPOM.NUMEROCUPOM FROM ECF_FECHACUPOM WHERE (((ECF_FECHACUPOM.SERIE)='CFe-SAT') AND ((ECF_FECHACUPOM.SAT)=No) AND ((ECF_FECHACUPOM.BLOCK_ENVIO)=No)) ORDER BY ECF_FECHACUPOM.NUMEROCUPOM DESC;").Tables[0];
             Assert.Equal(5, tab.Rows.Count);
             Assert.Equal("7", tab.Rows[0][0].ToString());
+            // the LIKE wildcard * becomes % in the pattern only, not in SELECT *
+            Assert.Equal("1", db.Get_DS("SELECT * FROM ECF_FECHACUPOM WHERE NUMEROCUPOM LIKE '*1*';").Tables[0].Rows[0]["NUMEROCUPOM"].ToString());
 
             Banco.Sql("INSERT INTO CLIENTE_CREDITO (CLIENTE, DATAHORAECF, VALOR) VALUES (3, NOW(), 12.5);\nINSERT INTO CLIENTE_CREDITO (CLIENTE, DATAHORAECF, VALOR) VALUES (3, '2001-01-01', 100)");
             DateTime hoje = DateTime.Now;

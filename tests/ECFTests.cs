@@ -70,6 +70,16 @@ namespace Tests
             object[] gt = { "" };
             Assert.Equal("", F(t, "Soften_GrandeTotal", gt));
             if (marca != "Epson") Assert.Equal(1425, decimal.Parse((string)gt[0]));     // Epson's GrandeTotal reads nothing back
+            // The movement day moved back to yesterday in the printer's state: a Z is pending.
+            string estado = Path.Combine(Banco.Pasta, "ecf-" + marca.ToLower() + "-estado.dat");
+            byte[] antes = File.ReadAllBytes(estado);
+            string texto = System.Text.Encoding.GetEncoding(28591).GetString(antes);
+            int dia = texto.IndexOf(DateTime.Today.ToString("yyyyMMdd"));
+            File.WriteAllBytes(estado, System.Text.Encoding.GetEncoding(28591).GetBytes(texto.Remove(dia, 8).Insert(dia, DateTime.Today.AddDays(-1).ToString("yyyyMMdd"))));
+            object[] pendente = { false };
+            Assert.Equal("", F(t, "Soften_ReducaoZPendente", pendente));
+            Assert.Equal(marca != "Epson", (bool)pendente[0]);     // Epson's check reports nothing pending
+            File.WriteAllBytes(estado, antes);
             Assert.Equal("", F(t, "Soften_LeituraX"));
             Assert.Equal("", F(t, "Soften_ReducaoZ"));
             Assert.NotEqual("", F(t, "Soften_AbreCupom", "", "", ""));     // the day is closed by its Z

@@ -121,6 +121,23 @@ namespace Tests
             Assert.Equal(7, Convert.ToInt32(b["VENDEDORid"]));
             Assert.Equal("JOAO", b["VENDEDORNome"]);
             Assert.Contains("<- (&A67)", Log());
+
+            // A fueling that cannot be saved stays in the concentrator and is saved once it can be.
+            Banco.Sql("RENAME TABLE POSTO_COMPANYTEC TO POSTO_COMPANYTEC_FORA", "DBRede.ini");
+            try
+            {
+                int lidas = Log().Length;
+                Inicia(0);
+                Abastece("01 3");
+                Espera(() => Log().Skip(lidas).Count(l => l.StartsWith("-> (") && l.Length > 20) >= 2);
+            }
+            finally
+            {
+                Banco.Sql("RENAME TABLE POSTO_COMPANYTEC_FORA TO POSTO_COMPANYTEC", "DBRede.ini");
+            }
+            Espera(() => Abastecidas().Length == 3);
+            Para();
+            Assert.Equal(3m, Abastecidas()[2]["LITRAGEM"]);
         }
 
         [Fact]

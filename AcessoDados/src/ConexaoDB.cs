@@ -3,6 +3,7 @@ using System.IO;
 using System.Data.OleDb;
 using System.Data;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MySql.Data.MySqlClient;
 
@@ -493,8 +494,8 @@ namespace AcessoDados
 
         /// <summary>
         /// Rewrites SQL text for the non-Jet local database: &amp; concatenation becomes +, boolean
-        /// words become 1 and 0, semicolons are removed, * becomes % when the text has LIKE, and
-        /// #...# dates become quoted text. These are plain text replacements applied everywhere in
+        /// words become 1 and 0, semicolons are removed, * inside quoted text becomes % when the text
+        /// has LIKE, and #...# dates become quoted text. The other replacements apply everywhere in
         /// the string, including inside literals and names. For example, "-1" becomes "1" wherever
         /// it appears, so "x = 5-1" turns into "x = 51".
         /// </summary>
@@ -525,10 +526,11 @@ namespace AcessoDados
 
                 // como não tem como colocar o ; no configurações iremos trocar por esse método
                 sqlNovo = sqlNovo.Replace(";", "");
-                // coringa * é % no ole db
+                // coringa * é % no ole db. Only * inside quoted text changes, so SELECT * and
+                // COUNT(*) stay.
                 if ((sqlNovo.Contains("Like") || sqlNovo.Contains("like")) || sqlNovo.Contains("LIKE"))
                 {
-                     sqlNovo = sqlNovo.Replace("*", "%");
+                     sqlNovo = Regex.Replace(sqlNovo, "'[^']*'", m => m.Value.Replace("*", "%"));
                 }
 
                 // converter datas 

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace ECF_Elgin
@@ -150,7 +151,7 @@ namespace ECF_Elgin
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
         public static extern int Elgin_DadosUltimaReducaoMFD(StringBuilder DadosReducao);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
-        public static extern int Elgin_DataHoraImpressora(string Data, string Hora);
+        public static extern int Elgin_DataHoraImpressora([MarshalAs(UnmanagedType.VBByRefStr)] ref string Data, [MarshalAs(UnmanagedType.VBByRefStr)] ref string Hora);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
         public static extern int Elgin_DataHoraReducao(string Data, string Hora);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
@@ -158,7 +159,7 @@ namespace ECF_Elgin
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
         public static extern int Elgin_DataHoraUltimoDocumentoMFD(string cDataHora);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
-        public static extern int Elgin_DataMovimento(string Data);
+        public static extern int Elgin_DataMovimento([MarshalAs(UnmanagedType.VBByRefStr)] ref string Data);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]
         public static extern int Elgin_DataMovimentoUltimaReducaoMFD(string cDataMovimento);
         [System.Runtime.InteropServices.DllImport("Elgin.dll")]

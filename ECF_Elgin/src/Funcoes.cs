@@ -58,10 +58,10 @@ namespace ECF_Elgin
                 int iRetorno = 0;
 
                 string cHora = "".PadLeft(6, ' ');
-                // The string is passed blank and is read back as the movement time.
+                // The string is passed blank by reference and is read back as the movement time.
                 // Substring(0,2), (2,2) and (4,2) below need it to stay at least six characters
                 // long.
-                iRetorno = Elgin.Elgin_DataMovimento(cHora);
+                iRetorno = Elgin.Elgin_DataMovimento(ref cHora);
 
                 if (iRetorno != 1)
                 {
@@ -75,7 +75,7 @@ namespace ECF_Elgin
                 int iRetornoImpressora = 0;
                 string cDataImpressora = "".PadLeft(6, ' ');
                 string cHoraImpressora = "".PadLeft(6, ' ');
-                iRetornoImpressora = Elgin.Elgin_DataHoraImpressora(cDataImpressora, cHoraImpressora);
+                iRetornoImpressora = Elgin.Elgin_DataHoraImpressora(ref cDataImpressora, ref cHoraImpressora);
 
                 if (iRetornoImpressora != 1)
                 {

@@ -35,7 +35,7 @@ namespace Funcoes
                     _serialPort.BaudRate = 9600;
                     break;
             }
-            _serialPort.Parity = Parity.None;
+            _serialPort.Parity = (Parity)parity;
             switch (databits)
             {
                 case 0:

@@ -90,10 +90,10 @@ namespace PAF_Posto
                 COMUNIC.Desconectar();
 
                 // Any reply shorter than 47 characters throws on Substring. The inner catch
-                // swallows that, and the pointer still advances below, so that fueling is skipped
-                // and is not retried.
+                // swallows that, and the pointer stays, so that fueling is read again next cycle.
                 if ((resp != "") && (resp != "(0)"))
                 {
+                    bool salvo = false;
                     try
                     {
                         float valorpagar = 0;
@@ -223,16 +223,18 @@ namespace PAF_Posto
                         {
                             System.Windows.Forms.MessageBox.Show("Não foi possivel inserir este registro no banco de dados!" + Environment.NewLine + "Erro original: " + Retorno);
                         }
+                        salvo = Retorno == "Salvo com sucesso";
                         dsVendas = null;
                     }
                     catch
                     {
                     }
-                    // The pointer is advanced even when saving failed. That fueling will not be
+                    // The pointer is advanced only after the fueling is saved; otherwise it is
                     // read again.
                     try
                     {
-                        LeituraIncremente();
+                        if (salvo)
+                            LeituraIncremente();
                     }
                     catch
                     {
@@ -279,6 +281,7 @@ namespace PAF_Posto
                 COMUNIC.Desconectar();
                 if ((resp != "") && (resp != "(0)"))
                 {
+                    bool salvo = false;
                     try
                     {
                         float valorpagar = 0;
@@ -414,6 +417,7 @@ namespace PAF_Posto
                         {
                             System.Windows.Forms.MessageBox.Show("Não foi possivel inserir este registro no banco de dados!" + Environment.NewLine + "Erro original: " + Retorno);
                         }
+                        salvo = Retorno == "Salvo com sucesso";
                         dsVendas = null;
                     }
                     catch
@@ -421,7 +425,8 @@ namespace PAF_Posto
                     }
                     try
                     {
-                        LeituraIncremente();
+                        if (salvo)
+                            LeituraIncremente();
                     }
                     catch
                     {

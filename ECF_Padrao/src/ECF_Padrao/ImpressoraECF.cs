@@ -3626,7 +3626,8 @@ namespace ECF_Padrao
                         linha = ss.ReadLine();
                         while (linha != null)
                         {
-                            if (linha.Length > 0)
+                            // Every value ends at column 52, so a shorter line holds none.
+                            if (linha.Length >= 52)
                             {
                                 if(string.Compare(linha.Substring(0, 13), "Data de emiss")==0)
                                 {
@@ -3673,7 +3674,7 @@ namespace ECF_Padrao
                         }
                         ss.Close();                        
                     }
-                    if(Data.Length > 0)
+                    if(DataEmissao.Length > 0)
                     {
                         string Msg = "";
                         DataSet ds_reducoes = Dados.Get_DS("SELECT DATA, SERIE, nEQUIPAMENTO, MODELO, COOINICIO, COOFIM, CRZ, CRO, VENDABRUTA, TOTALGERAL FROM RELATIO60A WHERE DATA=" + DateTime.Today.ToString("yyyyMMdd"));
