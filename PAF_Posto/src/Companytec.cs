@@ -219,11 +219,11 @@ namespace PAF_Posto
                         Retorno = Dados.Set_DS(dsVendas.Tables[0]);
                         // Success is detected by comparing against this exact string returned from
                         // Set_DS.
-                        if (Retorno != "Salvo com sucesso")
+                        salvo = Retorno == "Salvo com sucesso";
+                        if (!salvo)
                         {
                             System.Windows.Forms.MessageBox.Show("Não foi possivel inserir este registro no banco de dados!" + Environment.NewLine + "Erro original: " + Retorno);
                         }
-                        salvo = Retorno == "Salvo com sucesso";
                         dsVendas = null;
                     }
                     catch
@@ -413,11 +413,11 @@ namespace PAF_Posto
 
                         dsVendas.Tables[0].Rows.Add(linhaVendas);
                         Retorno = Dados.Set_DS(dsVendas.Tables[0]);
-                        if (Retorno != "Salvo com sucesso")
+                        salvo = Retorno == "Salvo com sucesso";
+                        if (!salvo)
                         {
                             System.Windows.Forms.MessageBox.Show("Não foi possivel inserir este registro no banco de dados!" + Environment.NewLine + "Erro original: " + Retorno);
                         }
-                        salvo = Retorno == "Salvo com sucesso";
                         dsVendas = null;
                     }
                     catch
