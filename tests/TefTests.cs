@@ -177,6 +177,15 @@ namespace Tests
             Mensagens(() => Assert.True((bool)Tef(classe, "QuedaEnergia", ecf)));
             Assert.Equal(new[] { "1100", "D" }, new[] { Diario(raiz).Last()[2], Diario(raiz).Last()[6] });
             Assert.False(File.Exists(trabalho + "/EM_OP_TEF.TXT"));
+
+            // Power loss before any request: the recovery closes the session, so a new one opens.
+            Mensagens(() =>
+            {
+                Assert.True((bool)Tef(classe, "IniciaTEF"));
+                Assert.True((bool)Tef(classe, "QuedaEnergia", ecf));
+                Assert.True((bool)Tef(classe, "IniciaTEF"));
+                Assert.True((bool)Tef(classe, "EncerraTEF"));
+            });
         }
 
         [Fact]

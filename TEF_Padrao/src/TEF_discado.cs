@@ -445,10 +445,11 @@ namespace TEF_Padrao
                     // Identificação da Transação
                     if (String.Compare(sLinha.Substring(0, 3), "001") == 0)
                     {
-                        // A mismatched identification returns at once, leaving the reader open and
-                        // the reply in place.
+                        // A mismatched identification closes the reader and returns at once,
+                        // leaving the reply in place.
                         if (String.Compare(sLinha.Substring(10, sLinha.Length - 10), sIdentificacao) != 0)
                         {
+                            leitor.Close();
                             return false;
                         }
                     }
@@ -1021,6 +1022,7 @@ namespace TEF_Padrao
                         // request's. Equal or lower values go on being read.
                         if (String.Compare(sLinha.Substring(10, sLinha.Length - 10), sIdentificacao) == 1)
                         {
+                            leitor.Close();
                             return 2;
                         }
                     }
@@ -1302,8 +1304,9 @@ namespace TEF_Padrao
 
         /// <summary>
         /// Power-failure recovery. If a reply or the session marker survived, waits for the
-        /// manager, cancels the last transaction and closes the session. Returns true when nothing
-        /// was pending or both steps succeeded.
+        /// manager, cancels the last transaction and closes the session; a marker with no reply or
+        /// backup has nothing to cancel and is only closed. Returns true when nothing was pending
+        /// or both steps succeeded.
         /// </summary>
         public static bool QuedaEnergia(ref ImpressoraECF MinhaECF)
         {
@@ -1316,7 +1319,7 @@ namespace TEF_Padrao
                     while (travaEsperandoVerificarGerenciador() == false) { }
 
                     bool lRetornoCancela = false;
-                    lRetornoCancela = CancelaTef(ref MinhaECF);
+                    lRetornoCancela = CancelaTef(ref MinhaECF) || !File.Exists(@"\TEF_DIAL\RESP\INTPOS.001") && !File.Exists(@"\SOLVEDEX\INTPOS.BKP");
                     if (lRetornoCancela == true)
                     {
                         lRetornoCancela = false;

@@ -387,9 +387,9 @@ namespace TEF_Padrao
                     {
                         String s = "";
                         s = strLine.Substring(10, strLine.Length - 10);
-                        // A reply to another request ends the method with false and leaves the
-                        // file open.
-                        if (string.Compare(s, cIdentificacao) != 0) { return false; }
+                        // A reply to another request closes the file and ends the method with
+                        // false.
+                        if (string.Compare(s, cIdentificacao) != 0) { Arquivo.Close(); return false; }
                     }
                     if (string.Compare(strLine.Substring(0, 3), "003") == 0) cVal = strLine.Substring(10, strLine.Length - 10);
                     if (string.Compare(strLine.Substring(0, 3), "010") == 0) cRed = strLine.Substring(10, strLine.Length - 10);
@@ -857,6 +857,7 @@ namespace TEF_Padrao
                         // one. An older or equal identification does not stop the parsing.
                         if (string.Compare(strLine1.Substring(10, strLine1.Length - 10), cIdentificacao) == 1)
                         {
+                            Arquivo.Close();
                             return 2;
                         }
                     }
@@ -1137,9 +1138,9 @@ namespace TEF_Padrao
                     {
                     }
                     bool bOk = false;
-                    bOk = CancelaTef(ref MinhaECF);
-                    // EncerraTEF runs only after a successful cancel, so a failed cancel leaves
-                    // the lock file in place for the next attempt.
+                    bOk = CancelaTef(ref MinhaECF) || !System.IO.File.Exists(@"\TEF_DISC\RESP\INTPOS.001") && !System.IO.File.Exists(@"\CAIXAPDV_TECBAN\INTPOS.BKP");
+                    // EncerraTEF runs after a successful cancel, or when no reply or backup is left
+                    // to cancel, so a failed cancel leaves the lock file in place for the next attempt.
                     if (bOk)
                     {
                         bOk = false;
