@@ -44,7 +44,7 @@ namespace ECF_Epson
         public static extern int EPSON_Fiscal_Vender_Item(string pszCodigo, string pszDescricao, string pszQuantidade, int dwQuantCasasDecimais, string pszUnidade, string pszPrecoUnidade, int dwPrecoCasasDecimais, string pszAliquotas, int dwLinhas);
 
         [DllImport("InterfaceEpson.dll")]
-        public static extern int EPSON_Fiscal_Obter_SubTotal(string pszSubTotal);
+        public static extern int EPSON_Fiscal_Obter_SubTotal(StringBuilder pszSubTotal);
 
         [DllImport("InterfaceEpson.dll")]
         public static extern int EPSON_Fiscal_Pagamento(string pszNumeroPagamento, string pszValorPagamento, int dwCasasDecimais, string pszDescricao1, string pszDescricao2);
@@ -186,7 +186,7 @@ namespace ECF_Epson
         public static extern int EPSON_RelatorioFiscal_RZEx(int dwHorarioVerao);
 
         [DllImport("InterfaceEpson.dll")]
-        public static extern int EPSON_RelatorioFiscal_Leitura_MF(string pszInicio, string pszFim, int dwTipoImpressao, string pszBuffer, string pszArquivo, string pdwTamanhoBuffer, int dwTamBuffer);
+        public static extern int EPSON_RelatorioFiscal_Leitura_MF(string pszInicio, string pszFim, int dwTipoImpressao, StringBuilder pszBuffer, string pszArquivo, ref int pdwTamanhoBuffer, int dwTamBuffer);
 
         [DllImport("InterfaceEpson.dll")]
         public static extern int EPSON_RelatorioFiscal_Salvar_LeituraX(string pszArquivo);
